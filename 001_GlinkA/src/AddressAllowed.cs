@@ -1,0 +1,11 @@
+namespace no.gallavo.glink.com
+{
+	public class AddressAllowed
+	{
+		public AddressAllowed() { }
+		public static bool addressAllowed(string checkAddress)
+		{
+			return true;
+		}
+	}
+}

@@ -1,0 +1,7 @@
+namespace no.gallavo.glink.api
+{
+	public interface GlinkEventListener
+	{
+		void onGlinkEvent(GlinkEvent _event);
+	}
+}
