@@ -8,6 +8,7 @@ using Android.Widget;
 using Android.OS;
 using no.gallavo.glink;
 using no.gallavo.glink.config;
+using Screen = no.gallavo.glink.config.Screen;
 using no.gallavo.glink.ext;
 using Android.Graphics;
 

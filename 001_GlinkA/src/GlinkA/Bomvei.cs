@@ -168,7 +168,7 @@ namespace GlinkI
 
         private string deviceId { get {
 
-                string androidId = Settings.Secure.GetString(so.currentControl.controller.ContentResolver, Settings.Secure.AndroidId);
+                string androidId = Android.Provider.Settings.Secure.GetString(so.currentControl.controller.ContentResolver, Android.Provider.Settings.Secure.AndroidId);
 
                 if (androidId == null || androidId.Length < 5) { // for å være sikker på at vi ikker får crash, og uansett ikke kan aktivere
                     return androidId;

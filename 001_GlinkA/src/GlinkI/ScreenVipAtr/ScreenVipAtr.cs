@@ -15,6 +15,7 @@ using Android.Util;
 using no.gallavo.glink;
 using Texts = no.gallavo.glink.Texts;
 using no.gallavo.glink.config;
+using Screen = no.gallavo.glink.config.Screen;
 
 using no.gallavo.glinkui;
 using Android.Webkit;

@@ -14,6 +14,7 @@ using Glink.Internal;
 using no.gallavo.glink;
 using no.gallavo.glinkui;
 using no.gallavo.glink.config;
+using Screen = no.gallavo.glink.config.Screen;
 
 namespace GlinkI
 {

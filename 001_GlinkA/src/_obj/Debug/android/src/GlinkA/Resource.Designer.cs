@@ -1,4 +1,5 @@
 #pragma warning disable 1591
+global using GlinkA;
 
 namespace GlinkA
 {
@@ -192,6 +193,28 @@ namespace GlinkA
 			public const int icon_5250 = 2130837552;
 
 			public const int icon_vt = 2130837553;
+			
+			public const int Delete = 2130837554;
+			
+			public const int drag64x80 = 2130837555;
+			
+			public const int File = 2130837556;
+			
+			public const int help = 2130837557;
+			
+			public const int Help = 2130837558;
+			
+			public const int ic_help = 2130837559;
+			
+			public const int ic_menu_help = 2130837560;
+			
+			public const int ic_scanner = 2130837561;
+			
+			public const int Launch = 2130837562;
+			
+			public const int Settings = 2130837563;
+			
+			public const int webhelp = 2130837564;
 			
 			static Drawable()
 			{
@@ -396,6 +419,170 @@ namespace GlinkA
 
 			public const int wide = 2131230725;
 			
+			public const int ActivateButton = 2131230815;
+			
+			public const int ActivationEditText1 = 2131230816;
+			
+			public const int ActivationEditText2 = 2131230817;
+			
+			public const int ActivationEditText3 = 2131230818;
+			
+			public const int ActivationEditText4 = 2131230819;
+			
+			public const int cell_edit = 2131230820;
+			
+			public const int cell_icon = 2131230821;
+			
+			public const int cellFooterText = 2131230822;
+			
+			public const int cellHeading = 2131230823;
+			
+			public const int cellInfo = 2131230824;
+			
+			public const int cellSwitchItem = 2131230825;
+			
+			public const int cellSwitchText = 2131230826;
+			
+			public const int checkbox = 2131230827;
+			
+			public const int checkbox1 = 2131230828;
+			
+			public const int checkHeader = 2131230829;
+			
+			public const int colorBack = 2131230830;
+			
+			public const int colorcellButtons = 2131230831;
+			
+			public const int colorcellText = 2131230832;
+			
+			public const int colorFront = 2131230833;
+			
+			public const int colorList = 2131230834;
+			
+			public const int colorlist = 2131230835;
+			
+			public const int colorToDo = 2131230836;
+			
+			public const int cpassword = 2131230837;
+			
+			public const int cuser = 2131230838;
+			
+			public const int detail = 2131230839;
+			
+			public const int deviceIdTextView = 2131230840;
+			
+			public const int editText1 = 2131230841;
+			
+			public const int editText2 = 2131230842;
+			
+			public const int FromClipboardButton = 2131230843;
+			
+			public const int glConString = 2131230844;
+			
+			public const int glConStringName = 2131230845;
+			
+			public const int glGlKeyLabel = 2131230846;
+			
+			public const int glKeyLabelVal = 2131230847;
+			
+			public const int glMenuLabel = 2131230848;
+			
+			public const int glMenuLabelVal = 2131230849;
+			
+			public const int host = 2131230850;
+			
+			public const int host_label = 2131230851;
+			
+			public const int img = 2131230852;
+			
+			public const int imgMain = 2131230853;
+			
+			public const int imgSub = 2131230854;
+			
+			public const int ivDragIcon = 2131230855;
+			
+			public const int lbl1Row = 2131230856;
+			
+			public const int lblRow = 2131230857;
+			
+			public const int list = 2131230858;
+			
+			public const int listView1 = 2131230859;
+			
+			public const int lstOptions = 2131230860;
+			
+			public const int lv_settings = 2131230861;
+			
+			public const int mylist3 = 2131230862;
+			
+			public const int optCheckbox = 2131230863;
+			
+			public const int optExampleBg = 2131230864;
+			
+			public const int optExampleFg = 2131230865;
+			
+			public const int optHdr = 2131230866;
+			
+			public const int optionListView = 2131230867;
+			
+			public const int optionsTbl = 2131230868;
+			
+			public const int optionTable = 2131230869;
+			
+			public const int optLabel = 2131230870;
+			
+			public const int optLayout = 2131230871;
+			
+			public const int optValue = 2131230872;
+			
+			public const int paramHeader = 2131230873;
+			
+			public const int paramValue = 2131230874;
+			
+			public const int password_label = 2131230875;
+			
+			public const int port = 2131230876;
+			
+			public const int port_label = 2131230877;
+			
+			public const int ScreenText = 2131230878;
+			
+			public const int SelectSession_ListView = 2131230879;
+			
+			public const int textView1 = 2131230880;
+			
+			public const int textview1 = 2131230881;
+			
+			public const int textview2 = 2131230882;
+			
+			public const int textView2 = 2131230883;
+			
+			public const int textview3 = 2131230884;
+			
+			public const int textView3 = 2131230885;
+			
+			public const int textview4 = 2131230886;
+			
+			public const int textView4 = 2131230887;
+			
+			public const int textview5 = 2131230888;
+			
+			public const int textView_description = 2131230889;
+			
+			public const int textViewPrint = 2131230890;
+			
+			public const int title = 2131230891;
+			
+			public const int tvTitle = 2131230892;
+			
+			public const int txtMain = 2131230893;
+			
+			public const int txtSub = 2131230894;
+			
+			public const int user_label = 2131230895;
+			
+			public const int webview = 2131230896;
+			
 			static Id()
 			{
 				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
@@ -488,6 +675,80 @@ namespace GlinkA
 			public const int zxingscanneractivitylayout = 2130903071;
 
 			public const int zxingscannerfragmentlayout = 2130903072;
+			
+			public const int activate = 2130903073;
+			
+			public const int AtrVipColors = 2130903074;
+			
+			public const int Browser = 2130903075;
+			
+			public const int browser = 2130903076;
+			
+			public const int CBoxListLine = 2130903077;
+			
+			public const int cell = 2130903078;
+			
+			public const int CellColor = 2130903079;
+			
+			public const int CellHeading = 2130903080;
+			
+			public const int comparams = 2130903081;
+			
+			public const int comparamssh = 2130903082;
+			
+			public const int Gwebview = 2130903083;
+			
+			public const int keySetup = 2130903084;
+			
+			public const int keySetupNoAction = 2130903085;
+			
+			public const int List4Hdr = 2130903086;
+			
+			public const int List4Line = 2130903087;
+			
+			public const int listtwoitem = 2130903088;
+			
+			public const int mylist1 = 2130903089;
+			
+			public const int opt_table = 2130903090;
+			
+			public const int option_cell = 2130903091;
+			
+			public const int option_cell_fot = 2130903092;
+			
+			public const int option_cell_hdr = 2130903093;
+			
+			public const int option_cell_info = 2130903094;
+			
+			public const int option_cell_swch = 2130903095;
+			
+			public const int OptionTable = 2130903096;
+			
+			public const int print_view = 2130903097;
+			
+			public const int recorddialog1 = 2130903098;
+			
+			public const int recorddialog2 = 2130903099;
+			
+			public const int ScanApiPairing = 2130903100;
+			
+			public const int ScreenColors = 2130903101;
+			
+			public const int screencolors = 2130903102;
+			
+			public const int SelectSession = 2130903103;
+			
+			public const int SettingsView = 2130903104;
+			
+			public const int SGR = 2130903105;
+			
+			public const int sslcert = 2130903106;
+			
+			public const int toolbarselectcell1 = 2130903107;
+			
+			public const int toolbarselectcell2 = 2130903108;
+			
+			public const int toolbarselectheader = 2130903109;
 			
 			static Layout()
 			{
@@ -699,3 +960,14 @@ namespace GlinkA
 	}
 }
 #pragma warning restore 1591
+
+namespace GLink.Resource
+{
+}
+
+namespace GlinkUI
+{
+	public class Resource : global::GlinkA.Resource
+	{
+	}
+}

@@ -1,6 +1,6 @@
 namespace no.gallavo.glink.Emulation2
 {
-    public class DkuEmulator : Forms
+    public partial class DkuEmulator : Forms
     {
         private bool breakRequested = false;
         private int pendingCount = 0;
