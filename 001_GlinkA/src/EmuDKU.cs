@@ -20,8 +20,8 @@ namespace no.gallavo.glink.Emulation2 {
 			int startPosition = cursorPosition;
 			int targetPosition = (cursorPosition + Screen.LOGICALXMAX) % (host.screen.logicalYSize * Screen.LOGICALXMAX);
 			if (getVipMode() == 2) {
-				int lowerBound = GetPageStart();
-				int upperBound = GetPageEnd();
+				int lowerBound = GetLinearPosition();
+				int upperBound = GetNextLineStart();
 				SetCursor(NormalizePosition(GetCursorIndex()));
 				if (cursorPosition >= upperBound) {
 					if (cursorPosition > targetPosition) {
@@ -82,7 +82,7 @@ namespace no.gallavo.glink.Emulation2 {
 					wrapPending = false;
 				}
 				else {
-					MoveToNextLine();
+					AdvanceCursor();
 					if (cursorPosition > cursorLimit + 1) {
 						SetCursor(cursorLimit + 1);
 					}
@@ -100,7 +100,7 @@ namespace no.gallavo.glink.Emulation2 {
 						return ;
 					}
 				}
-				if (!MoveToNextLine()) {
+				if (!AdvanceCursor()) {
 					SetCursor(0);
 				}
 				if (getVipMode() != 2 && columnPosition == 0) {
@@ -158,7 +158,7 @@ namespace no.gallavo.glink.Emulation2 {
 			int targetPosition = (cursorPosition + host.screen.logicalYLast * Screen.LOGICALXMAX) % (host.screen.logicalYSize * Screen.LOGICALXMAX);
 			if (getVipMode() == 2) {
 				int lowerBound = GetLinearPosition();
-				SetCursor(GetPageStart());
+				SetCursor(GetLinearPosition());
 				int upperBound = cursorPosition;
 				if (cursorPosition < lowerBound) {
 					if (cursorPosition < targetPosition) {
@@ -234,7 +234,7 @@ namespace no.gallavo.glink.Emulation2 {
 					host.screen.moveToScreen(lineChars, attrCell, 0, line, leftOffset, width);
 				}
 				host.screen.moveToScreen(host.screen.blankLineC, host.screen.blankLineA, 0, host.screen.logicalYLast, leftOffset, width);
-				ClearLineFieldInfo(host.screen.logicalYLast);
+				ResetLine(host.screen.logicalYLast);
 			}
 		}
 		
@@ -264,7 +264,7 @@ namespace no.gallavo.glink.Emulation2 {
 					host.screen.moveToScreen(lineChars, attrCell, 0, line, leftOffset, width);
 				}
 				host.screen.moveToScreen(host.screen.blankLineC, host.screen.blankLineA, 0, cursorLine, leftOffset, width);
-				ClearLineFieldInfo(cursorLine);
+				ResetLine(cursorLine);
 			}
 		}
 		
@@ -437,7 +437,7 @@ namespace no.gallavo.glink.Emulation2 {
 		}
 		
 		private void ResetTerminal() {
-			ResetEmulation();
+			Initialize();
 			FlushOutput();
 		}
 		
@@ -475,11 +475,11 @@ namespace no.gallavo.glink.Emulation2 {
 			SendChar(':');
 			SendString(string.Empty + host.config.emu.dkuPrtCps);
 			SendString(StringTable.GetString2(59395));
-			sendCode(true);
+			CompleteOutput(true);
 		}
 		
 		private void ResetPrintState() {
-			if (hostPrintActive) {
+			if (printFromHost) {
 				hostPrintPending = false;
 				keyLocked = false;
 				screenLocked = false;

@@ -98,11 +98,11 @@ namespace GlinkI
 
 		private bool doWeNeedToReCalcTheKeySizes()
 		{
-			if (rootController.currPanel.glmain.config == null)
+			if (rootController.glinkControl.glmain.config == null)
 			{
 				return false;
 			}
-			bool switchToolbar = isWideLayout(rootController.currPanel.glmain.config.screen.multiLineTB);
+			bool switchToolbar = isWideLayout(rootController.glinkControl.glmain.config.screen.multiLineTB);
 			if (stopChangeKeyPageTimer) return true;
 			if (rootController.portraitMode != isPortraitLayout) return true;
 			//Should we switch to wide toolbar?
@@ -177,8 +177,8 @@ namespace GlinkI
 
 		private void preCalcKeyDimensions(ref int dpWidth, ref int horizontalPadding)
 		{
-			scaleX = getScaleFactor(rootController.currPanel.glmain.config.toolbar.buttonScaleX);
-			scaleY = getScaleFactor(rootController.currPanel.glmain.config.toolbar.buttonScaleY);
+			scaleX = getScaleFactor(rootController.glinkControl.glmain.config.toolbar.buttonScaleX);
+			scaleY = getScaleFactor(rootController.glinkControl.glmain.config.toolbar.buttonScaleY);
 			var ourpaint = new Android.Widget.TextView(rootController);
 			vfHigh = ((int)ourpaint.TextSize) / 6;
 			if ((ourpaint.TextSize + vfHigh) < 0)
@@ -254,7 +254,7 @@ namespace GlinkI
 				preCalcKeyDimensions(ref dpNormWidth, ref dpNormPadding);
 			}
 
-			bool switchToolbar1 = isWideLayout(rootController.currPanel.glmain.config.screen.multiLineTB);
+			bool switchToolbar1 = isWideLayout(rootController.glinkControl.glmain.config.screen.multiLineTB);
 			if (switchToolbar1 == false)
 			{
 				IsMultiLine = false;

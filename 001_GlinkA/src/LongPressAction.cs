@@ -86,21 +86,21 @@ namespace GlinkI
             switch (aSelectionType)
             {
                 case LongPressKind.PasteWord:
-                    aGlinkIViewController.aEmulatorView.operatorText = sWork;
+                    aGlinkIViewController.graphics.ClipboardText = sWork;
                     break;
 
                 case LongPressKind.SendText:
-                    aGlinkIViewController.aEmu.executeCommand(9);
+                    aGlinkIViewController.glinkControl.executeCommand(9);
                     break;
 
                 case LongPressKind.PasteOrSendText:
                     if (e.Which == 0)
                     {
-                        aGlinkIViewController.aEmulatorView.operatorText = sWork;
+                        aGlinkIViewController.graphics.ClipboardText = sWork;
                     }
                     else
                     {
-                        aGlinkIViewController.aEmu.executeCommand(9);
+                        aGlinkIViewController.glinkControl.executeCommand(9);
                     }
                     break;
 
@@ -111,7 +111,7 @@ namespace GlinkI
                     }
                     else
                     {
-                        aGlinkIViewController.aEmulatorView.operatorText = sWork;
+                        aGlinkIViewController.graphics.ClipboardText = sWork;
                     }
                     break;
 
@@ -122,12 +122,12 @@ namespace GlinkI
                     }
                     else
                     {
-                        aGlinkIViewController.aEmulatorView.operatorText = sWork;
+                        aGlinkIViewController.graphics.ClipboardText = sWork;
                     }
                     break;
 
                 case LongPressKind.ClearText:
-                    aGlinkIViewController.aEmulatorView.operatorText = string.Empty;
+                    aGlinkIViewController.graphics.ClipboardText = string.Empty;
                     break;
 
                 default:
@@ -139,16 +139,16 @@ namespace GlinkI
         {
             aSelectionType = LongPressKind.PasteWord;
             msgWord = msgWord.TrimEnd();                // clear trailing blanks
-            if (aGlinkIViewController.aEmu.glmain.emu.cursorSmartMove(x, y, false, false, true))
+            if (aGlinkIViewController.glinkControl.glmain.emu.cursorSmartMove(x, y, false, false, true))
             {
-                if (aGlinkIViewController.aEmu.glmain.emu.getVipMode() == 2)
+                if (aGlinkIViewController.glinkControl.glmain.emu.getVipMode() == 2)
                 {
                     var p = new Point(x, y);
-                    msgWord = aGlinkIViewController.aEmu.glmain.emu.getVariableFieldString(p);
+                    msgWord = aGlinkIViewController.glinkControl.glmain.emu.getVariableFieldString(p);
                 }
-                if (aGlinkIViewController.aEmulatorView.operatorText != null)
+                if (aGlinkIViewController.graphics.ClipboardText != null)
                 {
-                    if (aGlinkIViewController.aEmulatorView.operatorText.Length > 0)
+                    if (aGlinkIViewController.graphics.ClipboardText.Length > 0)
                     {
                         aSelectionType = LongPressKind.PasteOrSendText;
                         if (msgWord.Length <= 0)
@@ -162,11 +162,11 @@ namespace GlinkI
             if ((msgWord.Length <= 0) && (aSelectionType == LongPressKind.PasteWord))
             {
                 // last chance text input queue?
-                if (aGlinkIViewController.aEmulatorView.operatorText != null)
+                if (aGlinkIViewController.graphics.ClipboardText != null)
                 {
-                    if (aGlinkIViewController.aEmulatorView.operatorText.Length > 0)
+                    if (aGlinkIViewController.graphics.ClipboardText.Length > 0)
                     {
-                        msgWord = aGlinkIViewController.aEmulatorView.operatorText;
+                        msgWord = aGlinkIViewController.graphics.ClipboardText;
                         aSelectionType = LongPressKind.ClearText;
                         processWord(msgWord.TrimEnd());
                         return;
@@ -269,14 +269,14 @@ namespace GlinkI
             else if (aSelectionType == LongPressKind.SendText)
             {
                 optList = new String[][] { 
-                    new String[] { optnText[1], aGlinkIViewController.aEmulatorView.operatorText }
+                    new String[] { optnText[1], aGlinkIViewController.graphics.ClipboardText }
                 };
             }
             else if (aSelectionType == LongPressKind.PasteOrSendText)
             {
                 optList = new String[][] { 
                     new String[] { optnText[0], wordString }, 
-                    new String[] { optnText[1], aGlinkIViewController.aEmulatorView.operatorText }
+                    new String[] { optnText[1], aGlinkIViewController.graphics.ClipboardText }
                 };
             }
             else if (aSelectionType == LongPressKind.OpenUrl)
@@ -296,7 +296,7 @@ namespace GlinkI
             else if (aSelectionType == LongPressKind.ClearText)
             {
                 optList = new String[][] { 
-                    new String[] { optnText[4], aGlinkIViewController.aEmulatorView.operatorText }
+                    new String[] { optnText[4], aGlinkIViewController.graphics.ClipboardText }
                 };
             }
             else
@@ -334,21 +334,21 @@ namespace GlinkI
             switch (aSelectionType)
             {
                 case LongPressKind.PasteWord:
-                    aGlinkIViewController.aEmulatorView.operatorText = sWork;
+                    aGlinkIViewController.graphics.ClipboardText = sWork;
                     break;
 
                 case LongPressKind.SendText:
-                    aGlinkIViewController.aEmu.executeCommand(9);
+                    aGlinkIViewController.glinkControl.executeCommand(9);
                     break;
 
                 case LongPressKind.PasteOrSendText:
                     if (e.Position == 0)
                     {
-                        aGlinkIViewController.aEmulatorView.operatorText = sWork;
+                        aGlinkIViewController.graphics.ClipboardText = sWork;
                     }
                     else
                     {
-                        aGlinkIViewController.aEmu.executeCommand(9);
+                        aGlinkIViewController.glinkControl.executeCommand(9);
                     }
                     break;
 
@@ -359,7 +359,7 @@ namespace GlinkI
                     }
                     else
                     {
-                        aGlinkIViewController.aEmulatorView.operatorText = sWork;
+                        aGlinkIViewController.graphics.ClipboardText = sWork;
                     }
                     break;
 
@@ -370,12 +370,12 @@ namespace GlinkI
                     }
                     else
                     {
-                        aGlinkIViewController.aEmulatorView.operatorText = sWork;
+                        aGlinkIViewController.graphics.ClipboardText = sWork;
                     }
                     break;
 
                 case LongPressKind.ClearText:
-                    aGlinkIViewController.aEmulatorView.operatorText = string.Empty;
+                    aGlinkIViewController.graphics.ClipboardText = string.Empty;
                     break;
 
                 default:

@@ -4,7 +4,6 @@ namespace no.gallavo.glink
 	using no.gallavo.glink.Emulation2;
 	using no.gallavo.glink.ext;
 	using no.gallavo.glink.utils;
-	using no.gallavo.glink.transfer;
 	//
 	public class Screen
 	{

@@ -20,6 +20,26 @@ namespace no.gallavo.glink
         public const int PREVIOUS = 4023;
         public const int ERROR = 4029;
         public const int DEFAULT = 4033;
+        public const int A_HELP = 5014;
+        public const int PASTE = 10009;
+        public const int KEYBAR_UPDATE = 5240;
+        public const int KEYBAR_INSERT = 5241;
+        public const int KEYBAR_MODIFY = 5242;
+        public const int KEYBAR_HIDE = 5243;
+        public const int KEYBAR_NEW = 5244;
+        public const int KEYBAR_EXPORT = 5245;
+        public const int KEYBAR_SELECT = 5246;
+        public const int KEYBAR_SEL_SUB = 5247;
+        public const int SECTION_U = 5248;
+        public const int SEND_MSG = 5249;
+        public const int KEY_LABEL = 5250;
+        public const int KEY_KEY = 5251;
+        public const int KEYBAR_6_TITLE = 5252;
+
+        /* glink.ini lines with these prefixes are not parameters */
+        public const string VERSION_RESOURCE_BASE = "version.";
+        public const string MENU_RESOURCE_BASE = "menu.";
+        public const string KEYBAR_RESOURCE_BASE = "keybar.";
 
         public static String languageKey = String.Empty;
 

@@ -42,6 +42,16 @@ namespace GlinkI
 
 		internal bool hasChanges;
 
+		// Address of the activation server (Bomvei): "activationserver=" in glink.ini, else this machine.
+		internal string server
+		{
+			get
+			{
+				string s = currentControl == null || currentControl.glmain == null ? null : currentControl.glmain.getParameter("activationserver");
+				return string.IsNullOrEmpty(s) ? "http://127.0.0.1" : s.TrimEnd('/');
+			}
+		}
+
 		internal List<no.gallavo.glinkui.GlinkControl> controls = new List<no.gallavo.glinkui.GlinkControl>();
 
 		public SharedObjects(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }

@@ -9,6 +9,7 @@ namespace Glink.Internal
 		public enum ListItemKind
         {
             Header = 0,
+            Label = Header,
             Choice = 1,
             Navigate = 2,
             Toggle = 3

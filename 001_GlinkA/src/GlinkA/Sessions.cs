@@ -15,7 +15,6 @@ using System.Text;
 using Glink.Internal;
 using no.gallavo.glink;
 using no.gallavo.glink.config;
-using no.gallavo.glink.control;
 using no.gallavo.glink.misc;
 using no.gallavo.glink.utils;
 using no.gallavo.glinkui;

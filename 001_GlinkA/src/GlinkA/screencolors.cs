@@ -7,7 +7,6 @@ using Android.OS;
 using Android.Runtime;
 using Android.Views;
 using Android.Widget;
-using Util;
 using no.gallavo.glink.ext;
 
 namespace GlinkI

@@ -71,6 +71,7 @@ namespace GlinkI
 	public class FnKeyBarCell
 	{
 		internal enum CellKind {CELL, HEADER, DETAIL_CELL}
+		internal const CellKind KEY = CellKind.CELL;
 
 		internal CellKind kind;
 		internal string header;

@@ -26,7 +26,7 @@ namespace GlinkI
 		public RecordMacro (GlinkIViewController controller)
 		{
 			this.controller = controller;
-			glink = controller.glinkInstallation.glmain;
+			glink = controller.glinkControl.glmain;
 		}
 
 		public void recordScreenPos()
@@ -107,8 +107,8 @@ namespace GlinkI
 			glink.emu.macroEvents.startRecording (6);
 			
 			if (mode == MacroMode.CreateAutoLogon)
-				if (controller.glinkInstallation.connectMacro != null)
-					this.macro = controller.glinkInstallation.connectMacro;
+				if (controller.glinkControl.connectMacro != null)
+					this.macro = controller.glinkControl.connectMacro;
 			
 			if (mode == MacroMode.CreateAutoLogon)
 				glink.commands.commands[14].actionPerformed();
@@ -119,9 +119,9 @@ namespace GlinkI
 		private void storeRecord()
 		{
 			if (password.Length == 0)
-				controller.glinkInstallation.connectPassword = string.Empty;
+				controller.glinkControl.connectPassword = string.Empty;
 			else
-				controller.glinkInstallation.connectPassword = no.gallavo.glink.utils.Crypt.encrypt(password);
+				controller.glinkControl.connectPassword = no.gallavo.glink.utils.Crypt.encrypt(password);
 
 			if (this.macro.IndexOf("<wfs") >= 0)
 				this.macro = this.macro.Replace("<wfs", string.Empty);
@@ -129,7 +129,7 @@ namespace GlinkI
 			if (this.macro.IndexOf("<discon>") >= 0)
 				this.macro = this.macro.Replace("<discon>", string.Empty);
 
-			controller.glinkInstallation.connectMacro = this.macro;		
+			controller.glinkControl.connectMacro = this.macro;		
 		}
 		
 		private void storeFnKey()
@@ -140,12 +140,12 @@ namespace GlinkI
 			fnKey.Action = this.macroName;
 			fnKey.Extra = this.macro;
 			
-			controller.toolbarController.macroKeys.Add (fnKey);
+			controller.toolBarHandler.CurrentRow.Add (fnKey);
 			
 			glink.config.toolbar.changed = true;
 			
-			controller.toolbarController.storeToolbar (glink, glink.config.toolbar);
-			controller.toolbarController.loadKeyboard (false);
+			controller.toolBarHandler.SaveKeysToProfile (glink, glink.config.toolbar);
+			controller.toolBarHandler.loadKeyboard (false);
 		}
 
 		private void alertRecord (string title, string message)
@@ -167,8 +167,8 @@ namespace GlinkI
 		{
 			if (mode == MacroMode.AutoLogon)
 			{
-				this.controller.glinkInstallation.connectPassword = string.Empty;
-				this.controller.glinkInstallation.connectMacro = string.Empty;
+				this.controller.glinkControl.connectPassword = string.Empty;
+				this.controller.glinkControl.connectMacro = string.Empty;
 			}
 			else
 				startRecord ();
@@ -252,7 +252,7 @@ namespace GlinkI
 		
 		private void showConfirmDialog ()
 		{
-			bool confirmAutoLogon = this.controller.glinkInstallation.connectMacro != null ? this.controller.glinkInstallation.connectMacro.Length > 0 : false;
+			bool confirmAutoLogon = this.controller.glinkControl.connectMacro != null ? this.controller.glinkControl.connectMacro.Length > 0 : false;
 			mode = MacroMode.Macro;
 			
 			string text0 = Texts.getText (5223);

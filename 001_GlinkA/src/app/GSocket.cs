@@ -3,6 +3,7 @@ using System.IO;
 using System.Net.Sockets;
 
 using Android.Content;
+using no.gallavo.glinkui;
 
 namespace no.gallavo.glink.com
 {
@@ -31,7 +32,7 @@ namespace no.gallavo.glink.com
 		{
 			GSocket socket;
 			try {
-				string pfx = "no.gallavo.glink.com.Glink";
+				string pfx = "no.gallavo.glink.com.GSocket";
 				string sfx = secure ? "Secure" : "Plain";
 				var type = Type.GetType (pfx + sfx);
 
@@ -49,8 +50,8 @@ namespace no.gallavo.glink.com
 		{
 			GSocket socket;
 			try {
-				string pfx = "no.gallavo.glink.com.Glink";
-				string sfx = SSL ? "Secure" : (SSH ? "Secure" : "Plain");
+				string pfx = "no.gallavo.glink.com.GSocket";
+				string sfx = SSL ? "Secure" : (SSH ? "SSH" : "Plain");
 				var type = Type.GetType (pfx + sfx);
 
 				socket = (GSocket)Activator.CreateInstance (type);

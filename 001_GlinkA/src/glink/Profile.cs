@@ -4,12 +4,7 @@ using System.Collections;
 using System.Collections.Generic;
 using no.gallavo.glink;
 using no.gallavo.glink.ext;
-using no.gallavo.glink.bundle;
-using no.gallavo.glink.amenu;
 using no.gallavo.glink.config;
-using no.gallavo.glink.fonts;
-using no.gallavo.glink.menu;
-using no.gallavo.glink.nvt;
 using no.gallavo.glink.ui;
 using no.gallavo.glink.utils;
 
@@ -32,6 +27,9 @@ namespace no.gallavo.glink.config
 		public const int PRINTER_PROFILE = 4;
 		public const int TOOLBAR_PROFILE = 5;
 		public const int CONFIG_PROFILE = 6;
+		public const int PROFILE_CONFIG = CONFIG_PROFILE;
+		public const int PROFILE_DEVICE = PRINTER_PROFILE;
+		public const int PROFILE_CHARACTER = KEYBOARD_PROFILE;
 		public const int OPTION_NAME = 0;
 
 		public string name; //name of this profile
@@ -812,7 +810,7 @@ namespace no.gallavo.glink.config
 					{
 						val = null;
 					}
-					else if (info[1].ToLower().Equals("string"))
+					else if (info[1].ToLower().Equals("string") || info[1].StartsWith("Profile."))
 					{
 						string str = v.ToString();
 						if (str.Length == 0)

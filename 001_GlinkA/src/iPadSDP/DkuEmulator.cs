@@ -23,10 +23,10 @@ namespace no.gallavo.glink.Emulation2
             cursorRow = 0;
             for (int line = 0; line <= host.screen.logicalYLast; line++)
             {
-                ClearLine(line);
+                ResetLine(line);
             }
             host.status.clearTOD();
-            SetProtectMode(false);
+            setProtectedMode(false);
             SetScreenMode(1);
             setTXReturn(false);
             ansiMode = true;
@@ -35,8 +35,8 @@ namespace no.gallavo.glink.Emulation2
                 setKeybLocked(false, false);
             }
             printerMode = false;
-            SetGraphicsMode(false);
-            SetStatusLineHidden(host.config.emu.noStatusLine);
+            setGrMode(false);
+            ShowStatusLine(!host.config.emu.noStatusLine);
             pageMode = false;
             setEchoPlex(false);
             setRollMode(host.config.emu.dkuInitRoll);
@@ -87,10 +87,10 @@ namespace no.gallavo.glink.Emulation2
         {
             if (formMode)
             {
-                if (markLine < 0)
+                if (markStartLine < 0)
                 {
-                    markLine = cursorLine;
-                    markColumn = columnPosition;
+                    markStartLine = cursorLine;
+                    markStartColumn = columnPosition;
                 }
             }
             else if (cursorPosition > cursorLimit)
@@ -169,9 +169,9 @@ namespace no.gallavo.glink.Emulation2
             host.screen.moveAttsFromScreen(cursorLine, columnPosition, attrCell, 1);
             attrCell[0] = (short)(attrCell[0] & 8192 | attribute);
             host.screen.moveCharToScreen(character, cursorLine, columnPosition);
-            WriteAttsToScreen(attrCell, cursorLine, columnPosition, 1);
+            WriteAttrsToScreen(attrCell, cursorLine, columnPosition, 1);
             cellAttrs[cursorPosition] |= 1024;
-            CursorRight();
+            AdvanceCursor();
             host.screen.atrMapChange();
         }
 
@@ -232,7 +232,7 @@ namespace no.gallavo.glink.Emulation2
                 attrCell[columnPosition] = attrCell[columnPosition + 1];
                 cellAttrs[cursorPosition] = cellAttrs[cursorPosition] & 63743 | cellAttrs[cursorPosition + 1] & 1792;
                 cellFlags[cursorPosition] = cellFlags[cursorPosition] & -32769 | cellFlags[cursorPosition + 1] & 32768;
-                CursorRight();
+                AdvanceCursor();
             }
 
             int attribute;
@@ -295,7 +295,7 @@ namespace no.gallavo.glink.Emulation2
             }
         }
 
-        private void AdvanceCursor()
+        private void AdvanceCursorKey()
         {
             if (isInsertMode())
             {
@@ -305,7 +305,7 @@ namespace no.gallavo.glink.Emulation2
             {
                 return;
             }
-            if (getVipMode() == 2 && cursorPosition == FieldStart())
+            if (getVipMode() == 2 && cursorPosition == GetFieldStart())
             {
                 return;
             }
@@ -356,7 +356,7 @@ namespace no.gallavo.glink.Emulation2
             }
             int nextLineStart = (cursorLine + 1) * Screen.LOGICALXMAX;
             host.screen.moveFromScreen(cursorLine, columnPosition, savedLineChars, savedLineAttrs, 0, host.screen.logicalXSize - columnPosition);
-            ReadColours(cursorPosition, lineIndexes, lineFlags, 0, host.screen.logicalXSize - columnPosition);
+            SaveFieldInfo(cursorPosition, lineIndexes, lineFlags, 0, host.screen.logicalXSize - columnPosition);
             MoveCursorTo(nextLineStart, false);
             SetCursorPosition(cursorPosition + Screen.LOGICALXMAX);
             InsertLine2();
@@ -374,7 +374,7 @@ namespace no.gallavo.glink.Emulation2
                 return;
             }
             int nextLineStart = (cursorLine + 1) * Screen.LOGICALXMAX;
-            int fieldPosition = NextFieldPosition(nextLineStart);
+            int fieldPosition = TrimFieldEnd(nextLineStart);
             int count = host.screen.logicalXSize - fieldPosition % Screen.LOGICALXMAX;
             if (cursorLine >= host.screen.logicalYLast)
             {
@@ -385,7 +385,7 @@ namespace no.gallavo.glink.Emulation2
             {
                 host.screen.moveFromScreen(cursorLine + 1, 0, savedLineChars, savedLineAttrs, 0, count);
                 WriteAttributes(savedLineChars, savedLineAttrs, cursorLine, fieldPosition % Screen.LOGICALXMAX, count);
-                MoveColours(nextLineStart, fieldPosition, count);
+                CopyFieldInfo(nextLineStart, fieldPosition, count);
             }
             SetCursorPosition(cursorPosition + Screen.LOGICALXMAX);
             DeleteLine();
@@ -394,8 +394,8 @@ namespace no.gallavo.glink.Emulation2
 
         private void ResetCursorPosition()
         {
-            SetCursorPosition(FieldStart());
-            SetCursorPosition(NextFieldPosition(LineEnd()));
+            SetCursorPosition(GetFieldStart());
+            SetCursorPosition(TrimFieldEnd(LineEnd()));
         }
 
         // Applies the codes that switch an attribute mode on.

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using sc = Glink.Internal;
 using no.gallavo.glink;
-using no.gallavo.glink.efont;
 namespace no.gallavo.glink.Emulation2 {
     public partial class VtEmulator : Emulator {
         private int foregroundColor;

@@ -34,7 +34,7 @@ namespace no.gallavo.glink.Emulation2
                 return;
             }
 
-            if (printingFromHost) {
+            if (printFromHost) {
                 if (transparentPrint) {
                     print(data, 0);
                 } else if (!localEditMode) {
@@ -139,7 +139,7 @@ namespace no.gallavo.glink.Emulation2
                         return;
                     }
                     short[] codes = new short[4];
-                    int count = TranslateChar(data, codes, 0, true);
+                    int count = interpVT(data, codes, 0, true);
                     for (j = 0; j < count; j++)
                         print(codes[j], 0);
                     cursorRow = 0;
@@ -164,11 +164,11 @@ namespace no.gallavo.glink.Emulation2
                                     // shift the rest of the line one position to the right
                                     host.screen.moveFromScreen(cursorLine, columnPosition, lineChars, attrCell, 0, host.screen.logicalXSize - columnPosition);
                                     WriteAttributes(lineChars, attrCell, cursorLine, columnPosition + 1, host.screen.logicalXLast - columnPosition);
-                                    MoveAttributes(cursorPosition, cursorPosition + 1, host.screen.logicalXLast - columnPosition);
+                                    CopyFieldInfo(cursorPosition, cursorPosition + 1, host.screen.logicalXLast - columnPosition);
                                     host.screen.atrMapChange();
                                 }
                                 if (SdpAttention)
-                                    ApplyAttribute(currentAttr, cursorLine, columnPosition);
+                                    SetCellAttribute(currentAttr, cursorLine, columnPosition);
                                 host.screen.moveCharToScreen(data, cursorLine, columnPosition);
                                 columnPosition++;
                                 cursorPosition++;
@@ -190,7 +190,7 @@ namespace no.gallavo.glink.Emulation2
                                     i = host.screen.logicalXLast - columnPosition;
                                     Array.Copy(lineChars, columnPosition + 1, lineChars, columnPosition, i);
                                     Array.Copy(attrCell, columnPosition + 1, attrCell, columnPosition, i);
-                                    MoveAttributes((cursorLine * Screen.LOGICALXMAX) + columnPosition + 1,
+                                    CopyFieldInfo((cursorLine * Screen.LOGICALXMAX) + columnPosition + 1,
                                             (cursorLine * Screen.LOGICALXMAX) + columnPosition, i);
                                     host.screen.atrMapChange();
                                 }
@@ -199,7 +199,7 @@ namespace no.gallavo.glink.Emulation2
                                 attrCell[host.screen.logicalXLast] = attrCell[host.screen.logicalXLast - 1];
                                 i = cursorLine * Screen.LOGICALXMAX + host.screen.logicalXLast;
                                 screenAttributes[i] = screenAttributes[i - 1] & 0x7FFF;
-                                screenColors[i] = screenColors[i - 1];
+                                fieldFlags[i] = fieldFlags[i - 1];
                                 WriteAttributes(lineChars, attrCell, cursorLine, 0, host.screen.logicalXSize);
                                 host.screen.atrMapChange();
                             }
@@ -389,10 +389,10 @@ namespace no.gallavo.glink.Emulation2
                                 cursorRow = 0;
                             return;
                         case 0x46: // F
-                            LockKeyboard(false);
+                            setKeybLocked(false);
                             break;
                         case 0x47: // G
-                            LockKeyboard(true);
+                            setKeybLocked(true);
                             break;
                         case 0x48: // H
                             if (localEditMode)

@@ -29,17 +29,17 @@ namespace no.gallavo.glink.Emulation2
 			{
 				if (getVipMode() == 2 && keyboardInput)
 				{
-					if ((fieldAttributes[cursorPosition]& 128) != 0)
+					if ((fieldFlags[cursorPosition]& 128) != 0)
 					{
 						host.status.setError(848, true);
 						return false;
 					}
-					if ((extendedAttributes[cursorPosition]& 16384) == 0)
+					if ((screenAttrs[cursorPosition]& 16384) == 0)
 					{
 						host.status.setError(849, true);
 						return false;
 					}
-					if ((fieldAttributes[cursorPosition]& (128 | 1024)) == (128 | 1024))
+					if ((fieldFlags[cursorPosition]& (128 | 1024)) == (128 | 1024))
 					{
 						if (character != '+' && character != '-')
 						{
@@ -52,11 +52,11 @@ namespace no.gallavo.glink.Emulation2
 						return false;
 					}
 				}
-				else if (getVipMode()== 2 && (fieldAttributes[cursorPosition]& 128) != 0)
+				else if (getVipMode()== 2 && (fieldFlags[cursorPosition]& 128) != 0)
 				{
 					if (host.config.emu.dkuExtensions)
 					{
-						bool found = SkipToNextField();
+						bool found = NextField();
 						lastPosition = cursorPosition;
 						if (cursorPosition <= cursorLimit)
 						{
@@ -73,13 +73,13 @@ namespace no.gallavo.glink.Emulation2
 					if (isInsertMode())
 					{
 						InsertCharacterAt(character);
-						bool shifted = ShiftFieldRight();
+						bool shifted = AdvanceCursor();
 					}
 					else
 					{
 						ProcessCharacter3(character);
 					}
-					if (getVipMode() == 2 && (fieldAttributes[cursorPosition]& 128) != 0)
+					if (getVipMode() == 2 && (fieldFlags[cursorPosition]& 128) != 0)
 					{
 						bool movedBack = MoveCursorBack();
 						if (host.config.emu.autoTabL)
@@ -164,7 +164,7 @@ namespace no.gallavo.glink.Emulation2
 				else
 				{
 					short[] translated = new short[4];
-					for (int count = TranslateCharacter(character, translated, 0, true), index = 0; index < count; index++)
+					for (int count = interpVT(character, translated, 0, true), index = 0; index < count; index++)
 					{
 						bool handled = ProcessCharacter(translated[index]);
 					}
@@ -229,7 +229,7 @@ namespace no.gallavo.glink.Emulation2
 				{
 					if (keyboardInput)
 					{
-						AdvanceCursor();
+						AdvanceCursorKey();
 					}
 					break;
 				}
@@ -237,7 +237,7 @@ namespace no.gallavo.glink.Emulation2
 				{
 					if (keyboardInput)
 					{
-						if (getVipMode() == 2 && (extendedAttributes[cursorPosition]& 16384) == 0)
+						if (getVipMode() == 2 && (screenAttrs[cursorPosition]& 16384) == 0)
 						{
 							host.status.setError(849, true);
 						}
@@ -278,7 +278,7 @@ namespace no.gallavo.glink.Emulation2
 							{
 								SetCursorPosition(lastPosition);
 							}
-							SkipToNextField();
+							NextField();
 							lastPosition = cursorPosition;
 							if (cursorPosition <= cursorLimit)
 							{

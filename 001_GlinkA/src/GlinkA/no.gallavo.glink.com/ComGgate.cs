@@ -1,7 +1,6 @@
 using no.gallavo.glink.ui;
 using no.gallavo.glink.utils;
 using System;
-using no.gallavo.glink.data;
 using Glink.Internal;
 
 namespace no.gallavo.glink.com

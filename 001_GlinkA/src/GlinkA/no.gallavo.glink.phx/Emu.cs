@@ -131,7 +131,7 @@ namespace no.gallavo.glink.Emulation2
                     }
                     else if (c == 155)
                     {
-                        ResetTerminal();
+                        BeginCsi();
                     }
                     break;
 
@@ -182,7 +182,7 @@ namespace no.gallavo.glink.Emulation2
                     }
                     else if (c == 155)
                     {
-                        ResetTerminal();
+                        BeginCsi();
                     }
                     break;
 

@@ -149,7 +149,7 @@ namespace no.gallavo.glink
                 // Login process interrupted, terminate
                 if (glmain.glinkApi != null)
                 {
-                    glmain.notifyGlinkApi(GlinkEvent.GLINK_EVENT_ERROR, 1);
+                    glmain.notifyGlinkApi(GlinkEvent.ERROR_DETECTED, 1);
                 }
                 terminate((string)null, true);
                 return;

@@ -41,7 +41,7 @@ namespace no.gallavo.glink
             catch (Exception e)
             {
                 if (glmain.glinkApi != null)
-                    glmain.glinkApi.notifyGlinkEvent(GlinkEvent.GLINK_EVENT_ERROR, 4, string.Empty + e);
+                    glmain.glinkApi.notifyGlinkEvent(GlinkEvent.ERROR_DETECTED, 4, string.Empty + e);
             }
         }
 
@@ -137,7 +137,7 @@ namespace no.gallavo.glink
             this.started = started;
             if (glmain.glinkApi != null)
             {
-                glmain.glinkApi.notifyGlinkEvent(started ? GlinkEvent.GLINK_EVENT_STARTED : GlinkEvent.GLINK_EVENT_STOPPED);
+                glmain.glinkApi.notifyGlinkEvent(started ? GlinkEvent.STARTED : GlinkEvent.STOPPED);
             }
         }
 

@@ -152,30 +152,30 @@ namespace no.gallavo.glinkui {
 
         public void initScreenImage(int fSize, int fontStyle, int cols, int rows, bool printMode) {
 
-            if (rootController.glinkMainController.glmain.config.screen.limitX > 9 && rootController.glinkMainController.glmain.config.screen.limitX < cols) {
-                cols = rootController.glinkMainController.glmain.config.screen.limitX;
+            if (rootController.glinkControl.glmain.config.screen.limitX > 9 && rootController.glinkControl.glmain.config.screen.limitX < cols) {
+                cols = rootController.glinkControl.glmain.config.screen.limitX;
             }
-            if (rootController.glinkMainController.glmain.config.screen.limitY > 5 && rootController.glinkMainController.glmain.config.screen.limitY < rows) {
-                rows = rootController.glinkMainController.glmain.config.screen.limitY;
+            if (rootController.glinkControl.glmain.config.screen.limitY > 5 && rootController.glinkControl.glmain.config.screen.limitY < rows) {
+                rows = rootController.glinkControl.glmain.config.screen.limitY;
             }
 
-            if (screenFN.Equals(rootController.glinkMainController.glmain.config.screen.fontName)
+            if (screenFN.Equals(rootController.glinkControl.glmain.config.screen.fontName)
                 && fSize == this.FontSize
                 && this.screenCols == cols
                 && this.screenRows == rows
                 && this.screenFontStyle == fontStyle
-                && this.screenScrColor == rootController.glinkMainController.glmain.config.screen.scrColor
-                && this.charSpacingTotalY == rootController.glinkMainController.glmain.config.screen.extraPixelsY)
+                && this.screenScrColor == rootController.glinkControl.glmain.config.screen.scrColor
+                && this.charSpacingTotalY == rootController.glinkControl.glmain.config.screen.extraPixelsY)
 
                 return;
 
-            this.screenScrColor = rootController.glinkMainController.glmain.config.screen.scrColor;
+            this.screenScrColor = rootController.glinkControl.glmain.config.screen.scrColor;
 
-            if (!screenFN.Equals(rootController.glinkMainController.glmain.config.screen.fontName)
+            if (!screenFN.Equals(rootController.glinkControl.glmain.config.screen.fontName)
                 || this.screenCols != cols
                 || this.screenRows != rows
                 || fSize != this.FontSize
-                || this.charSpacingTotalY != rootController.glinkMainController.glmain.config.screen.extraPixelsY) {
+                || this.charSpacingTotalY != rootController.glinkControl.glmain.config.screen.extraPixelsY) {
                 this.screenFontStyle = fontStyle;
                 if (fontStyle == 1)
                     this.oldFontStyle = TypefaceStyle.Bold;
@@ -186,7 +186,7 @@ namespace no.gallavo.glinkui {
                 else
                     this.oldFontStyle = TypefaceStyle.Normal;
 
-                this.screenFN = rootController.glinkMainController.glmain.config.screen.fontName;
+                this.screenFN = rootController.glinkControl.glmain.config.screen.fontName;
 
                 Typeface tf;
                 string assetPath = StringTable.GetString2(2021) + screenFN + StringTable.GetString2(2034);
@@ -294,8 +294,8 @@ namespace no.gallavo.glinkui {
             this.FontSize = reqFSize;
             this.screenCols = reqScreenCols;
             this.screenRows = reqScreenRows;
-            this.CharHeight += rootController.glinkMainController.glmain.config.screen.extraPixelsY;
-            this.charSpacingTotalY = rootController.glinkMainController.glmain.config.screen.extraPixelsY;
+            this.CharHeight += rootController.glinkControl.glmain.config.screen.extraPixelsY;
+            this.charSpacingTotalY = rootController.glinkControl.glmain.config.screen.extraPixelsY;
             this.statusPaint = screenPaint;
         }
 
@@ -336,17 +336,17 @@ namespace no.gallavo.glinkui {
         internal void HandleLongPress(MotionEvent e) {
             int curPosAtWindowX = (int)((e.GetX() - DrawOffsetX - MarginX) / this.CharWidth / this.ContentScaleX);
             int curPosAtWindowY = (int)((e.GetY() - DrawOffsetY - MarginY) / this.CharHeight / this.ContentScaleY);
-            string shadowRow = new string(rootController.glinkMainController.glmain.screen.getShadowChars(new no.gallavo.glink.ext.Point(1, curPosAtWindowY + 1), rootController.glinkMainController.glmain.screen.logicalXSize));
+            string shadowRow = new string(rootController.glinkControl.glmain.screen.getShadowChars(new no.gallavo.glink.ext.Point(1, curPosAtWindowY + 1), rootController.glinkControl.glmain.screen.logicalXSize));
 
             new GlinkI.LongPressAction(rootController, curPosAtWindowX, curPosAtWindowY, shadowRow);
         }
 
         internal void HandleDoubleTap() {
-            if (rootController.glinkMainController.glmain.config.screen.dblTapEnt == 1) {
+            if (rootController.glinkControl.glmain.config.screen.dblTapEnt == 1) {
                 rootController.sendAKey(44);
                 return;
             }
-            if (rootController.glinkMainController.glmain.config.screen.dblTapEnt == 2) {
+            if (rootController.glinkControl.glmain.config.screen.dblTapEnt == 2) {
                 rootController.popHardKeyboard();
                 return;
             }
@@ -454,7 +454,7 @@ namespace no.gallavo.glinkui {
 
         public override bool OnTouchEvent(MotionEvent e) {
 
-            if (rootController.glinkMainController.glmain.config == null) {
+            if (rootController.glinkControl.glmain.config == null) {
                 return true;
             }
 
@@ -520,16 +520,16 @@ namespace no.gallavo.glinkui {
                     int cx = (int)((e.GetX() - DrawOffsetX - MarginX) / this.CharWidth / this.ContentScaleX);
                     int cy = (int)((e.GetY() - DrawOffsetY - MarginY) / this.CharHeight / this.ContentScaleY);
 
-                    if (rootController.glinkMainController.terminalScreen.ActivateHotspot(cx, cy)) {
+                    if (rootController.glinkControl.screen.ActivateHotspot(cx, cy)) {
 
                     }
-                    else if (rootController.glinkMainController.glmain.config.emu.anywhereOk) {
+                    else if (rootController.glinkControl.glmain.config.emu.anywhereOk) {
 
-                        if (rootController.glinkMainController.glmain.emu.cursorSmartMove(cx, cy, !rootController.handHelp, true, false))
+                        if (rootController.glinkControl.glmain.emu.cursorSmartMove(cx, cy, !rootController.handHelp, true, false))
                             rootController.cursorUpdatedRemote(true);
                     }
                     else {
-                        rootController.cursorUpdatedRemote(rootController.glinkMainController.glmain.emu.cursorSmartMove(cx, cy, !rootController.handHelp, false, false));
+                        rootController.cursorUpdatedRemote(rootController.glinkControl.glmain.emu.cursorSmartMove(cx, cy, !rootController.handHelp, false, false));
 
                     }
                     break;
@@ -627,7 +627,7 @@ namespace no.gallavo.glinkui {
             return 16;
         }
 
-        internal void gui_setTextScale(int percent) {
+        internal void SetTextScale(int percent) {
             this.screenPaint.TextSize = this.BaseTextSize * percent;
         }
 
@@ -760,7 +760,7 @@ namespace no.gallavo.glinkui {
             if (internalHelp) {
                 intent = new Intent(rootController, typeof(GlinkI.WebHelp));
                 intent.PutExtra(StringTable.GetString2(312), url);
-                intent.PutExtra(StringTable.GetString2(1323), rootController.glinkMainController.helpContext);
+                intent.PutExtra(StringTable.GetString2(1323), rootController.glinkControl.glmain.config.getName());
             }
             else {
                 intent = new Intent(StringTable.GetString2(86), Android.Net.Uri.Parse(url));
@@ -774,12 +774,12 @@ namespace no.gallavo.glinkui {
         }
 
         internal void RefreshScreen() {
-            rootController.glinkMainController.RefreshScreen();
+            rootController.glinkControl.screen.repaint(0);
         }
 
         public override bool OnKeyPreIme(Keycode keyCode, KeyEvent e) {
-            if (rootController.logKeyEvents && rootController.glinkMainController.glmain.isDebugging()) {
-                rootController.glinkMainController.glmain.debug.commsMessage(StringTable.GetString2(1799) + e.ToString());
+            if (rootController.logKeyEvents && rootController.glinkControl.glmain.isDebugging()) {
+                rootController.glinkControl.glmain.debug.commsMessage(StringTable.GetString2(1799) + e.ToString());
             }
             if (rootController.handleKeyPreIme(keyCode, e)) {
                 return true;

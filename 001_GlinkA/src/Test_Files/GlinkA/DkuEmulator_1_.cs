@@ -151,7 +151,7 @@ namespace no.gallavo.glink.Emulation2
 			{
 				if (cursorPosition >= 0)
 				{
-					if (IsTabInhibited())
+					if (IsInputInhibited())
 					{
 						return;
 					}
@@ -206,7 +206,7 @@ namespace no.gallavo.glink.Emulation2
 		{
 			if (getVipMode() == 2)
 			{
-				if (cursorPosition >= 0 && (fieldAttrs[cursorPosition] & 32768) != 0 && IsTabInhibited())
+				if (cursorPosition >= 0 && (fieldAttrs[cursorPosition] & 32768) != 0 && IsInputInhibited())
 				{
 					return;
 				}
@@ -284,7 +284,7 @@ namespace no.gallavo.glink.Emulation2
 			{
 				if (host.config.screen.sbackSaveOnClear)
 				{
-					SaveLineToScrollback(cursorLine);
+					saveLineToScrollback(cursorLine);
 				}
 			}
 			host.screen.moveCharsToScreen(host.screen.blankLineC, 0, cursorLine, columnPosition, endPosition % Screen.LOGICALXMAX - columnPosition + 1);
@@ -640,7 +640,7 @@ namespace no.gallavo.glink.Emulation2
 			{
 				SetCursorPosition(cursorPosition - leftOffset);
 			}
-			if (!DecrementCursor())
+			if (!MoveCursorBack())
 			{
 				SetCursorPosition(host.screen.logicalYLast * Screen.LOGICALXMAX + host.screen.logicalXLast);
 			}

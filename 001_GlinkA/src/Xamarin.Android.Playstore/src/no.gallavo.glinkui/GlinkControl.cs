@@ -240,7 +240,7 @@ namespace no.gallavo.glinkui {
 			}
 			if (glmain.emu != null)
 			{
-				if (controller.sessionEventDataStore != null && controller.sessionEventDataStore.eventLogging)
+				if (controller.sessionEventDataStore != null && controller.sessionEventDataStore.isRecording)
 				{
 					controller.sessionEventDataStore.recordKey(c);
 				}
@@ -282,7 +282,7 @@ namespace no.gallavo.glinkui {
 			
 			if ((glmain != null) && (id < CommandCount))
 			{
-				if (controller.sessionEventDataStore != null && controller.sessionEventDataStore.eventLogging)
+				if (controller.sessionEventDataStore != null && controller.sessionEventDataStore.isRecording)
 				{
 					controller.sessionEventDataStore.recordFunction(id);
 				}
@@ -557,7 +557,7 @@ namespace no.gallavo.glinkui {
 		{
 			string key = password ? StringTable.GetString2(11362) : StringTable.GetString2(11387);
 			string value = GlinkPrivileges.readFileString(getConnectFilePath(password));
-			if (!password)
+			if (!password && value != null)
 			{
 				value = GlinkI.FnKey.hexToChars(value);
 			}
@@ -783,5 +783,10 @@ namespace no.gallavo.glinkui {
 			autoLogonThread = null;
 		}
 		
+		/// <summary> Keys of the logon values shared with the connection dialog (DlgBase.sharingParams). </summary>
+		public enum ComLogonParam
+		{
+			Server, Port, User, Password, SSH, Ok
+		}
 	}
 }

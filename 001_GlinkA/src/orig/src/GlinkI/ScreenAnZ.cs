@@ -3,7 +3,6 @@ using System.Threading;
 
 using no.gallavo.glink;
 using no.gallavo.glinkui;
-using no.gallavo.glink.exc;
 using no.gallavo.glink.Emulation2;
 using no.gallavo.glink.utils;
 using no.gallavo.glink.ext;
@@ -66,7 +65,7 @@ namespace Glink.Internal
 			barCursorWidth = (float) graphics.CharWidth / 8f;
 			updateAllLines();
 		}
-		public override void setEmuType(Emulator emu) {
+		public override void setEmuType(Emu emu) {
 			if (emu is Emu3270) {
 				emulatorFamily = EmulatorFamily.Model3270;
 			} else if (emu is Emu5250) {

@@ -1,4 +1,3 @@
-using no.gallavo.glink.util;
 
 namespace no.gallavo.glink.Emulation2
 {
@@ -44,7 +43,7 @@ namespace no.gallavo.glink.Emulation2
 				{
 					x = cursorPosition;
 					SetPosition(GetFieldStart());
-					int next = FindFieldEnd();
+					int next = GetFieldEnd();
 					next = TrimFieldEnd(next);
 					while (cursorPosition < next)
 					{
@@ -64,7 +63,7 @@ namespace no.gallavo.glink.Emulation2
 					while (cursorPosition <= cursorLimit)
 					{
 						x = cursorPosition;
-						int next = FindFieldEnd();
+						int next = GetFieldEnd();
 						if ((screenAttrs[cursorPosition] & 8192) != 0 && (fieldFlags[cursorPosition] & 128) == 0)
 						{
 							if (!setSwt || x == wasX || x == oldX)
@@ -84,7 +83,7 @@ namespace no.gallavo.glink.Emulation2
 							SendChar(9);
 						}
 					}
-					SetPosition(PreviousPosition(fl));
+					SetPosition(PositionBefore(fl));
 					lastPosition = cursorPosition;
 				}
 			}
@@ -134,11 +133,11 @@ namespace no.gallavo.glink.Emulation2
 				}
 				while (cursorLine < markEndLine)
 				{
-					xLast = GetLineEnd();
+					xLast = GetNextLineStart();
 					int xx;
 					if (prev)
 					{
-						xx = GetLastNonBlank();
+						xx = TrimFieldEnd(xLast);
 					}
 					else
 					{
@@ -159,7 +158,7 @@ namespace no.gallavo.glink.Emulation2
 				bool fromMsg;
 				if (cursorPosition > markStartLine * Screen.LOGICALXMAX + markStartColumn)
 				{
-					fromMsg = StepForward();
+					fromMsg = AdvanceCursor();
 				}
 			}
 			xLast = cursorLine;
@@ -370,7 +369,7 @@ namespace no.gallavo.glink.Emulation2
 			{
 				do
 				{
-				if (!StepForward())
+				if (!AdvanceCursor())
 				{
 					return b;
 				}
@@ -418,7 +417,7 @@ namespace no.gallavo.glink.Emulation2
 					host.screen.moveAttsToScreen(attrBuffer, 0, cursorLine, columnPosition, 1);
 					screenAttrs[cursorPosition] &= 2047;
 					fieldFlags[cursorPosition] &= 36864;
-					bool bool4 = StepPosition();
+					bool bool4 = AdvanceCursor();
 				}
 				host.screen.atrMapChange();
 				SetPosition(savX);
@@ -453,7 +452,7 @@ namespace no.gallavo.glink.Emulation2
 						attrCell[0] = (short) (attrCell[0] ^ 8192);
 					}
 					WriteAttrsToScreen(attrCell, cursorLine, columnPosition, 1);
-					bool bool4 = StepPosition();
+					bool bool4 = AdvanceCursor();
 					int atr = screenAttrs[cursorPosition];
 					atr = atr & 2047 | charAttr;
 					int flags = fieldFlags[cursorPosition];
@@ -531,7 +530,7 @@ namespace no.gallavo.glink.Emulation2
 			{
 				return;
 			}
-			SetVipMode(2);
+			setVipMode(2);
 			setEchoPlex(false);
 			if (insertPending)
 			{

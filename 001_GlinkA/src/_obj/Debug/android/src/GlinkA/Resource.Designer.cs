@@ -583,6 +583,16 @@ namespace GlinkA
 			
 			public const int webview = 2131230896;
 			
+			// GlinkIViewController
+			public const int graphics = 2131230897;
+			
+			public const int fnkeylayout = 2131230898;
+			
+			public const int statusline = 2131230899;
+			
+			// FnKeyBarSetup (GlinkUI.Resource)
+			public const int glFnKeyBarList = 2131230950;
+			
 			static Id()
 			{
 				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
@@ -749,6 +759,12 @@ namespace GlinkA
 			public const int toolbarselectcell2 = 2130903108;
 			
 			public const int toolbarselectheader = 2130903109;
+			
+			// GlinkIViewController
+			public const int glinkview = 2130903110;
+			
+			// FnKeyBarSetup (GlinkUI.Resource)
+			public const int pFnKeyBarSetup = 2130903150;
 			
 			static Layout()
 			{

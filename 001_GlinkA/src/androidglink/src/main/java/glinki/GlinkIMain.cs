@@ -8,6 +8,7 @@ using Android.Views.InputMethods;
 using Android.Widget;
 using GlinkI;
 using no.gallavo.glink;
+using no.gallavo.glinkui;
 
 namespace Glink.Internal
 {
@@ -24,7 +25,7 @@ internal class SshLoginDialog
 	public SshLoginDialog(GlinkIViewController controller)
 	{
 		this.controller = controller;
-		glmain = this.controller.session.glmain;
+		glmain = this.controller.glinkControl.glmain;
 		showComParamsDialog();
 	}
 

@@ -249,7 +249,7 @@ namespace no.gallavo.glink.Emulation2 {
 			savedItalic = true;
 		}
 
-		private void SetModes() {
+		private void EnableMode() {
 			int row, col;
 			int last = paramCount - 1;
 			for (var c = 0; c <= last; c++) {
@@ -427,7 +427,7 @@ namespace no.gallavo.glink.Emulation2 {
 			host.com.comBSend(value % 10 + 48);
 		}
 
-		private void SendString(string text) {
+		private void SendRaw(string text) {
 			int last = text.Length - 1;
 			for (var c = 0; c <= last; c++) {
 				host.com.comBSend(text[c]);
@@ -625,7 +625,7 @@ namespace no.gallavo.glink.Emulation2 {
 				host.com.comBSend(63);
 			}
 
-			SendString(string.Concat(new object[] {
+			SendRaw(string.Concat(new object[] {
 				string.Empty,
 				csiParams[0],
 				Glink.Internal.StringTable.GetString2(10453),
@@ -640,14 +640,14 @@ namespace no.gallavo.glink.Emulation2 {
 			host.com.comBSend(49);
 			host.com.comBSend(36);
 			host.com.comBSend(117);
-			SendString(string.Empty + (cursorTopMargin + 1));
+			SendRaw(string.Empty + (cursorTopMargin + 1));
 			host.com.comBSend(59);
-			SendString(string.Empty + (cursorLeftMargin + 1));
+			SendRaw(string.Empty + (cursorLeftMargin + 1));
 			host.com.comBSend(59);
 			if (CurrentPage == 0) {
 				host.com.comBSend(49);
 			} else {
-				SendString(string.Empty + CurrentPage);
+				SendRaw(string.Empty + CurrentPage);
 			}
 			host.com.comBSend(59);
 			int flags = 64;
@@ -691,9 +691,9 @@ namespace no.gallavo.glink.Emulation2 {
 
 			host.com.comBSend(flags);
 			host.com.comBSend(59);
-			SendString(string.Empty + charsetIndex);
+			SendRaw(string.Empty + charsetIndex);
 			host.com.comBSend(59);
-			SendString(string.Empty + charsetSelect);
+			SendRaw(string.Empty + charsetSelect);
 			host.com.comBSend(59);
 			flags = 64;
 			if (charMarkers[0] == '<') {

@@ -5,6 +5,7 @@ using System.Net.Sockets;
 using Glink.Internal;
 using no.gallavo.glink.config;
 using no.gallavo.glink.utils;
+using no.gallavo.glinkui;
 
 namespace no.gallavo.glink.com
 {

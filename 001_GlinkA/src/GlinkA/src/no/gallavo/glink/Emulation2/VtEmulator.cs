@@ -62,7 +62,7 @@ namespace no.gallavo.glink.Emulation2
 				return;
 			}
 		}
-		private void ResetTerminal()
+		private void BeginCsi()
 		{
 			parseState = 2;
 
@@ -581,7 +581,7 @@ namespace no.gallavo.glink.Emulation2
 											FlushDirtyAttributes();
 											break;
 										case 0x9B:              // CSI
-											ResetTerminal();
+											BeginCsi();
 											return;
 									}
 								}
@@ -603,7 +603,7 @@ namespace no.gallavo.glink.Emulation2
 			{
 				case '[':
 					{
-						ResetTerminal();
+						BeginCsi();
 						return;
 					}
 				case ' ':

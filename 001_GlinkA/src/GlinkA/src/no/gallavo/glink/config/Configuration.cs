@@ -23,6 +23,8 @@ namespace no.gallavo.glink.config
 		public static Hashtable configOptions = null;
 		public Host HostProfile;
 		public Emulation EmulationProfile;
+		public Host com { get { return HostProfile; } set { HostProfile = value; } }
+		public Emulation emu { get { return EmulationProfile; } set { EmulationProfile = value; } }
 		public Screen screen;
 		public Keyboard keyboard;
 		public Print print;

@@ -16,10 +16,10 @@ namespace no.gallavo.glink.config
 			LoadProfiles();
 			if (commands != null)
 			{
-				commands.commands[83].putValue("configDB", this);
-				commands.commands[84].putValue("configDB", this);
-				commands.commands[85].putValue("configDB", this);
-				commands.commands[86].putValue("configDB", this);
+				commands.commands[83].putValue(Glink.Internal.StringTable.GetString2(40495), this);
+				commands.commands[84].putValue(Glink.Internal.StringTable.GetString2(40495), this);
+				commands.commands[85].putValue(Glink.Internal.StringTable.GetString2(40495), this);
+				commands.commands[86].putValue(Glink.Internal.StringTable.GetString2(40495), this);
 			}
 		}
 		

@@ -251,9 +251,9 @@ namespace no.gallavo.glink.Emulation2
         {
             SetCursorPosition(cursorTopMargin * Screen.LOGICALXMAX + cursorLeftMargin);
 
-            if ((HostScreen[y * Screen.LOGICALXMAX + x] & 128) != 0) return false;
+            if ((fieldFlags[y * Screen.LOGICALXMAX + x] & 128) != 0) return false;
 
-            if (IsMoveRestricted())
+            if (IsInputInhibited())
             {
                 return false;
             }

@@ -85,7 +85,7 @@ namespace no.gallavo.glink.config
         public bool dkuBlinkAv;
         public bool dkuBlinkShow;
         public bool dkucud;
-        public bool dkuCursorForward;
+        public bool dkucuf;
         public bool dkuExtend;
         public bool dkuNewLine;
         public bool dkuSDPAtt;

@@ -1,6 +1,3 @@
-using glink.src.androidMain.cs.no.gallavo.glink;
-using no.gallavo.glink.comm;
-
 namespace no.gallavo.glink.config
 {
 	public class HostDatabase : ProfileDatabase
@@ -36,8 +33,8 @@ namespace no.gallavo.glink.config
 		private void initialize() 
 		{
 			this.dbName = Glink.Internal.StringTable.GetString2(48879);
-			this.fileName = Profile.getFileName(Client.HOST);
-			this.profileType = Profile.HOST;
+			this.fileName = Profile.getFileName(Profile.HOST_PROFILE);
+			this.profileType = Profile.HOST_PROFILE;
 		}
 	}
 

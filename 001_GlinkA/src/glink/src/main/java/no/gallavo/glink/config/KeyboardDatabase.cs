@@ -17,16 +17,16 @@ namespace no.gallavo.glink.config
         public KeyboardDatabase(Server server, Commands commands) : base(server, commands)
         {
             dbName = "Keyboard Macros";
-            fileName = Profile.getFileName(PROF_KEYBOARD);
-            profileType = PROF_KEYBOARD;
+            fileName = Profile.getFileName(Profile.KEYBOARD_PROFILE);
+            profileType = Profile.KEYBOARD_PROFILE;
             LoadProfiles();
 
             if (commands != null)
             {
-                commands.commands[91].putValue(PROPERTY_CHANGE_LISTENER, this);
-                commands.commands[92].putValue(PROPERTY_CHANGE_LISTENER, this);
-                commands.commands[93].putValue(PROPERTY_CHANGE_LISTENER, this);
-                commands.commands[94].putValue(PROPERTY_CHANGE_LISTENER, this);
+                commands.commands[91].putValue(Glink.Internal.StringTable.GetString2(40495), this);
+                commands.commands[92].putValue(Glink.Internal.StringTable.GetString2(40495), this);
+                commands.commands[93].putValue(Glink.Internal.StringTable.GetString2(40495), this);
+                commands.commands[94].putValue(Glink.Internal.StringTable.GetString2(40495), this);
             }
         }
 

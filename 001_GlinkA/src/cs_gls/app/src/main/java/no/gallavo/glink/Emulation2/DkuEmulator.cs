@@ -9,7 +9,7 @@ namespace no.gallavo.glink.Emulation2 {
 			if (color >= 0) {
 				attr = host.screen.moveAttFromScreen(cursorLine, columnPosition);
 				attr = attr & 0xff88 | color;
-				if ((cellFlags[cursorPosition] & 0x20) != 0) {
+				if ((cellAttrs[cursorPosition] & 0x20) != 0) {
 					attr = (attr & 0x0070) >> 4 | attr & 0xfff0;
 				}
 				host.screen.moveAttToScreen(attr, cursorLine, columnPosition);
@@ -32,7 +32,7 @@ namespace no.gallavo.glink.Emulation2 {
 					return;
 				}
 				int cellAttr = host.screen.moveAttFromScreen(cursorLine, columnPosition) & 0xff88 | attr;
-				if ((cellFlags[cursorPosition] & 0x20) != 0) {
+				if ((cellAttrs[cursorPosition] & 0x20) != 0) {
 					cellAttr = (cellAttr & 0x0070) >> 4 | cellAttr & 0xfff0;
 				}
 				host.screen.moveAttToScreen(cellAttr, cursorLine, columnPosition);
@@ -48,14 +48,14 @@ namespace no.gallavo.glink.Emulation2 {
 				if ((markFlags[pos] & 0x8000) != 0) {
 					if (start >= 0) {
 						for (int back = 0; pos - back > start; back++) {
-							if ((cellFlags[pos - back] & 0x4000) == 0) {
+							if ((cellAttrs[pos - back] & 0x4000) == 0) {
 								SetPosition(pos - back);
 								attrCell[0] = (short)host.config.screen.scrColor;
 								WriteAttrsToScreen(attrCell, cursorLine, columnPosition, 1);
 							}
 						}
 					}
-					start = (cellFlags[pos + 1] & 0x4000) != 0 ? pos : -1;
+					start = (cellAttrs[pos + 1] & 0x4000) != 0 ? pos : -1;
 				}
 			}
 			SetPosition(cursorPosition);
@@ -110,13 +110,13 @@ namespace no.gallavo.glink.Emulation2 {
 				SetPosition(cursorLimit);
 			}
 			if (SdpAttention && !attrLocked) {
-				cellFlags[cursorPosition] = cellFlags[cursorPosition] & 0xf800 | currentAttr;
+				cellAttrs[cursorPosition] = cellAttrs[cursorPosition] & 0xf800 | currentAttr;
 				host.screen.moveAttsFromScreen(cursorLine, columnPosition, attrCell, 1);
 				attrCell[0] = (short)(attrCell[0] & 0x2000 | MapAttribute(currentAttr));
 				WriteAttrsToScreen(attrCell, cursorLine, columnPosition, 1);
 			}
 			host.screen.moveCharToScreen(currentChar, cursorLine, columnPosition);
-			cellFlags[cursorPosition] &= ~0x0400;
+			cellAttrs[cursorPosition] &= ~0x0400;
 			bool ret = AdvanceCursor();
 			host.screen.atrMapChange();
 		}
@@ -126,7 +126,7 @@ namespace no.gallavo.glink.Emulation2 {
 				SetPosition(cursorLimit);
 			}
 			host.screen.moveCharToScreen(currentChar, cursorLine, columnPosition);
-			cellFlags[cursorPosition] |= 0x0400;
+			cellAttrs[cursorPosition] |= 0x0400;
 			host.screen.atrMapChange();
 			bool ret = AdvanceCursor();
 			if (!transparentMode && columnPosition == 0) {
@@ -385,9 +385,9 @@ namespace no.gallavo.glink.Emulation2 {
 					WriteCharWithAttr();
 				} else {
 					if ((attr & 16) != 0) {
-						cellFlags[cursorPosition] |= 0x0200;
+						cellAttrs[cursorPosition] |= 0x0200;
 					} else if ((attr & 32) != 0) {
-						cellFlags[cursorPosition] |= 0x0100;
+						cellAttrs[cursorPosition] |= 0x0100;
 					}
 					RenderLineFrom(currentAttr, true);
 					WriteCharPlain();
