@@ -841,6 +841,10 @@ namespace Android.App
 					View row = av is AbsListView l ? l.GetRowView(n) : null;
 					if (av.PerformItemLongClick(row, n, av.RawAdapter.GetItemId(n)))
 					{
+						// The finger held on the row now lifts there.
+						long t = clock.ElapsedMilliseconds;
+						float y = (n - (av is AbsListView l2 ? l2.FirstVisiblePosition : 0)) * AbsListView.RowHeight + AbsListView.RowHeight / 2f;
+						av.DispatchTouchEvent(new MotionEvent(MotionEventActions.Up, Math.Max(1, av.Width) / 2f, y, t - 600, t));
 						return;
 					}
 				}
@@ -1210,11 +1214,7 @@ namespace Android.App
 				return sb.Append("(no activity)\n").ToString();
 			}
 			sb.Append("activity: ").Append(a.GetType().FullName).Append('\n');
-			sb.Append("title: ").Append(a.Title).Append(a.ProgressShown ? " (busy)" : "").Append('\n');
-			if (a.ActionBar.Subtitle != null)
-			{
-				sb.Append("subtitle: ").Append(a.ActionBar.Subtitle).Append('\n');
-			}
+			int titleAt = sb.Length;
 			List<string> menu = new List<string>();
 			try
 			{
@@ -1230,6 +1230,8 @@ namespace Android.App
 			{
 				sb.Append(Describe(e)).Append('\n');
 			}
+			// The action bar shows after the menu is made (OnCreateOptionsMenu may set its title).
+			sb.Insert(titleAt, "title: " + a.Title + (a.ProgressShown ? " (busy)" : "") + "\n" + (a.ActionBar.Subtitle != null ? "subtitle: " + a.ActionBar.Subtitle + "\n" : ""));
 			if (a.ActionBar.DisplayHomeAsUp)
 			{
 				menu.Insert(0, "home");
@@ -1290,7 +1292,7 @@ namespace Android.App
 			if (v is TextView tv)
 			{
 				string text = tv.Text;
-				if (v is EditText && (tv.InputType & Android.Text.InputTypes.TextVariationPassword) == Android.Text.InputTypes.TextVariationPassword)
+				if (v is EditText && ((int)tv.InputType & 0xff0) == (int)Android.Text.InputTypes.TextVariationPassword)
 				{
 					text = new string('*', text.Length);
 				}
