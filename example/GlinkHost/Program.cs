@@ -59,6 +59,7 @@ namespace GlinkHost
 					case "key": output = host.Key(rest); break;
 					case "type": output = host.TypeText(rest); break;
 					case "back": output = host.Back(); break;
+					case "view": output = host.View(rest); break;
 					case "wait": output = int.TryParse(rest, out int ms) ? host.Wait(ms) : "error: wait MS\n"; break;
 					default: output = "error: unknown command " + cmd + "\n"; break;
 				}

@@ -29,6 +29,20 @@ namespace Android.App
 		public string Name { get; set; }
 	}
 
+	// Which implicit intents (action, data scheme) Android delivers to an activity.
+	[AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
+	public sealed class IntentFilterAttribute : Attribute
+	{
+		public IntentFilterAttribute(string[] actions)
+		{
+			Actions = actions;
+		}
+
+		public string[] Actions { get; }
+		public string[] Categories { get; set; }
+		public string[] DataSchemes { get; set; }
+	}
+
 	public enum Result
 	{
 		Canceled = 0,

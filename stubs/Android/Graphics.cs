@@ -302,6 +302,7 @@ namespace Android.Graphics
 		internal readonly SortedDictionary<int, SortedDictionary<int, Cell>> rows = new SortedDictionary<int, SortedDictionary<int, Cell>>();
 		internal int rectCount;
 
+		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
 		internal void Text(float x, float y, float cw, string s)
 		{
 			if (cw <= 0)
@@ -322,6 +323,7 @@ namespace Android.Graphics
 		}
 
 		// A filled rectangle covers the characters whose baseline and left edge lie inside it.
+		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
 		internal void Fill(float l, float t, float r, float b)
 		{
 			rectCount++;
@@ -355,13 +357,16 @@ namespace Android.Graphics
 			}
 		}
 
+		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
 		internal void Clear()
 		{
 			rows.Clear();
 		}
 
+		// The app draws into its bitmap on its worker threads while the UI thread copies it to the view.
 		internal void CopyFrom(TextSurface other, float tx, float ty, float sx, float sy)
 		{
+			lock (other)
 			foreach (KeyValuePair<int, SortedDictionary<int, Cell>> row in other.rows)
 			{
 				foreach (Cell c in row.Value.Values)
@@ -373,6 +378,7 @@ namespace Android.Graphics
 		}
 
 		// The text as lines, one for each baseline, characters placed by column.
+		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
 		internal List<string> Lines()
 		{
 			List<string> lines = new List<string>();

@@ -1182,6 +1182,27 @@ namespace Android.App
 			});
 		}
 
+		// Opening a link or file with the app (ACTION_VIEW): the activity whose IntentFilter takes the scheme starts with the Uri.
+		public string View(string uri)
+		{
+			return Act(() =>
+			{
+				string scheme = Android.Net.Uri.Parse(uri).Scheme;
+				foreach (Type t in AppAssembly.GetTypes())
+				{
+					foreach (IntentFilterAttribute f in t.GetCustomAttributes<IntentFilterAttribute>())
+					{
+						if (Array.IndexOf(f.Actions, Intent.ActionView) >= 0 && f.DataSchemes != null && Array.IndexOf(f.DataSchemes, scheme) >= 0)
+						{
+							StartActivity(Top, new Intent(Intent.ActionView, Android.Net.Uri.Parse(uri)) { Component = t }, -1);
+							return;
+						}
+					}
+				}
+				throw new HostError("no activity views " + uri);
+			});
+		}
+
 		// The Back key: a cancelable dialog goes, else the key goes the usual way (OnKeyPreIme, activity, OnBackPressed).
 		public string Back()
 		{

@@ -63,13 +63,25 @@ namespace GlinkA.Tests
 	/// <summary>The app as Android starts it: a fresh data folder, the application object and the launcher activity.</summary>
 	public static class App
 	{
+		private static AndroidHost last;
+
 		public static AndroidHost Start(string package = null, string activity = "GlinkI.GlinkIViewController")
 		{
 			string data = Path.Combine(Path.GetTempPath(), "glink-test-" + Guid.NewGuid().ToString("N"));
 			Directory.CreateDirectory(data);
+			// A new process on Android: the last app's session ends, the defaults are copied into the new data folder again.
+			try
+			{
+				Glink(last)?.com?.comStop();
+				last.Wait(50);
+			}
+			catch (Exception)
+			{
+			}
+			typeof(no.gallavo.glink.LocalServer).GetField("debugFilesCpyd", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
 			AndroidHost host = AndroidHost.Start(typeof(GlinkI.SharedObjects).Assembly, data, package);
 			host.Launch(host.FindActivity(activity));
-			return host;
+			return last = host;
 		}
 
 		/// <summary>The session engine (GlinkMain) of the launcher activity's GlinkControl.</summary>

@@ -335,8 +335,8 @@ namespace GlinkI
 
 				if (scrColor != scr.scrColor || stsColor != scr.stsColor)
 				{
-					scr.setValue ("SCRCOLOR", scrColor);
-					scr.setValue ("STSCOLOR", stsColor);
+					scr.setValue ("screen.scrColor", scrColor);
+					scr.setValue ("screen.stsColor", stsColor);
 
 					scr.Changed(true);
 					scr.saveProfile (glmain);

@@ -42,6 +42,9 @@ namespace GlinkI
 		private const int MenuRecord = 4003;
 		private const int MenuScrollback = 4004;
 		private const int MenuPrint = 4005;
+		private const int CmdDebug = 114;
+		private const int MenuDebugger = 4006;
+		private const int MenuCertificate = 4007;
 
 		internal GlinkControl glinkControl;
 		internal Graphics graphics;
@@ -103,6 +106,8 @@ namespace GlinkI
 				menu.Add(0, CmdDisconnect, 0, Texts.getText(10013));
 			else
 				menu.Add(0, CmdConnect, 0, Texts.getText(10014)).SetEnabled(session && !comBusy);
+			if (going && glmain.status.serverCertInfo != null)
+				menu.Add(0, MenuCertificate, 0, Texts.getText(4048)).SetIcon(Resource.Drawable.bLockSSL);
 			menu.Add(0, MenuSessions, 0, Texts.getText(5001));
 			menu.Add(0, CmdCopy, 0, Texts.getText(10008)).SetEnabled(session);
 			menu.Add(0, CmdPaste, 0, Texts.getText(10009)).SetEnabled(going);
@@ -111,6 +116,9 @@ namespace GlinkI
 			menu.Add(0, MenuScrollback, 0, Texts.getText(5005)).SetEnabled(session);
 			if (cpView)
 				menu.Add(0, MenuPrint, 0, Texts.getText(5163));
+			menu.Add(0, CmdDebug, 0, Texts.getCommandName(CmdDebug)).SetCheckable(true).SetChecked(session && glmain.isDebugging()).SetEnabled(session);
+			if (session && glmain.isDebugging())
+				menu.Add(0, MenuDebugger, 0, "Debugger");
 			menu.Add(0, CmdExit, 0, Texts.getText(10191));
 			return true;
 		}
@@ -132,6 +140,16 @@ namespace GlinkI
 					break;
 				case MenuScrollback:
 					StartActivity(new Intent(this, typeof(ScrollbackView)).PutExtra(StringTable.GetString2(1211), glinkControl.glmain.config.getName()));
+					break;
+				case CmdDebug:
+					glinkControl.executeCommand(CmdDebug);
+					setOptionsMenu();
+					break;
+				case MenuDebugger:
+					StartActivity(new Intent(this, typeof(Debugger)).PutExtra(StringTable.GetString2(1211), glinkControl.glmain.config.getName()));
+					break;
+				case MenuCertificate:
+					StartActivity(new Intent(this, typeof(SslCert)).PutExtra("ServerName", glinkControl.glmain.config.com.serverName));
 					break;
 				case MenuPrint:
 					StartActivity(new Intent(this, typeof(PrintView)).PutExtra("ServerName", glinkControl.glmain.config.getName()));
@@ -251,9 +269,12 @@ namespace GlinkI
 
 		// Keys: command ids go to the command table, characters to the emulator
 
+		// A key number goes to the emulator (44 is its Enter/Transmit key; as a command 44 is Connect/Disconnect)
 		internal void sendAKey(int id)
 		{
-			glinkControl.executeCommand(id);
+			if (_recording)
+				recordFunction(id);
+			glinkControl.glmain.emu.actionKey(id, false);
 		}
 
 		internal void simulateKeyPress(int id)
@@ -316,7 +337,7 @@ namespace GlinkI
 				id = 189;
 			if (id > 0)
 			{
-				glinkControl.executeCommand(id);
+				sendAKey(id);
 				return true;
 			}
 			int c = keyCode == Keycode.Del ? 8 : keyCode == Keycode.Escape ? 27 : e.UnicodeChar;

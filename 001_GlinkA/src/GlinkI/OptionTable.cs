@@ -113,7 +113,7 @@ namespace GlinkI
 		private void setOptions (string paramType)
 		{
 			try {
-				Type t = Type.GetType ("GlinkI.config.Option" + paramType);
+				Type t = Type.GetType ("GlinkI.config." + paramType, false, true);
 				optionPanel = (OptionPanel)Activator.CreateInstance (t);
 			} catch (Exception) {
 				return;
@@ -329,7 +329,7 @@ namespace GlinkI
 						cName = " ";
 					}
 					// Select what type of value we have (s)witch, (c)hoice, etc
-					if (v [1].Equals ("s")) {
+					if (v [1].Equals ("boolean")) {
 						// Add switch cell
 						cellList.Add (new OptionCell (v [0], cName, profile.getBoolValue (v [0])));
 
@@ -338,17 +338,17 @@ namespace GlinkI
 						if (v [2] != null)
 							if (v [2].Equals (StringTable.GetString2 (8096))) {
 								System.Collections.ArrayList items = getOptions (v [5], false);
-								if (items == null)
+								if (items == null || items.Count == 0)
 									continue; // Something wrong with our def. file
 
 								int pos;
 
 								// Get Current value (Integer)
-								if (v [1].Equals ("i"))
+								if (v [1].Equals ("integer"))
 									pos = serachArrayList (profile.getIntValue (v [0]), v [6]);
 
 								// Get Current Value (String)
-								else if (v [1].Equals ("S"))
+								else if (v [1].Equals ("string"))
 									pos = serachArrayList (profile.getStringValue (v [0]), v [6]);
 
 								else
@@ -361,7 +361,7 @@ namespace GlinkI
 
 						// Add cell with current value and set type according to what "type" we really have
 						cellList.Add (new OptionCell (v [0], cName,
-						                (v [1].Equals ("i") ? ""
+						                (v [1].Equals ("integer") ? ""
 						                + profile.getIntValue (v [0])
 						                : profile.getStringValue (v [0]))));
 
@@ -377,7 +377,7 @@ namespace GlinkI
 		private int serachArrayList (int pos, string text)
 		{
 			if (text == null)
-				return pos;
+				return pos < 0 ? 0 : pos;
 			System.Collections.ArrayList tal = getOptions (text, true);
 			if (tal == null)
 				return 0;
@@ -625,7 +625,7 @@ namespace GlinkI
 
 				// Process Selections
 				if (po.cellType == OptionCell.CellType.Selection) {
-					if (v [1].Equals ("i")) {
+					if (v [1].Equals ("integer")) {
 						// Process integer paramType
 						paramPos = showArrayListAsInt (po.paramSelected, v [6]);
 						if (paramPos != profile.getIntValue (v [0])) {
@@ -633,7 +633,7 @@ namespace GlinkI
 							changed = true;
 						}
 
-					} else if (v [1].Equals ("S")) {
+					} else if (v [1].Equals ("string")) {
 						// Process string paramType
 						s = showArrayListAsString (po.paramSelected, v [6]);
 						if (s == null) {
@@ -655,7 +655,7 @@ namespace GlinkI
 					}
 
 					// Process text "normS" or integer "normI" inputs
-				} else if (v [1].Equals ("S")) {
+				} else if (v [1].Equals ("string")) {
 					s = profile.getStringValue (v [0]);
 					if (s == null)
 						s = "";
@@ -671,7 +671,7 @@ namespace GlinkI
 						changed = true;
 
 					}
-				} else if (v [1].Equals ("i")) {
+				} else if (v [1].Equals ("integer")) {
 					if (!po.paramText.Equals ("" + profile.getIntValue (v [0])))
 						try {
 							paramPos = int.Parse (po.paramText);

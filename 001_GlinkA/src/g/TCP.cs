@@ -323,6 +323,7 @@ namespace no.gallavo.glink.com
 
 				try {
 					cout.Write(dataBuffer, 0, blockLength);
+					cout.Flush();	// the SSH shell stream sends on Flush
 				} catch (System.Exception) {
 					stopCommunication();
 					glinkMain.status.setComError(967, true); // "WRITE FAILURE");	

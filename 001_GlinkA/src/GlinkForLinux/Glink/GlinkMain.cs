@@ -117,8 +117,7 @@ namespace no.gallavo.glink
                 fromHost = getParameter("remote_host");
             if (fromHost == null || fromHost.Length == 0)
                 fromHost = "LOCALHOST";
-            if (fromHost.ToLower().Equals("localhost"))
-                localServer = true;
+            localServer = fromHost.ToLower().Equals("localhost");
             String usePersDirParam = getParameter("use_personal_dir");
             if (usePersDirParam != null)
                 usePersonalDir = !(usePersDirParam.ToLower().Equals("false"));

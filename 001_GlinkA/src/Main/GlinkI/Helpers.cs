@@ -13,7 +13,7 @@ namespace GlinkI
 
 		public enum CellType
         {
-			List, Text, Switch, Hdr, Footer, Link, Info, Selection, Radio
+			List, Text, Switch, Hdr, Footer, Link, Info, Selection = List, Radio = List
 		};
 
 

@@ -48,7 +48,7 @@ namespace no.gallavo.glink.config
                 }
                 if (templatesOnly)
                 {
-                    if (p.name.StartsWith("!"))
+                    if (p.name.StartsWith("*"))
                     {
                         profs.Add(p.name.Substring(1));
                     }

@@ -18,6 +18,7 @@ namespace no.gallavo.glink
 	using MyIoStream = GlinkI.MyIoStream;
 
 	[Activity(Label = "Import configurations")]
+	[IntentFilter(new[] { Intent.ActionView }, Categories = new[] { Intent.CategoryDefault, Intent.CategoryBrowsable }, DataSchemes = new[] { "content", "file", "http", "https" })]
 	public class ImportConfig : Activity
 	{
 

@@ -216,9 +216,9 @@ namespace GlinkI
                         if (cell.paramName.Equals(StringTable.GetString2(7833)))
                         {
                             intent = new Intent(this, typeof(ScreenColors));
-                            intent.PutExtra(StringTable.GetString2(1357), cell.paramHdr);
-                            intent.PutExtra(StringTable.GetString2(1211), profile);
-                            intent.PutExtra(StringTable.GetString2(1407), 3);
+                            intent.PutExtra("TITLE", cell.paramHdr);
+                            intent.PutExtra("TEXTID", profile);
+                            intent.PutExtra("LISTMODE", 3);
                             StartActivity(intent);
                             return;
                         }

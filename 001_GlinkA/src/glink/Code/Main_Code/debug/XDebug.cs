@@ -249,7 +249,7 @@ namespace no.gallavo.glink.debug
 		private String getDebugTimeStamp()
 		{
 			DateTime calendar = DateTime.Now;
-            return calendar.ToString("0:.00.0");
+            return calendar.ToString("HH:mm:ss.fff");
 		}
 
 		public override void trace(byte[] buf, int len, bool input)

@@ -311,9 +311,10 @@ namespace no.gallavo.glink.Emulation2
 			host.com.comSendIStr(s);
 		}
 
+		/// <summary>Text as typed keys (ComTN5250: ESC a / ESC s for Attention / SysReq)</summary>
 		public void eStringC(string s)
 		{
-			host.com.comSendStr(s);
+			simulateKeyData(s);
 		}
 
 		public virtual void setKeybLocked(bool b)
@@ -382,7 +383,7 @@ namespace no.gallavo.glink.Emulation2
 
 		public bool isEbcdicSession()
 		{
-			return this is Emu3270;
+			return this is Emu3270 || this is Emu5250;
 		}
 
 		public bool isStatusLineMessage()
@@ -543,26 +544,15 @@ namespace no.gallavo.glink.Emulation2
 			simulateKeyData(s.Length > len ? s.Substring(0, len) : s);
 		}
 
+		/// <summary>Glink's own 8-bit text (Latin-1, as the API, printers and Emu3270.transparentOp take it) to Unicode; host codes are config.emu's</summary>
 		public string glinkToUnicode(byte[] b)
 		{
-			StringBuilder sb = new StringBuilder();
-			for (int i = 0; i < b.Length; i++)
-			{
-				int c = b[i] & 0xFF;
-				short[] h = host.config.emu.hostToUnicode;
-				sb.Append((char)(h != null && c < h.Length && h[c] != 0 ? h[c] & 0xFFFF : c));
-			}
-			return sb.ToString();
+			return Encoding.Latin1.GetString(b);
 		}
 
 		public byte[] unicodeToGlink(string s)
 		{
-			byte[] r = new byte[s.Length];
-			for (int i = 0; i < s.Length; i++)
-			{
-				r[i] = (byte)host.config.emu.unicodeToHost(s[i]);
-			}
-			return r;
+			return Encoding.Latin1.GetBytes(s);
 		}
 
 		public byte[] unicodeToGlink(int c)

@@ -43,6 +43,7 @@ namespace no.gallavo.glink.Emulation2
 		// 3270
 		internal const int ATR_DBCd = 1024;
 		internal string commandString = string.Empty;
+		/// <summary>true while a key (not host data) runs through the hooks: Emu3270 takes both in ProcessKeyCode</summary>
 		internal bool localKeyboard;
 		internal bool printerEnabled;
 
@@ -157,6 +158,7 @@ namespace no.gallavo.glink.Emulation2
 				comChar(c);
 				return;
 			}
+			localKeyboard = true;
 			sendChar(c);
 			SendCharacter(c);
 			SendOtpKey(c);
@@ -164,6 +166,7 @@ namespace no.gallavo.glink.Emulation2
 			sendMappedKey(c);
 			SendInputKey(c);
 			OnControlCode(c);
+			localKeyboard = false;
 		}
 
 		internal virtual void sendChar(int c)
@@ -198,12 +201,14 @@ namespace no.gallavo.glink.Emulation2
 
 		internal override void functionKey(int key)
 		{
+			localKeyboard = true;
 			sendKey(key);
 			SendKeyCode(key);
 			SendSpecialKey(key);
 			SendFunctionKey(key);
 			sendFunctionKey(key);
 			OnStatusCode(key);
+			localKeyboard = false;
 		}
 
 		internal virtual void sendKey(int key)

@@ -560,7 +560,7 @@ namespace no.gallavo.glink.config
             if (charset == null)
                 charset = "MONOSPACE";
 
-            if (type.Equals("tvi950") || type.Equals("wyse50"))
+            if (type.Equals(StringTable.GetString2(1287)) || type.Equals(StringTable.GetString2(1296)))
                 defaultCharset = false;     // TVI-950 uses only hibit chars available in any font
             else
                 defaultCharset = charset == "MONOSPACE";
@@ -626,7 +626,7 @@ namespace no.gallavo.glink.config
 
         private short NticChar()
         {
-            if (type.Equals("tvi950") || type.Equals("wyse50"))
+            if (type.Equals(StringTable.GetString2(1287)) || type.Equals(StringTable.GetString2(1296)))
                 return (short)0x6F;    // TVI-950 uses a lowercase o
             return (short)0x3F;        // all others use a question mark
         }
@@ -657,7 +657,7 @@ namespace no.gallavo.glink.config
         /** Initializes the host character set mapping. */
         private void doHostCS()
         {
-            if (!type.Equals("tvi950") && !type.Equals("wyse50"))
+            if (!type.Equals(StringTable.GetString2(1287)) && !type.Equals(StringTable.GetString2(1296)))
                 return;
 
             int codePage = codePageInt(ibmCodePage);
@@ -683,7 +683,7 @@ namespace no.gallavo.glink.config
         private void doFontCS()
         {
             if (defaultCharset
-                || type.Equals("tvi950") || type.Equals("wyse50"))
+                || type.Equals(StringTable.GetString2(1287)) || type.Equals(StringTable.GetString2(1296)))
             {
                 return;
             }
