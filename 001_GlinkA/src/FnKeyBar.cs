@@ -454,6 +454,11 @@ namespace GlinkI
 				*/
 				rootController.sendInputAsString(KeyRows[page][index].Extra);
 			}
+			else if (KeyRows[page][index].KeyCode == -2)
+			{
+				/*A key recorded by RecordMacro: play its macro*/
+				rootController.glinkControl.glmain.emu.processMacro(KeyRows[page][index].Extra);
+			}
 			else
 			{
 				/*Send button as function*/

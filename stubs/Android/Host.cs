@@ -27,6 +27,7 @@ namespace Android.App
 		readonly List<View> drawRequests = new List<View>();
 		readonly List<Activity> stack = new List<Activity>();
 		readonly List<Dialog> dialogs = new List<Dialog>();
+		View looseFocus; // focused in a view tree of no window yet (a dialog's before Show()): that window's focus when it shows
 		readonly StringBuilder notes = new StringBuilder();
 		readonly Dictionary<View, Canvas> drawn = new Dictionary<View, Canvas>();
 		readonly Stopwatch clock = Stopwatch.StartNew();
@@ -167,7 +168,7 @@ namespace Android.App
 				{
 					if (resources == null)
 					{
-						string layouts = Find(System.IO.Path.Combine("Resources", "layout"), true);
+						string layouts = Find(System.IO.Path.Combine("001_GlinkA", "Resources", "layout"), true) ?? Find(System.IO.Path.Combine("Resources", "layout"), true);
 						resources = new ResourceMap(AppAssembly, layouts);
 					}
 					return resources;
@@ -232,7 +233,7 @@ namespace Android.App
 			return null;
 		}
 
-		void Note(string line)
+		internal void Note(string line)
 		{
 			lock (notes)
 			{
@@ -339,6 +340,12 @@ namespace Android.App
 		// Runs the UI loop for ms milliseconds: due work as it falls due.
 		public string Wait(int ms)
 		{
+			RunFor(ms);
+			return TakeNotes();
+		}
+
+		void RunFor(int ms)
+		{
 			long end = clock.ElapsedMilliseconds + ms;
 			while (true)
 			{
@@ -361,7 +368,6 @@ namespace Android.App
 					}
 				}
 			}
-			return TakeNotes();
 		}
 
 		void Guard(Action a)
@@ -592,6 +598,10 @@ namespace Android.App
 					dialogs.Add(d);
 				}
 				d.IsShowing = true;
+				if (d.focused == null && d.view != null && looseFocus != null && Contains(d.view, looseFocus))
+				{
+					d.focused = looseFocus;
+				}
 			}
 		}
 
@@ -631,13 +641,17 @@ namespace Android.App
 				}
 				else
 				{
-					Activity a = stack.FindLast(x => x.contentView != null && Contains(x.contentView, v ?? losing)) ?? (stack.Count > 0 ? stack[stack.Count - 1] : null);
+					Activity a = stack.FindLast(x => x.contentView != null && Contains(x.contentView, v ?? losing));
 					if (a == null)
 					{
-						return;
+						old = looseFocus;
+						looseFocus = v;
 					}
-					old = a.focused;
-					a.focused = v;
+					else
+					{
+						old = a.focused;
+						a.focused = v;
+					}
 				}
 			}
 			if (old != v)
@@ -657,7 +671,7 @@ namespace Android.App
 					return d.focused;
 				}
 				Activity a = stack.FindLast(x => x.contentView != null && Contains(x.contentView, v));
-				return a?.focused;
+				return a != null ? a.focused : looseFocus;
 			}
 		}
 
@@ -666,17 +680,26 @@ namespace Android.App
 		string Act(Action action)
 		{
 			RunPending();
-			try
+			// What the action works on may not show yet (a dialog that an app thread asks for): the user waits for it a while.
+			for (long giveUp = clock.ElapsedMilliseconds + 5000; ; RunFor(20))
 			{
-				action();
-			}
-			catch (HostError e)
-			{
-				Note("error: " + e.Message);
-			}
-			catch (Exception e)
-			{
-				Note(Describe(e));
+				try
+				{
+					action();
+				}
+				catch (HostError e) when (e.NotShown && clock.ElapsedMilliseconds < giveUp)
+				{
+					continue;
+				}
+				catch (HostError e)
+				{
+					Note("error: " + e.Message);
+				}
+				catch (Exception e)
+				{
+					Note(Describe(e));
+				}
+				break;
 			}
 			RunPending();
 			return TakeNotes();
@@ -684,8 +707,11 @@ namespace Android.App
 
 		sealed class HostError : Exception
 		{
-			public HostError(string message) : base(message)
+			public readonly bool NotShown;
+
+			public HostError(string message, bool notShown = false) : base(message)
 			{
+				NotShown = notShown;
 			}
 		}
 
@@ -726,7 +752,7 @@ namespace Android.App
 					return v;
 				}
 			}
-			throw new HostError("no view " + name);
+			throw new HostError("no view " + name, true);
 		}
 
 		static View FindByText(View v, string text)
@@ -834,7 +860,7 @@ namespace Android.App
 				}
 				if (n < 0 || n >= av.RawAdapter.Count)
 				{
-					throw new HostError("no item " + n + " in " + id);
+					throw new HostError("no item " + n + " in " + id, true);
 				}
 				if (longPress)
 				{
@@ -874,7 +900,7 @@ namespace Android.App
 				{
 					foreach (MenuItem m in MenuOf(a))
 					{
-						if (m.IsVisible && string.Equals(m.Title, title, StringComparison.OrdinalIgnoreCase))
+						if (m.IsVisible && string.Equals(m.Title?.Trim(), title, StringComparison.OrdinalIgnoreCase))
 						{
 							item = m;
 						}
@@ -882,7 +908,7 @@ namespace Android.App
 				}
 				if (item == null)
 				{
-					throw new HostError("no menu item " + title);
+					throw new HostError("no menu item " + title, true);
 				}
 				if (!item.IsEnabled)
 				{
@@ -911,7 +937,7 @@ namespace Android.App
 			{
 				if (!(OpenDialog is AlertDialog d))
 				{
-					throw new HostError("no dialog");
+					throw new HostError("no dialog", true);
 				}
 				int slot = Array.FindIndex(d.buttonText, t => t != null && string.Equals(t, buttonOrItem, StringComparison.OrdinalIgnoreCase));
 				if (slot < 0)
@@ -936,7 +962,7 @@ namespace Android.App
 				}
 				if (!int.TryParse(buttonOrItem, out int n) || d.items == null || n < 0 || n >= d.items.Length)
 				{
-					throw new HostError("no button or item " + buttonOrItem);
+					throw new HostError("no button or item " + buttonOrItem, true);
 				}
 				if (d.itemsMode == 2)
 				{
@@ -1082,9 +1108,14 @@ namespace Android.App
 			return null;
 		}
 
-		// What a text field does with a key: Backspace deletes, Enter is the editor action ImeNull, a character is typed.
+		// What a text field does with a key: Backspace deletes, Enter is the editor action ImeNull, a character (or an ACTION_MULTIPLE string) is typed.
 		static bool Edit(EditText et, KeyEvent e)
 		{
+			if (e.Action == KeyEventActions.Multiple && e.Characters != null)
+			{
+				Insert(et, e.Characters);
+				return true;
+			}
 			if (e.Action != KeyEventActions.Down)
 			{
 				return e.KeyCode == Keycode.Del || e.KeyCode == Keycode.Enter || e.UnicodeChar != 0;
@@ -1322,6 +1353,10 @@ namespace Android.App
 			if (v is CompoundButton cb)
 			{
 				line += cb.Checked ? " [x]" : " [ ]";
+			}
+			if (v is Android.Webkit.WebView wv && wv.Url != null)
+			{
+				line += " " + wv.Url;
 			}
 			if (!v.Enabled)
 			{

@@ -134,9 +134,11 @@ namespace Java.Lang
 			}
 		}
 
+		// A binding interface over a Java object of another type goes through an invoker (Invoker.cs).
 		public static T GetObject<T>(IntPtr handle, JniHandleOwnership transfer) where T : class, IJavaObject
 		{
-			return FromHandle(handle) as T;
+			object o = FromHandle(handle);
+			return o as T ?? (o != null && typeof(T).IsInterface ? (T)JavaInvoker.Wrap(typeof(T), o) : null);
 		}
 
 		public static T GetObject<T>(IntPtr jnienv, IntPtr handle, JniHandleOwnership transfer) where T : class, IJavaObject

@@ -1,4 +1,4 @@
-// Stands in for Android.Media (audio effects, notification sound): nothing sounds; each call is remembered in AudioManager.Played.
+// Stands in for Android.Media (audio effects, notification sound): nothing sounds; each call is remembered in AudioManager.Played and noted in the host's output.
 using System.Collections.Generic;
 
 namespace Android.Media
@@ -25,6 +25,7 @@ namespace Android.Media
 			{
 				Played.Add(what);
 			}
+			Android.App.AndroidHost.Current.Note("sound: " + what);
 		}
 
 		internal AudioManager()

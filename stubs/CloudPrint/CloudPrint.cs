@@ -1,13 +1,9 @@
 // Stands in for Google Cloud Print (no.gallavo.gscloud.printing, Google.CloudPrint): no print service here, so no job is accepted.
 namespace no.gallavo.gscloud.printing
 {
+	// The app only names this namespace (Sessions.cs); it submits no job, and none would be accepted.
 	public static class CloudPrint
 	{
-		// Submits a print job; returns whether the service accepted it (it never does).
-		public static bool print(string title, string text)
-		{
-			return false;
-		}
 	}
 }
 

@@ -79,6 +79,10 @@ namespace GlinkA.Tests
 			{
 			}
 			typeof(no.gallavo.glink.LocalServer).GetField("debugFilesCpyd", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
+			typeof(GlinkI.GlinkIViewController).GetField("liteVersion", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
+			typeof(no.gallavo.glink.Main).GetField("allowedEmulations", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, 0); // the licence state
+			typeof(no.gallavo.glink.ui.DlgBase).GetField("sessionList", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
+			new no.gallavo.glink.ui.DlgBase(null).glinkSessions = null; // the session list cache (static)
 			AndroidHost host = AndroidHost.Start(typeof(GlinkI.SharedObjects).Assembly, data, package);
 			host.Launch(host.FindActivity(activity));
 			return last = host;

@@ -67,7 +67,7 @@ namespace GlinkI
 					break;
 				case CMD_HELP:
 					Intent i = new Intent (this, typeof(WebHelp));
-					i.PutExtra ("HelpFile", "help_print");
+					i.PutExtra ("LocalURL", "help/help_print.htm");
 					StartActivity (i);
 					break;
 				case Android.Resource.Id.Home:

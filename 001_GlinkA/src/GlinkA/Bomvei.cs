@@ -134,8 +134,8 @@ namespace GlinkI
                     break;
                 case HelpMenu:
                     Intent Web = new Intent(this, typeof(WebHelp));
-                    Web.PutExtra("path", "?q=node/laptop_activation_howto");
-                    Intent wi = Web.PutExtra("title", Texts.getText(5208));
+                    Web.PutExtra("LocalURL", "?q=node/laptop_activation_howto");
+                    Intent wi = Web.PutExtra("SubTitle", Texts.getText(5208));
                     this.StartActivity(Web);
                     break;
                 case Android.Resource.Id.Home:

@@ -269,7 +269,7 @@ namespace GlinkI
 
 		// Keys: command ids go to the command table, characters to the emulator
 
-		// A key number goes to the emulator (44 is its Enter/Transmit key; as a command 44 is Connect/Disconnect)
+		// A key number goes to the emulator (44 its Enter, 57 Transmit; as a command 44 connects a session that is not connected)
 		internal void sendAKey(int id)
 		{
 			if (_recording)

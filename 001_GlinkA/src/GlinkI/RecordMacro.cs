@@ -64,7 +64,7 @@ namespace GlinkI
 				recordScreenPos();
 
 				if (key < 32)
-					this.macro += "<..." + key.ToString(">");
+					this.macro += "<..." + key + ">";
 				else
 					this.macro += (Char)key;
 			}

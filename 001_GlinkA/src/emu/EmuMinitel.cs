@@ -1299,7 +1299,7 @@ namespace no.gallavo.glink.Emulation2 {
                 case 0x61:
                   host.com.comBSend(31);
                   host.com.comBSend(cursorTopMargin + 64);
-                  host.com.comBSend(cursorLeftMargin + 64);
+                  host.com.comBSend(cursorLeftMargin + 65);
                   host.com.comBFlush();
                   break;
                 case 0x63:
@@ -2016,6 +2016,7 @@ namespace no.gallavo.glink.Emulation2 {
         default:
           beep();
           break;
+        case 57:
         case 44:
           sendFunctionKey(65);
           break;

@@ -2363,6 +2363,7 @@ namespace no.gallavo.glink.Emulation2
                     charSendB(91, false);
                     charSendB(77, false);
                     break; // ESC [ M
+                case 57:
                 case 44:
                     charSendB(13, false);
                     if (isAutoLF())

@@ -70,9 +70,9 @@ namespace no.gallavo.glink
 		internal void execute(int id, bool flag)
 		{
 			Com com = glmain.com;
-			if (id == CMD_TOGGLECONNECT)
+			if (id == CMD_TOGGLECONNECT && (com == null || !com.isComGoing()))
 			{
-				id = com != null && com.isComGoing() ? CMD_DISCONNECT : CMD_CONNECT;
+				id = CMD_CONNECT; // while connected 44 is the Enter key (GlinkControl.executeCommand, RecordMacro.recordFunction)
 			}
 			switch (id)
 			{

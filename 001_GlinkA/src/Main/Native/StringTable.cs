@@ -388,7 +388,7 @@ namespace Glink.Internal
 			{ 39255, "SYSREQ" },
 			{ 39268, "RESET  " },
 			{ 39283, "ATN" },
-			{ 39290, "HEX_" },
+			{ 39290, "MACRO" },
 			{ 39301, "security_token" },
 			{ 39330, "DPS8" },
 			{ 39339, "327" },

@@ -41,12 +41,12 @@ namespace no.gallavo.glink.api
 		
 		public const string OVERRIDE_PARAMS = "$OVERRIDE$";
 		
-		private const string HOST_ENTRY     = "config.host=";
-		private const string EMU_ENTRY      = "config.emu=";
-		private const string SCREEN_ENTRY   = "config.screen=";
-		private const string PRINT_ENTRY    = "config.print=";
-		private const string KEY_ENTRY      = "config.keyboard=";
-		private const string TOOLBAR_ENTRY  = "config.toolbar=";
+		private const string HOST_ENTRY     = "HostProfile=";
+		private const string EMU_ENTRY      = "EmulationProfile=";
+		private const string SCREEN_ENTRY   = "ScreenProfile=";
+		private const string PRINT_ENTRY    = "PrinterProfile=";
+		private const string KEY_ENTRY      = "KeyboardProfile=";
+		private const string TOOLBAR_ENTRY  = "ToolBarProfile=";
 		private const string COM_HEADER     = "com.";
 		private const string EMU_HEADER     = "emu.";
 		private const string SCREEN_HEADER  = "screen.";
@@ -220,7 +220,7 @@ namespace no.gallavo.glink.api
 		
 		private string saveText()
 		{
-			string r = "name=" + _name + "\n";
+			string r = "[" + _name + "]\nname=" + _name + "\n";
 			r += HOST_ENTRY + getProfileName(PROFILE_HOST) + "\n";
 			r += EMU_ENTRY + getProfileName(PROFILE_EMULATION) + "\n";
 			r += SCREEN_ENTRY + getProfileName(PROFILE_SCREEN) + "\n";
@@ -232,7 +232,7 @@ namespace no.gallavo.glink.api
 		
 		private string pr(String c, string n)
 		{
-			string r = "name=" + n + "\n";
+			string r = "[" + n + "]\nname=" + n + "\n";
 			if (_table != null) 
 			{
 				IDictionaryEnumerator i = _table.GetEnumerator();

@@ -119,6 +119,8 @@ namespace no.gallavo.glink.Emulation2
 				) {
 					queueIntChar(127, false);
 					}
+				if (n == 44 || n == 57)
+					WriteMappedChar(13);
 			}
 		}
 

@@ -552,6 +552,10 @@ namespace no.gallavo.glink.Emulation2
 				case 45:
 					queueIntChar(12, false);
 					break;
+				case 44:
+				case 57:
+					WriteMappedChar(13);
+					break;
 			}
 		}
 

@@ -213,7 +213,7 @@ namespace GlinkI
 				case ID_HELP:
 					// Start the Help view controller
 					Intent helpView = new Intent(this, typeof(WebHelp));
-					var pageIntent = helpView.PutExtra("URI", "/xamarin/printerPairing");
+					var pageIntent = helpView.PutExtra("LocalURL", "/xamarin/printerPairing");
 					var stringtent = helpView.PutExtra("Website", Intent.GetStringExtra("Website"));
 					StartActivity(helpView);
 				break;

@@ -167,7 +167,10 @@ namespace no.gallavo.glink.Emulation2
 					{
 						macroEvents.HandleInput(c);
 					}
-					comChar(c);
+					if (host.glinkApi == null || host.glinkApi.processHostChar(c))
+					{
+						comChar(c);
+					}
 					any = true;
 				}
 				if (any)
@@ -282,17 +285,31 @@ namespace no.gallavo.glink.Emulation2
 			}
 		}
 
-		/// <summary>Connect macro: waits for host strings when it has wait-for parts</summary>
+		/// <summary>Set from an empty connect macro (its password is being asked) until the macro comes</summary>
+		private bool connectMacroWaiting;
+
+		/// <summary>
+		/// Connect macro: waits for host strings when it has wait-for parts. An empty one (GlinkControl.statusComGoing,
+		/// while the password is asked) starts keeping the host data, so the macro that comes later finds its strings.
+		/// </summary>
 		public void processConnectMacro(string m)
 		{
-			if (m == null || m.Length == 0)
+			if (m == null)
 			{
 				return;
 			}
-			if (m.IndexOf("^\"?") >= 0)
+			bool keep = connectMacroWaiting && macroEvents != null;
+			connectMacroWaiting = m.Length == 0;
+			if (m.Length == 0 || m.IndexOf("^\"?") >= 0)
 			{
-				macroEvents = new MacroEvents(host);
-				macroEvents.addEvent(m);
+				if (!keep)
+				{
+					macroEvents = new MacroEvents(host);
+				}
+				if (m.Length > 0)
+				{
+					macroEvents.addEvent(m);
+				}
 			}
 			else
 			{
@@ -305,10 +322,17 @@ namespace no.gallavo.glink.Emulation2
 			host.commands.commands[id].doAction(id, false);
 		}
 
-		/// <summary>Sends a string to the host, ^x as control characters</summary>
+		/// <summary>A host data stream to the emulator, as if the host had sent it (GlinkApi.emulate)</summary>
 		public void eStringHost(string s)
 		{
-			host.com.comSendIStr(s);
+			lock (this)
+			{
+				foreach (char c in s)
+				{
+					comChar(c);
+				}
+			}
+			showCursor();
 		}
 
 		/// <summary>Text as typed keys (ComTN5250: ESC a / ESC s for Attention / SysReq)</summary>

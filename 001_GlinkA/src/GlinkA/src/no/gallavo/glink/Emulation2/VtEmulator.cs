@@ -446,6 +446,7 @@ namespace no.gallavo.glink.Emulation2
 						}
 					case 0x07:
 						{
+							soundAlarm();
 							break;
 						}
 					case 0x08:

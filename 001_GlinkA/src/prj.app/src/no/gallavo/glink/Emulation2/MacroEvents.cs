@@ -26,7 +26,7 @@ namespace no.gallavo.glink.Emulation2
         {
             if (inRecord != null && inRecord.Length > 0)
             {
-                return keySeparator + inRecord.ToString() + "^";
+                return keySeparator + inRecord.ToString() + "\"";
             }
             return String.Empty;
         }

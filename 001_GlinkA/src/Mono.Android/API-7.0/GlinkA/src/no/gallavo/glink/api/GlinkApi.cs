@@ -445,7 +445,7 @@ namespace no.gallavo.glink.api
             if (findStringMatcher.Position < findStringMatcher.Length)
             {
 
-                if (checkClosely(findStringMatcher.SkipWhitespace, findStringMatcher.Text[findStringMatcher.Position], ch))
+                if (checkClosely(!findStringMatcher.SkipWhitespace, findStringMatcher.Text[findStringMatcher.Position], ch))
                 {
 
                     findStringMatcher.Position = 0;
@@ -2538,6 +2538,21 @@ namespace no.gallavo.glink.api
             }
         }
 
+        /// <summary>Registers a listener that will receive GlinkEvents while events are not queued.</summary>
+        /// <param name="listener">The listener to add to the list</param>
+        public void addGlinkEventListener(GlinkEventListener listener)
+        {
+
+            glinkEventListeners.Add(listener);
+            eventListenerCount = glinkEventListeners.Count;
+            if (eventListenerCount == 1)
+            {
+
+                singleEventListener = (GlinkEventListener)glinkEventListeners[0];
+
+            }
+        }
+
         /// <summary>Removes a registered listener so that it will no longer receive GlinkEvents.</summary>
         /// <param name="listener">The listener to remove from list</param>
         public void removeGlinkEventListener(GlinkEventListener listener)
@@ -3146,7 +3161,7 @@ namespace no.gallavo.glink.api
                 fsm = (TextCursor)notifyStringMatcher[j];
                 if (fsm.Position < fsm.Length)
                 {
-                    if (checkClosely(fsm.SkipWhitespace, fsm.Text[fsm.Position], key))
+                    if (checkClosely(!fsm.SkipWhitespace, fsm.Text[fsm.Position], key))
                     {
 
                         fsm.Position = 0;
