@@ -397,7 +397,7 @@ namespace no.gallavo.glink.Emulation2 {
 			ApplyGraphicRendition();
 			blinkAttr = false;
 			applicationCursorKeys = false;
-			SetInsertMode(false);
+			setInsertMode(false);
 			overmode = false;
 			enqMsg = false;
 			SetReverseScreen(false);

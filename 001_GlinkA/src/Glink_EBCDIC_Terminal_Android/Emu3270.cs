@@ -667,7 +667,7 @@ namespace no.gallavo.glink.Emulation2
                     setKeybLocked(false);
                 }
             }
-            setAutoLineFeed(false);
+            setAutoLF(false);
             setNoStatusLine(host.config.emu.noStatusLine);
             setEchoPlex(false);
             setRollMode(false);

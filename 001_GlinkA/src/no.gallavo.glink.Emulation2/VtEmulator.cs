@@ -317,7 +317,7 @@ namespace no.gallavo.glink.Emulation2 {
             isRollModeRequested = savedWrapPending;
             boldIntensity = savedAutoWrapFlag;
             graphicsCharsetMode = savedCharsetFlag;
-            SetGrMode(savedGrMode);
+            setGrMode(savedGrMode);
             applicationCursorKeys = pendingBlink;
             autoWrap = pendingOverline;
             OriginMode = pendingScrollRegion;

@@ -116,11 +116,11 @@ namespace no.gallavo.glink.Emulation2 {
 		}
 
 		private void ApplyModeFlag(bool b) {
-			SetGrMode(b);
+			setGrMode(b);
 		}
 
 		private void set_csr_char(bool b) {
-			SetGrMode(b);
+			setGrMode(b);
 		}
 
 		private void SetKeypadMode(bool b) {

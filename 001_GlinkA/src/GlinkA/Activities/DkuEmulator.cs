@@ -316,7 +316,7 @@ namespace no.gallavo.glink.Emulation2
                                 return;
                             }
                             case 0x49: // I
-                                SetInsertMode(!isInsertMode());
+                                setInsertMode(!isInsertMode());
                                 cursorRow = 0;
                                 return;
                             case 0x6D: // m
@@ -571,7 +571,7 @@ namespace no.gallavo.glink.Emulation2
                             break;
 
                         case 0x49: // I
-                            SetInsertMode(!isInsertMode());
+                            setInsertMode(!isInsertMode());
                             break;
 
                         case 0x4A: // J

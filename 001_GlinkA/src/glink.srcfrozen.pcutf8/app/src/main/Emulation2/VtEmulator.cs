@@ -84,7 +84,7 @@ namespace no.gallavo.glink.Emulation2 {
 						break;
 					case 4:
 						if (!canRespond) {
-							SetInsertMode(false);
+							setInsertMode(false);
 						} else {
 							inputPending = false;
 						}
@@ -282,7 +282,7 @@ namespace no.gallavo.glink.Emulation2 {
 						break;
 					case 4:
 						if (!canRespond) {
-							SetInsertMode(true);
+							setInsertMode(true);
 						} else {
 							inputPending = true;
 						}

@@ -525,22 +525,12 @@ namespace no.gallavo.glink.Emulation2
 			insertMode = b;
 		}
 
-		internal void SetInsertMode(bool b)
-		{
-			insertMode = b;
-		}
-
 		internal bool isInsertMode()
 		{
 			return insertMode;
 		}
 
 		internal void setGrMode(bool b)
-		{
-			grMode = b;
-		}
-
-		internal void SetGrMode(bool b)
 		{
 			grMode = b;
 		}
@@ -561,11 +551,6 @@ namespace no.gallavo.glink.Emulation2
 		}
 
 		internal void setAutoLF(bool b)
-		{
-			autoLF = b;
-		}
-
-		internal void setAutoLineFeed(bool b)
 		{
 			autoLF = b;
 		}
