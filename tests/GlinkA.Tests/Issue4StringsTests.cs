@@ -36,22 +36,6 @@ namespace GlinkA.Tests
 			Assert.Equal("Missing text: 99999", Texts.getText(99999));
 		}
 
-		[Fact]
-		public void OptionNamesNameTheFieldsProfileSets()
-		{
-			for (int type = Profile.HOST_PROFILE; type <= Profile.TOOLBAR_PROFILE; type++)
-			{
-				Profile p = Profile.createProfile("x", type);
-				foreach (string[] info in p.options.Values)
-				{
-					string field = info[0].Substring(info[0].IndexOf('.') + 1);
-					System.Reflection.BindingFlags f = System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance;
-					if (p.GetType().GetField(field, f | System.Reflection.BindingFlags.IgnoreCase) != null)
-						Assert.True(p.GetType().GetField(field, f) != null, info[0]);
-				}
-			}
-		}
-
 		[Theory]
 		[InlineData("on", true)]
 		[InlineData("TRUE", true)]

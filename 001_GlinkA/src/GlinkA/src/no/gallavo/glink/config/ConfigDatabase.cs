@@ -21,10 +21,10 @@ namespace no.gallavo.glink.config
             LoadProfiles();
             if (commands != null)
             {
-                commands.commands[87].putValue(Glink.Internal.StringTable.GetString2(40495), this);
-                commands.commands[88].putValue(Glink.Internal.StringTable.GetString2(40495), this);
-                commands.commands[89].putValue(Glink.Internal.StringTable.GetString2(40495), this);
-                commands.commands[90].putValue(Glink.Internal.StringTable.GetString2(40495), this);
+                commands.commands[87].putValue(Strings.LookupStrings.GetString(40495), this);
+                commands.commands[88].putValue(Strings.LookupStrings.GetString(40495), this);
+                commands.commands[89].putValue(Strings.LookupStrings.GetString(40495), this);
+                commands.commands[90].putValue(Strings.LookupStrings.GetString(40495), this);
             }
         }
         public static ConfigDatabase getConfigDB(Main glmain)
@@ -60,7 +60,7 @@ namespace no.gallavo.glink.config
 
         private void InitDatabaseInfo()
         {
-            dbName = Glink.Internal.StringTable.GetString2(40482);
+            dbName = Strings.LookupStrings.GetString(40482);
             fileName = Profile.getFileName(6);
             profileType = 6;
         }
