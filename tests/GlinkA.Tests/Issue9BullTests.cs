@@ -165,7 +165,10 @@ namespace GlinkA.Tests
 			host.Key("Enter");
 			Assert.True(Got(host, got, "3:$*$ST|"));
 			lock (got)
+			{
 				Assert.StartsWith("0:\x03TYPE", got.ToString());
+				Assert.Contains("\nUSER=;glink\n", got.ToString());	// the logged-on user's name
+			}
 		}
 	}
 }

@@ -492,7 +492,7 @@ namespace no.gallavo.glink.com
                 parameters += StringTable.GetString2(39400) +
                               this.glinkMain.config.com.ggateKeepAliveInt;
             }
-            parameters += StringTable.GetString2(39411) + this.glinkMain.user + StringTable.GetString2(2010);
+            parameters += StringTable.GetString2(39411) + this.glinkMain.user.toString() + StringTable.GetString2(2010);
             string userName = Environment.UserName;
             parameters += StringTable.GetString2(39424) + userName + StringTable.GetString2(2010);
             int length = parameters.Length;
