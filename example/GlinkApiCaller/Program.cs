@@ -12,7 +12,7 @@ class Program
 	static int Main(string[] args)
 	{
 		// On Android the caller runs inside an Application: Glink reads its texts and default profiles from the assets.
-		AndroidHost host = AndroidHost.Start(typeof(GlinkI.SharedObjects).Assembly, Path.Combine(Path.GetTempPath(), "glinkapi-" + Guid.NewGuid().ToString("N")));
+		AndroidHost host = AndroidHost.Start(typeof(GlinkI.SharedObjects).Assembly, Path.Combine(Path.GetTempPath(), "glinkapi-" + Guid.NewGuid().ToString("N")), args.Length > 1 ? args[1] : null);
 		GlinkPrivileges.context = host.CreateApplication();
 
 		GlinkApi api = GlinkApi.createApi(false);

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using System.Text;
 using Android.App;
 using no.gallavo.glink.api;
@@ -15,11 +17,14 @@ namespace GlinkA.Tests
 	public class Issue18ApiTests
 	{
 		/// <summary>The API session "Loopback" (VT over Telnet to 127.0.0.1:port) started; events queued, or to the listener.</summary>
-		static GlinkApi Start(int port, GlinkEventListener listener = null, params string[] profile)
+		static GlinkApi Start(int port, GlinkEventListener listener = null, params string[] profile) => Start("no.gallavo.GlinkVTlite", port, listener, profile);
+
+		static GlinkApi Start(string package, int port, GlinkEventListener listener, string[] profile)
 		{
+			typeof(GlinkI.GlinkIViewController).GetField("liteVersion", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
 			typeof(no.gallavo.glink.LocalServer).GetField("debugFilesCpyd", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
 			// the caller runs inside the Application: Glink reads its texts and default profiles from the assets
-			GlinkPrivileges.context = AndroidHost.Start(typeof(GlinkI.SharedObjects).Assembly, Path.Combine(Path.GetTempPath(), "glink-test-" + Guid.NewGuid().ToString("N"))).CreateApplication();
+			GlinkPrivileges.context = AndroidHost.Start(typeof(GlinkI.SharedObjects).Assembly, Path.Combine(Path.GetTempPath(), "glink-test-" + Guid.NewGuid().ToString("N")), package).CreateApplication();
 			GlinkApi api = GlinkApi.createApi(false);
 			GlinkConfiguration cfg = new GlinkConfiguration("Loopback");
 			foreach (string p in new[] { "com.type=Telnet", "com.serverName=127.0.0.1:" + port, "emu.type=VT" })
@@ -44,6 +49,19 @@ namespace GlinkA.Tests
 		});
 
 		static string Line(GlinkApi api, int row) => api.getString().Substring((row - 1) * api.getColumns(), api.getColumns()).TrimEnd();
+
+		// The full edition has no licence here: start refuses and no connection is made.
+		[Fact]
+		public void StartRefusesWithoutLicence()
+		{
+			var listener = new TcpListener(IPAddress.Loopback, 0);
+			listener.Start();
+			GlinkApi api = Start("no.gallavo.Glink", ((IPEndPoint)listener.LocalEndpoint).Port, null, new string[0]);
+			GlinkEvent error = api.getGlinkEvent(GlinkEvent.ERROR_DETECTED, 5000);
+			Assert.Equal(GlinkEvent.VE_NO_API_LICENSE, error?.getValue());
+			Assert.False(listener.Pending());
+			listener.Stop();
+		}
 
 		[Fact]
 		public void CallerConnectsReadsScreenSendsLineSeesAnswerAndStops()

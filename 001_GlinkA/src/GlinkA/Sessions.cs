@@ -453,7 +453,7 @@ namespace GlinkI
             builder.Show();
         }
 
-        private char rotatedChar(int charToRotate)
+        private static char rotatedChar(int charToRotate)
         {
             charToRotate &= 0x0F;
             return ((char)(Hash[charToRotate] & 0xFF));
@@ -504,12 +504,11 @@ namespace GlinkI
                 return (LocalServer.getConfigPath(StringTable.GetString2(2623)) + StringTable.GetString2(2645));
             }
         }
-        private string deviceIDfromDevice
+        private static string deviceIDfromDevice(Context context)
         {
-            get
             {
                 // Get device ID
-                string mDevID = Android.Provider.Settings.Secure.GetString (((Context)glinkControl.controller).ContentResolver, StringTable.GetString2(2662));
+                string mDevID = Android.Provider.Settings.Secure.GetString (context.ContentResolver, StringTable.GetString2(2662));
                 if (mDevID == null || mDevID.Length < 5)
                 {
                     return (string.Empty);
@@ -527,7 +526,7 @@ namespace GlinkI
         }
         private void saveNewDeviceFile()
         {
-            string deviceID = deviceIDfromDevice;
+            string deviceID = deviceIDfromDevice((Context)glinkControl.controller);
             if (deviceID == null || deviceID.Length < 5)
             {
                 return;
@@ -540,39 +539,20 @@ namespace GlinkI
             }
             bool writeSuccess = GlinkPrivileges.writeFile(devicePath, deviceID);
         }
-        private string deviceIDstring
+        private static string deviceIDstring(Context context)
         {
-            get
             {
-                String mDevID = Android.Provider.Settings.Secure.GetString (((Context)glinkControl.controller).ContentResolver, StringTable.GetString2(2662));
+                String mDevID = Android.Provider.Settings.Secure.GetString (context.ContentResolver, StringTable.GetString2(2662));
 
                 return (DeviceId.getDeviceIdSting (mDevID));
             }
         }
         private bool CheckLicense ()
         {
-            if (File.Exists(DeviceIdFilePath))
+            bool? local = checkLocalLicense(glinkControl.glmain, (Context)glinkControl.controller, glinkControl.edition);
+            if (local != null)
             {
-                string devicePath = DeviceIdFilePath;
-                string fileLine = GlinkPrivileges.readFileString(devicePath);
-                if (fileLine != null && fileLine.Length > 0)
-                {
-                    if (fileLine.Equals(deviceIDfromDevice) == true)
-                        {
-                            glinkControl.glmain.setAllowedEmulations (minimumEmulations);
-                        
-                            return (true);
-                        }
-                }
-            }
-            if (File.Exists(glinkControl.glmain.dlgBase.licensesFile))
-            {
-                return (glinkControl.glmain.server.logon (deviceIDstring));
-            }
-            if (GlinkIViewController.liteVersion == true)
-            {
-                glinkControl.glmain.setAllowedEmulations (minimumEmulations);
-                return (true);
+                return (local.Value);
             }
         
             // Not currently verified, so try license server
@@ -609,24 +589,52 @@ namespace GlinkI
                     
             return (false);
         }
-        private int minimumEmulations
+        /// <summary> The steps of the licence check that need no Activity, taken by GlinkApi.start too: the device-id file,
+        /// a licence file, the lite version. Null when only the Google Play check can tell. </summary>
+        internal static bool? checkLocalLicense(GlinkMain glmain, Context context, int edition)
         {
-            get
+            if (File.Exists(DeviceIdFilePath))
+            {
+                string devicePath = DeviceIdFilePath;
+                string fileLine = GlinkPrivileges.readFileString(devicePath);
+                if (fileLine != null && fileLine.Length > 0)
+                {
+                    if (fileLine.Equals(deviceIDfromDevice(context)) == true)
+                        {
+                            glmain.setAllowedEmulations (minimumEmulations(edition));
+                        
+                            return (true);
+                        }
+                }
+            }
+            if (File.Exists(glmain.dlgBase.licensesFile))
+            {
+                return (glmain.server.logon (deviceIDstring(context)));
+            }
+            if (GlinkIViewController.liteVersion == true)
+            {
+                glmain.setAllowedEmulations (minimumEmulations(edition));
+                return (true);
+            }
+            return (null);
+        }
+        private static int minimumEmulations(int edition)
+        {
             {
                 int result = 0;
-                if (glinkControl.edition == 1)
+                if (edition == 1)
                 {
                     result = 1;
                 }
-                else if (glinkControl.edition == 3)
+                else if (edition == 3)
                 {
                     result = 128;
                 }
-                else if (glinkControl.edition == 2)
+                else if (edition == 2)
                 {
                     result = 64;
                 }
-                else if (glinkControl.edition == 99)
+                else if (edition == 99)
                 {
                     result = 255;
                 }
@@ -640,7 +648,7 @@ namespace GlinkI
         {
             saveNewDeviceFile();
             glinkControl.glmain.server.setLastError(0, string.Empty);
-            glinkControl.glmain.setAllowedEmulations (minimumEmulations);
+            glinkControl.glmain.setAllowedEmulations (minimumEmulations(glinkControl.edition));
             createOrSessions();
         }
 

@@ -153,6 +153,13 @@ namespace no.gallavo.glink
                 terminate((string)null, true);
                 return;
             }
+            // The API runs where the app's licence check passes; the Google Play check needs an Activity, so it refuses the rest
+            if (glinkApi != null && GlinkI.Sessions.checkLocalLicense(this, no.gallavo.glink.utils.GlinkPrivileges.context, no.gallavo.glinkui.GlinkControl.resolveEdition(no.gallavo.glink.utils.GlinkPrivileges.context.PackageName)) != true)
+            {
+                notifyGlinkApi(GlinkEvent.ERROR_DETECTED, GlinkEvent.VE_NO_API_LICENSE);
+                terminate((string)null, true);
+                return;
+            }
             if (server.group1 != null)
                 server.group1.setup(this);
             if (server.group2 != null)

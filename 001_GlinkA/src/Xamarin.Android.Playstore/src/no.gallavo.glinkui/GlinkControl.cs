@@ -97,12 +97,7 @@ namespace no.gallavo.glinkui {
 		
 		private void  resolveLiteVersion()
 		{
-			string packageName = controller.PackageName;
-			if (packageName.EndsWith(StringTable.GetString2(1305)))
-			{
-				GlinkI.GlinkIViewController.liteVersion = true;
-				packageName = packageName.Substring(0, packageName.Length - 4);
-			}
+			edition = resolveEdition(controller.PackageName);
 			try
 			{
 				GlinkVersion.releaseNumber = controller.PackageManager.GetPackageInfo(controller.PackageName, 0).VersionName;
@@ -110,6 +105,20 @@ namespace no.gallavo.glinkui {
 			catch (System.Exception)
 			{
 				GlinkVersion.releaseNumber = StringTable.GetString2(11189);
+			}
+			string prefix = GlinkI.GlinkIViewController.liteVersion ? StringTable.GetString2(11264) : StringTable.GetString2(11273);
+			string editionInfo = prefix + edition;
+			GlinkVersion.extraInfo = editionInfo + StringTable.GetString2(11280) + Android.OS.Build.VERSION.Release + StringTable.GetString2(11289) + Android.OS.Build.Model;
+		}
+
+		/// <summary> The edition that the package name tells (GlinkApi.start asks it too); a name ending in "lite" is the lite version. </summary>
+		internal static int resolveEdition(string packageName)
+		{
+			int edition = EditionOne;
+			if (packageName.EndsWith(StringTable.GetString2(1305)))
+			{
+				GlinkI.GlinkIViewController.liteVersion = true;
+				packageName = packageName.Substring(0, packageName.Length - 4);
 			}
 			if (packageName.EndsWith(StringTable.GetString2(11200)))
 			{
@@ -127,9 +136,7 @@ namespace no.gallavo.glinkui {
 			{
 				edition = EditionThree;
 			}
-			string prefix = GlinkI.GlinkIViewController.liteVersion ? StringTable.GetString2(11264) : StringTable.GetString2(11273);
-			string editionInfo = prefix + edition;
-			GlinkVersion.extraInfo = editionInfo + StringTable.GetString2(11280) + Android.OS.Build.VERSION.Release + StringTable.GetString2(11289) + Android.OS.Build.Model;
+			return edition;
 		}
 		
 		public no.gallavo.glink.Screen createScreen(GlinkMain glinkMain, int logicalXmax, int logicalYmax)
