@@ -13,8 +13,8 @@ namespace no.gallavo.glink
     {
         static Hashtable toolTexts;
 
-        public const int OK = 4004;
-        public const int CANCEL = 4005;
+        public const int OK = 5030;
+        public const int CANCEL = 5062;
         public const int SAVE = 4010;
         public const int NEXT = 4022;
         public const int PREVIOUS = 4023;

@@ -258,9 +258,14 @@ namespace GlinkI
                 reader.Close();
                 
                 if (licResponse.StartsWith("Please enter keycode:")) {
+                    Directory.CreateDirectory(Path.GetDirectoryName(this.gc.glmain.dlgBase.licensesFile));
                     bool ok = GlinkPrivileges.writeFile(this.gc.glmain.dlgBase.licensesFile, licResponse);
-                    Sessions.WriteLocalConfig(keycode);
-                    myMessageBox(Texts.getText(5208), Texts.getText(5210), true);
+                    if (ok) {
+                        Sessions.WriteLocalConfig(keycode);
+                        myMessageBox(Texts.getText(5208), Texts.getText(5210), true);
+                    } else {
+                        myMessageBox(Texts.getText(5211), GlinkPrivileges.getLastError());
+                    }
                 } else {
                     myMessageBox("Please respond:", licResponse);
                 }

@@ -26,6 +26,7 @@ namespace no.gallavo.glink.print
         }
         private void setPrintStatus(int n, bool imp)
         {
+            glinkMain.status.setComError(n, imp);
         }
 
         private void jobCreate()
@@ -66,7 +67,7 @@ namespace no.gallavo.glink.print
                 input = client.GetStream();
                 output = client.GetStream();
             }
-            catch (IOException e)
+            catch (SocketException e)
             {
                 setPrintStatus(Status.COMERROR_HOSTUNKNOWN, true);
                 return;

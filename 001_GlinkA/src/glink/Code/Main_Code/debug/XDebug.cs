@@ -285,8 +285,7 @@ namespace no.gallavo.glink.debug
 						writeString(charLine + line_separator);
 						if (i < len)
 						{
-							debugPutHex((i >> 4) & 0x0f);
-							debugPutHex(i & 0x0f);
+							writeString((i >> 4).ToString("X4"));
 							writeString ("0  ");
 						}
 						charLine = String.Empty;
