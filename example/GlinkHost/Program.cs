@@ -26,6 +26,8 @@ namespace GlinkHost
 				}
 			}
 			Directory.CreateDirectory(data);
+			// As Xamarin on Android: the temp folder (Path.GetTempPath) is the app's cache folder, inside its data folder.
+			Environment.SetEnvironmentVariable("TMPDIR", Directory.CreateDirectory(Path.Combine(data, "cache")).FullName);
 			AndroidHost host = AndroidHost.Start(typeof(GlinkI.SharedObjects).Assembly, data, package, androidId);
 			Type launcher = host.FindActivity(activity);
 			if (launcher == null)
@@ -47,10 +49,11 @@ namespace GlinkHost
 				switch (cmd)
 				{
 					case "": continue;
-					case "quit": return 0;
+					case "quit": host.Quit(); return 0;
 					case "screen": output = host.Screen(); break;
 					case "tap": output = host.Tap(rest); break;
-					case "longtap": output = int.TryParse(arg, out int li) ? host.LongItem(id, li) : host.LongTap(rest); break;
+					case "longtap": output = int.TryParse(arg, out int li) ? host.LongItem(id, li) : Two(arg, out int c, out int r) ? host.LongTapAt(id, c, r) : host.LongTap(rest); break;
+					case "drag": output = Two(arg, out int from, out int to) ? host.Drag(id, from, to) : "error: drag ID FROM TO\n"; break;
 					case "set": output = host.SetText(id, arg); break;
 					case "check": output = host.Check(id, arg == "on"); break;
 					case "item": output = int.TryParse(arg, out int n) ? host.Item(id, n) : "error: item ID N\n"; break;
@@ -65,7 +68,14 @@ namespace GlinkHost
 				}
 				Console.Write(output);
 			}
+			host.Quit();
 			return 0;
+		}
+
+		static bool Two(string arg, out int a, out int b)
+		{
+			string[] p = (arg + " ").Split(' ');
+			return p.Length == 3 & int.TryParse(p[0], out a) & int.TryParse(p[1], out b);
 		}
 	}
 }

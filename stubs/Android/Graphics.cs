@@ -377,11 +377,8 @@ namespace Android.Graphics
 			rectCount += other.rectCount;
 		}
 
-		// The text as lines, one for each baseline, characters placed by column.
-		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-		internal List<string> Lines()
+		int MinColumn()
 		{
-			List<string> lines = new List<string>();
 			int min = int.MaxValue;
 			foreach (SortedDictionary<int, Cell> row in rows.Values)
 			{
@@ -391,6 +388,36 @@ namespace Android.Graphics
 					break;
 				}
 			}
+			return min;
+		}
+
+		// The middle of the character cell at column col of line line (from 0) as Lines() places them.
+		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
+		internal bool PointOf(int col, int line, out float x, out float y)
+		{
+			int min = MinColumn(), i = 0;
+			foreach (KeyValuePair<int, SortedDictionary<int, Cell>> row in rows)
+			{
+				if (i++ == line && col >= 0)
+				{
+					foreach (Cell c in row.Value.Values)
+					{
+						x = (min + col + 0.5f) * c.Width;
+						y = row.Key - c.Width / 2;
+						return true;
+					}
+				}
+			}
+			x = y = 0;
+			return false;
+		}
+
+		// The text as lines, one for each baseline, characters placed by column.
+		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
+		internal List<string> Lines()
+		{
+			List<string> lines = new List<string>();
+			int min = MinColumn();
 			foreach (SortedDictionary<int, Cell> row in rows.Values)
 			{
 				StringBuilder sb = new StringBuilder();

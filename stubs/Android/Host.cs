@@ -779,7 +779,8 @@ namespace Android.App
 			return null;
 		}
 
-		void Touch(View v, long hold)
+		// A finger on the view at x,y (its centre when not given), lifted after hold ms.
+		void Touch(View v, long hold, float x = -1, float y = -1)
 		{
 			if (!v.Enabled)
 			{
@@ -790,7 +791,11 @@ namespace Android.App
 				v.RequestFocus();
 			}
 			long t = clock.ElapsedMilliseconds;
-			float x = Math.Max(1, v.Width) / 2f, y = Math.Max(1, v.Height) / 2f;
+			if (x < 0)
+			{
+				x = Math.Max(1, v.Width) / 2f;
+				y = Math.Max(1, v.Height) / 2f;
+			}
 			v.DispatchTouchEvent(new MotionEvent(MotionEventActions.Down, x, y, t, t));
 			v.DispatchTouchEvent(new MotionEvent(MotionEventActions.Up, x, y, t, t + hold));
 		}
@@ -803,6 +808,60 @@ namespace Android.App
 		public string LongTap(string id)
 		{
 			return Act(() => Touch(Find(id), 600));
+		}
+
+		// A long press on the character at column col of line line (from 1) of the text the view drew, as Screen() shows it.
+		public string LongTapAt(string id, int col, int line)
+		{
+			return Act(() =>
+			{
+				View v = Find(id);
+				Canvas c;
+				lock (drawn)
+				{
+					drawn.TryGetValue(v, out c);
+				}
+				if (c == null || !c.surface.PointOf(col - 1, line - 1, out float x, out float y))
+				{
+					throw new HostError(id + " shows no line " + line, true);
+				}
+				Touch(v, 600, x, y);
+			});
+		}
+
+		// A finger held on row from of a list until it long-presses, moved over the rows to row to and lifted there.
+		public string Drag(string id, int from, int to)
+		{
+			return Act(() =>
+			{
+				if (!(Find(id) is AbsListView lv) || lv.Adapter == null)
+				{
+					throw new HostError(id + " has no items");
+				}
+				if (Math.Min(from, to) < 0 || Math.Max(from, to) >= lv.Count)
+				{
+					throw new HostError("no item " + Math.Max(from, to) + " in " + id, true);
+				}
+				long t = clock.ElapsedMilliseconds;
+				float x = Math.Max(1, lv.Width) / 2f;
+				Func<int, float> y = n => (n - lv.FirstVisiblePosition) * AbsListView.RowHeight + AbsListView.RowHeight / 2f;
+				lv.DispatchTouchEvent(new MotionEvent(MotionEventActions.Down, x, y(from), t, t));
+				// Held still: the list's long press on the row (as AbsListView's CheckForLongPress)
+				lv.PerformItemLongClick(lv.GetRowView(from), from, lv.Adapter.GetItemId(from));
+				for (int n = from; n != to; )
+				{
+					n += Math.Sign(to - from);
+					lv.DispatchTouchEvent(new MotionEvent(MotionEventActions.Move, x, y(n), t, t + 600 + 50 * Math.Abs(n - from)));
+				}
+				lv.DispatchTouchEvent(new MotionEvent(MotionEventActions.Up, x, y(to), t, t + 700 + 50 * Math.Abs(to - from)));
+			});
+		}
+
+		// The user leaves the app: Android ends the app's process, and its threads with it.
+		public void Quit()
+		{
+			Console.Out.Flush();
+			System.Environment.Exit(0);
 		}
 
 		public string SetText(string id, string text)
@@ -960,6 +1019,12 @@ namespace Android.App
 					d.Dismiss();
 					return;
 				}
+				// A list of the dialog's own view (no items of the builder): a tap on its row.
+				if (d.items == null && ListIn(d.view) is AbsListView lv && int.TryParse(buttonOrItem, out int r) && r >= 0 && r < lv.Count)
+				{
+					lv.PerformItemClick(lv.GetRowView(r), r, lv.Adapter.GetItemId(r));
+					return;
+				}
 				if (!int.TryParse(buttonOrItem, out int n) || d.items == null || n < 0 || n >= d.items.Length)
 				{
 					throw new HostError("no button or item " + buttonOrItem, true);
@@ -979,6 +1044,23 @@ namespace Android.App
 					}
 				}
 			});
+		}
+
+		static AbsListView ListIn(View v)
+		{
+			if (v is AbsListView lv && lv.Visibility == ViewStates.Visible)
+			{
+				return lv;
+			}
+			for (int i = 0; v is ViewGroup g && i < g.ChildCount; i++)
+			{
+				AbsListView f = ListIn(g.GetChildAt(i));
+				if (f != null)
+				{
+					return f;
+				}
+			}
+			return null;
 		}
 
 		// Names the host's keys: Enter, Tab, Backspace, Delete, Escape, Up/Down/Left/Right, Home, End, PageUp, PageDown, Insert, F1..F24 (F13..F24 are shifted F1..F12), Back, Menu, Ime (the soft keyboard's action key), a letter or digit.
