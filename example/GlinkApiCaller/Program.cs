@@ -32,6 +32,7 @@ class Program
 		if (api.getGlinkEvent(GlinkEvent.CONNECTED, 10000) == null || api.getGlinkEvent(GlinkEvent.STRING_RECEIVED, 5000) == null)
 		{
 			Console.WriteLine("no session or no prompt");
+			api.stop();
 			return 1;
 		}
 		int columns = api.getColumns();

@@ -206,7 +206,9 @@ namespace Android.App
 			{
 				lock (sync)
 				{
-					return dialogs.Count > 0 ? dialogs[dialogs.Count - 1] : null;
+					// A dialog of an activity that another one covers stays behind it.
+					Activity top = stack.Count > 0 ? stack[stack.Count - 1] : null;
+					return dialogs.FindLast(d => !(d.context is Activity a) || a == top);
 				}
 			}
 		}
@@ -1126,7 +1128,7 @@ namespace Android.App
 		{
 			lock (sync)
 			{
-				Dialog d = dialogs.Count > 0 ? dialogs[dialogs.Count - 1] : null;
+				Dialog d = OpenDialog;
 				if (d != null)
 				{
 					return d.focused;
