@@ -689,9 +689,14 @@ namespace Android.Widget
 			checkedPositions.Clear();
 		}
 
+		// Scrolls only as far as the row then shows (the rows that fit the list's height show at once).
 		public void SmoothScrollToPosition(int position)
 		{
-			FirstVisiblePosition = Math.Max(0, position);
+			int shown = Math.Max(1, Height / RowHeight);
+			if (position < FirstVisiblePosition || position >= FirstVisiblePosition + shown)
+			{
+				FirstVisiblePosition = Math.Max(0, position < FirstVisiblePosition ? position : position - shown + 1);
+			}
 		}
 
 		public int FirstVisiblePosition { get; private set; }
