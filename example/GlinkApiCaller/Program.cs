@@ -29,7 +29,17 @@ class Program
 		api.notifyString(": ", true, 1, true);	// the host's prompt
 		api.start();
 
-		if (api.getGlinkEvent(GlinkEvent.CONNECTED, 10000) == null || api.getGlinkEvent(GlinkEvent.STRING_RECEIVED, 5000) == null)
+		GlinkEvent started;	// CONNECTED, or ERROR_DETECTED (VE_NO_API_LICENSE where the app's licence check refuses)
+		while ((started = api.getGlinkEvent(0, 10000)) != null && started.getEventCode() != GlinkEvent.CONNECTED && started.getEventCode() != GlinkEvent.ERROR_DETECTED)
+		{
+		}
+		if (started?.getEventCode() == GlinkEvent.ERROR_DETECTED)
+		{
+			Console.WriteLine("error detected: " + started.getValue() + (started.getValue() == GlinkEvent.VE_NO_API_LICENSE ? " (no API licence)" : ""));
+			api.stop();
+			return 1;
+		}
+		if (started == null || api.getGlinkEvent(GlinkEvent.STRING_RECEIVED, 5000) == null)
 		{
 			Console.WriteLine("no session or no prompt");
 			api.stop();
