@@ -5,7 +5,7 @@ namespace no.gallavo.glink
 	using no.gallavo.glink.ext;
 	using no.gallavo.glink.utils;
 	//
-	public class Screen
+	public class Screen : Markable
 	{
 		public const int SAT_FOREGROUND = 15;
 		public const int SAT_BOLD = 8;
@@ -66,7 +66,19 @@ namespace no.gallavo.glink
 			shadowAtts = new short[LOGICALXMAX*LOGICALYMAX];
 			blankLineC = new short[LOGICALXMAX];
 			blankLineA = new short[LOGICALXMAX];
+			marker = new Marker(glinkMain, this, 0, 0, 0, 0);
 			return;
+		}
+
+		// Markable: the marked lines are painted again
+		public void updateMark(int start, int end)
+		{
+			updateAllLines();
+			repaint(0);
+		}
+
+		public void setCursor(System.Windows.Forms.Cursor cursor)
+		{
 		}
 
 		public void updateAllLines()

@@ -139,6 +139,7 @@ namespace GlinkI
 			fnKey.Label = "RecordMacro";
 			fnKey.Action = this.macroName;
 			fnKey.Extra = this.macro;
+			fnKey.IsExtended = true;
 			
 			controller.toolBarHandler.CurrentRow.Add (fnKey);
 			

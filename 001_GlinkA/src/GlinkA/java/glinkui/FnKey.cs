@@ -33,8 +33,8 @@ namespace GlinkI
 		parseKeyCap(fields);
 		// Decode the label and the action text
 		parseKeyText(fields);
-		// Compose sequence exists only for type=195
-		IsExtended=(KeyCode==195);
+		// Compose sequence exists only for type=195 and a recorded macro (-2)
+		IsExtended=(KeyCode==195||KeyCode==-2);
 		// Reconstruct compose into a string
 		parseComposeText(fields);
 		}
@@ -186,7 +186,7 @@ namespace GlinkI
 				FnKey l=new FnKey(tbf.getStringValue(fn+i));
 				if (l.KeyCode==-1)
 					break;
-				if (l.KeyCode==-2) // This is a comment
+				if (l.Label==null) // This is a comment
 					continue;
 				s.Add(l);
 			};

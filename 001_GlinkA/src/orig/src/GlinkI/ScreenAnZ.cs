@@ -45,6 +45,7 @@ namespace Glink.Internal
 		
 		public TerminalScreen(GlinkMain main, int xSize, int ySize) : base(main, xSize, ySize) {
 			glmain = main;
+			hasMarker = true;
 			StartPaintThread();
 		}
 		

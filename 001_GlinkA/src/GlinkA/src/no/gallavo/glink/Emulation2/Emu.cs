@@ -200,6 +200,8 @@ namespace no.gallavo.glink.Emulation2
 		/// <summary>A typed character (Unicode)</summary>
 		public void simulateKeyData(int c)
 		{
+			if (host.glinkApi != null)
+				host.glinkApi.upCheckKey(c);
 			lock (this)
 			{
 				keyChar(c);
@@ -223,6 +225,8 @@ namespace no.gallavo.glink.Emulation2
 		/// <summary>A function/action key (Glink key number: 20-43 F1-F24, 44 transmit, 51-54 arrows, ...)</summary>
 		public void actionKey(int key, bool b)
 		{
+			if (host.glinkApi != null)
+				host.glinkApi.upCheckCommandKey(key);
 			lock (this)
 			{
 				functionKey(key);
