@@ -176,11 +176,11 @@ namespace GlinkA.Tests
 			Assert.Equal("ab\r", got);
 		}
 
-		// doGet: SSH and SSL sessions get the SSH socket, the others a plain one.
+		// doGet: SSH sessions get the SSH socket, SSL ones the TLS socket, the others a plain one.
 		[Theory]
 		[InlineData(false, false, typeof(GSocketPlain))]
 		[InlineData(false, true, typeof(GSocketSSH))]
-		[InlineData(true, false, typeof(GSocketSSH))]
+		[InlineData(true, false, typeof(GSocketSecure))]
 		public void DoGetChoosesTheSocketClass(bool ssl, bool ssh, Type expected)
 		{
 			Assert.IsType(expected, GSocket.doGet(ssl, ssh));

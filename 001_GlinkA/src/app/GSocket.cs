@@ -51,7 +51,7 @@ namespace no.gallavo.glink.com
 			GSocket socket;
 			try {
 				string pfx = "no.gallavo.glink.com.GSocket";
-				string sfx = (SSL || SSH) ? "SSH" : "Plain";
+				string sfx = SSL ? "Secure" : (SSH ? "SSH" : "Plain");
 				var type = Type.GetType (pfx + sfx);
 
 				socket = (GSocket)Activator.CreateInstance (type);
