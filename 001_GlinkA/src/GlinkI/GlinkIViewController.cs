@@ -80,7 +80,11 @@ namespace GlinkI
 			SharedObjects so = (SharedObjects)ApplicationContext;
 			so.ViewController = this;
 			glinkControl = so.AddControl(this);
-			StartActivityForResult(new Intent(this, typeof(Sessions)), RequestSession);
+			// A refused logon (GlinkMain.start) has ended the engine: say so instead of listing sessions
+			if (!glinkControl.isGlinkStarted())
+				statusMsg(glinkControl.glmain.server.getLastMessage().Length > 0 ? glinkControl.glmain.server.getLastMessage() : Texts.getText(2028), false);
+			else
+				StartActivityForResult(new Intent(this, typeof(Sessions)), RequestSession);
 		}
 
 		protected override void OnActivityResult(int requestCode, Result resultCode, Intent data)
@@ -108,7 +112,7 @@ namespace GlinkI
 				menu.Add(0, CmdConnect, 0, Texts.getText(10014)).SetEnabled(session && !comBusy);
 			if (going && glmain.status.serverCertInfo != null)
 				menu.Add(0, MenuCertificate, 0, Texts.getText(4048)).SetIcon(Resource.Drawable.bLockSSL);
-			menu.Add(0, MenuSessions, 0, Texts.getText(5001));
+			menu.Add(0, MenuSessions, 0, Texts.getText(5001)).SetEnabled(glinkControl.isGlinkStarted());
 			menu.Add(0, CmdCopy, 0, Texts.getText(10008)).SetEnabled(session);
 			menu.Add(0, CmdPaste, 0, Texts.getText(10009)).SetEnabled(going);
 			menu.Add(0, MenuKeyboard, 0, Texts.getText(4213));
