@@ -377,7 +377,7 @@ namespace GlinkI
 		private int serachArrayList (int pos, string text)
 		{
 			if (text == null)
-				return pos;
+				return pos < 0 ? 0 : pos;
 			System.Collections.ArrayList tal = getOptions (text, true);
 			if (tal == null)
 				return 0;
