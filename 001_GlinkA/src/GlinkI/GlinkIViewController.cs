@@ -333,14 +333,24 @@ namespace GlinkI
 				id = 53;
 			else if (keyCode == Keycode.DpadLeft)
 				id = 54;
-			else if (keyCode == Keycode.ForwardDel)
+			else if (keyCode == Keycode.MoveHome)
+				id = 45;
+			else if (keyCode == Keycode.MoveEnd)
+				id = 46;
+			else if (keyCode == Keycode.Insert)
+				id = 50;
+			else if (keyCode == Keycode.PageUp)
+				id = 55;
+			else if (keyCode == Keycode.PageDown)
+				id = 56;
+			else if (keyCode == Keycode.ForwardDel && !glinkControl.glmain.config.emu.vtDelToBs)
 				id = 189;
 			if (id > 0)
 			{
 				sendAKey(id);
 				return true;
 			}
-			int c = keyCode == Keycode.Del ? 8 : keyCode == Keycode.Escape ? 27 : e.UnicodeChar;
+			int c = keyCode == Keycode.Del || keyCode == Keycode.ForwardDel ? 8 : keyCode == Keycode.Escape ? 27 : e.UnicodeChar;
 			if (c <= 0)
 				return false;
 			sendInputAsString(((char)c).ToString());

@@ -266,7 +266,8 @@ namespace no.gallavo.glink.com
 				bytesRead = -1;
 			if (bytesRead == -1) { // Sesssion closed without our permission
 				stopCommunication();
-				glinkMain.status.setComError(615, true);	
+				if (!socketClosing)
+					glinkMain.status.setComError(615, true);	
 				return -1;
 			}
 
@@ -301,7 +302,8 @@ namespace no.gallavo.glink.com
 				bytesRead = -1;
 			if (bytesRead == -1) { // Sesssion closed without our permission
 				stopCommunication();
-				glinkMain.status.setComError(615, true);	
+				if (!socketClosing)
+					glinkMain.status.setComError(615, true);	
 				return;
 			}
 
@@ -343,6 +345,8 @@ namespace no.gallavo.glink.com
 		void workerLoop()
 		{
 			onWorkerStart ();
+			if (!isComGoing())
+				SetComGoing(false);	// The line never came up: tell the UI it is no longer connecting
 
 			while (isComGoing()) {
 				OnBeforeComOp();

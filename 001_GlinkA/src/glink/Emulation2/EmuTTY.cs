@@ -121,6 +121,8 @@ namespace no.gallavo.glink.Emulation2
 					}
 				if (n == 44 || n == 57)
 					WriteMappedChar(13);
+				if (n == 58)
+					WriteMappedChar(9);
 			}
 		}
 

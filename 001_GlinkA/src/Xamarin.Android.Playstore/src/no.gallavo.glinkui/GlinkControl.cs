@@ -442,6 +442,7 @@ namespace no.gallavo.glinkui {
 		
 		private void  setSound(int i)
 		{
+			GlinkI.GlinkIViewController.soundType = i;
 		}
 		
 		public no.gallavo.glink.ext.Point getCursorPos()
