@@ -449,6 +449,7 @@ namespace no.gallavo.glinkui {
 		
 		private void  setSound(int i)
 		{
+			GlinkI.GlinkIViewController.soundType = i;
 		}
 		
 		public no.gallavo.glink.ext.Point getCursorPos()
