@@ -18,9 +18,7 @@ namespace GlinkA.Tests
 				LoopbackHost.ReadUntil(s, "never");
 			});
 			AndroidHost host = App.Start("no.gallavo.GlinkVTlite");
-			host.Menu("Connect");
-			host.SetText("port", loop.Port.ToString());
-			host.PressDialog("OK");
+			App.Connect(host, loop.Port);
 			Assert.True(App.WaitFor(host, () => host.TerminalLines().FirstOrDefault()?.StartsWith("see") == true));
 
 			host.LongTapAt("graphics", 8, 1);

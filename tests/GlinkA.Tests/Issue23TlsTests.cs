@@ -24,10 +24,7 @@ namespace GlinkA.Tests
 				host.Item("optionsTbl", 9);		// Validate server certificate
 			host.Back();
 			host.Back();
-			host.Menu("Connect");
-			Assert.True(App.WaitFor(host, () => host.OpenDialog != null));
-			host.SetText("port", port.ToString());
-			host.PressDialog("OK");
+			App.Connect(host, port);
 			return host;
 		}
 

@@ -16,10 +16,7 @@ namespace GlinkA.Tests
 	{
 		static AndroidHost Connect(AndroidHost host, int port, string text)
 		{
-			host.Menu("Connect");
-			Assert.True(App.WaitFor(host, () => host.OpenDialog != null));
-			host.SetText("port", port.ToString());
-			host.PressDialog("OK");
+			App.Connect(host, port);
 			Assert.True(App.WaitFor(host, () => host.TerminalLines().Any(l => l.StartsWith(text))), host.Screen());
 			return host;
 		}

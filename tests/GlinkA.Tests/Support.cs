@@ -97,6 +97,15 @@ namespace GlinkA.Tests
 			return control.glmain;
 		}
 
+		/// <summary>Menu Connect on the checked session, the connection dialog pointed at the loopback port, OK.</summary>
+		public static void Connect(AndroidHost host, int port)
+		{
+			host.Menu("Connect");
+			Assert.True(WaitFor(host, () => host.OpenDialog != null));
+			host.SetText("port", port.ToString());
+			host.PressDialog("OK");
+		}
+
 		/// <summary>Runs the UI loop until the condition holds (or the time is out).</summary>
 		public static bool WaitFor(AndroidHost host, Func<bool> condition, int ms = 10000)
 		{
