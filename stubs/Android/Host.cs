@@ -748,7 +748,7 @@ namespace Android.App
 			}
 			foreach (View r in roots)
 			{
-				View v = FindByText(r, name);
+				View v = FindIn(r, x => x is TextView tv && !(x is EditText) && tv.Text == name);
 				if (v != null)
 				{
 					return v;
@@ -757,25 +757,23 @@ namespace Android.App
 			throw new HostError("no view " + name, true);
 		}
 
-		static View FindByText(View v, string text)
+		// The first shown view of v's tree (v first) that matches.
+		static View FindIn(View v, Func<View, bool> match)
 		{
-			if (v.Visibility != ViewStates.Visible)
+			if (v == null || v.Visibility != ViewStates.Visible)
 			{
 				return null;
 			}
-			if (v is TextView tv && !(v is EditText) && tv.Text == text)
+			if (match(v))
 			{
 				return v;
 			}
-			if (v is ViewGroup g)
+			for (int i = 0; v is ViewGroup g && i < g.ChildCount; i++)
 			{
-				for (int i = 0; i < g.ChildCount; i++)
+				View f = FindIn(g.GetChildAt(i), match);
+				if (f != null)
 				{
-					View f = FindByText(g.GetChildAt(i), text);
-					if (f != null)
-					{
-						return f;
-					}
+					return f;
 				}
 			}
 			return null;
@@ -1022,7 +1020,7 @@ namespace Android.App
 					return;
 				}
 				// A list of the dialog's own view (no items of the builder): a tap on its row.
-				if (d.items == null && ListIn(d.view) is AbsListView lv && int.TryParse(buttonOrItem, out int r) && r >= 0 && r < lv.Count)
+				if (d.items == null && FindIn(d.view, x => x is AbsListView) is AbsListView lv && int.TryParse(buttonOrItem, out int r) && r >= 0 && r < lv.Count)
 				{
 					lv.PerformItemClick(lv.GetRowView(r), r, lv.Adapter.GetItemId(r));
 					return;
@@ -1046,23 +1044,6 @@ namespace Android.App
 					}
 				}
 			});
-		}
-
-		static AbsListView ListIn(View v)
-		{
-			if (v is AbsListView lv && lv.Visibility == ViewStates.Visible)
-			{
-				return lv;
-			}
-			for (int i = 0; v is ViewGroup g && i < g.ChildCount; i++)
-			{
-				AbsListView f = ListIn(g.GetChildAt(i));
-				if (f != null)
-				{
-					return f;
-				}
-			}
-			return null;
 		}
 
 		// Names the host's keys: Enter, Tab, Backspace, Delete, Escape, Up/Down/Left/Right, Home, End, PageUp, PageDown, Insert, F1..F24 (F13..F24 are shifted F1..F12), Back, Menu, Ime (the soft keyboard's action key), a letter or digit.

@@ -21,8 +21,7 @@ namespace GlinkA.Tests
 
 		static GlinkApi Start(string package, int port, GlinkEventListener listener, string[] profile)
 		{
-			typeof(GlinkI.GlinkIViewController).GetField("liteVersion", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
-			typeof(no.gallavo.glink.LocalServer).GetField("debugFilesCpyd", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
+			App.NewProcess();
 			// the caller runs inside the Application: Glink reads its texts and default profiles from the assets
 			GlinkPrivileges.context = AndroidHost.Start(typeof(GlinkI.SharedObjects).Assembly, Path.Combine(Path.GetTempPath(), "glink-test-" + Guid.NewGuid().ToString("N")), package).CreateApplication();
 			GlinkApi api = GlinkApi.createApi(false);

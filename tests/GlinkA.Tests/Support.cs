@@ -69,7 +69,15 @@ namespace GlinkA.Tests
 		{
 			string data = Path.Combine(Path.GetTempPath(), "glink-test-" + Guid.NewGuid().ToString("N"));
 			Directory.CreateDirectory(data);
-			// A new process on Android: the last app's session ends, the defaults are copied into the new data folder again.
+			NewProcess();
+			AndroidHost host = AndroidHost.Start(typeof(GlinkI.SharedObjects).Assembly, data, package);
+			host.Launch(host.FindActivity(activity));
+			return last = host;
+		}
+
+		/// <summary>A new process on Android: the last app's session ends, the defaults are copied into the new data folder again.</summary>
+		public static void NewProcess()
+		{
 			try
 			{
 				Glink(last)?.com?.comStop();
@@ -83,9 +91,6 @@ namespace GlinkA.Tests
 			typeof(no.gallavo.glink.Main).GetField("allowedEmulations", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, 0); // the licence state
 			typeof(no.gallavo.glink.ui.DlgBase).GetField("sessionList", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
 			new no.gallavo.glink.ui.DlgBase(null).glinkSessions = null; // the session list cache (static)
-			AndroidHost host = AndroidHost.Start(typeof(GlinkI.SharedObjects).Assembly, data, package);
-			host.Launch(host.FindActivity(activity));
-			return last = host;
 		}
 
 		/// <summary>The session engine (GlinkMain) of the launcher activity's GlinkControl.</summary>
