@@ -158,10 +158,16 @@ namespace GlinkI
 				case MenuPrint:
 					StartActivity(new Intent(this, typeof(PrintView)).PutExtra("ServerName", glinkControl.glmain.config.getName()));
 					break;
+				case CmdExit:
+					// GlinkControl.doExit stops the screen, which exists only once a session has started
+					if (glinkControl.screen != null)
+						glinkControl.executeCommand(CmdExit);
+					else
+						glinkControl.glmain.terminate(string.Empty, true);
+					Finish();
+					break;
 				default:
 					glinkControl.executeCommand(item.ItemId);
-					if (item.ItemId == CmdExit)
-						Finish();
 					break;
 			}
 			return true;

@@ -179,9 +179,9 @@ namespace no.gallavo.glink
 		{
 			try
 			{
-				sockOut.Close();
-				sockIn.Close();
-				sock.close();
+				sockOut?.Close();
+				sockIn?.Close();
+				sock?.close();
 			}
 			catch (System.IO.IOException)
 			{
