@@ -297,13 +297,17 @@ namespace Android.Graphics
 			public float X;
 			public float Width;
 			public char Ch;
+			public Color Fore, Back;
 		}
 
 		internal readonly SortedDictionary<int, SortedDictionary<int, Cell>> rows = new SortedDictionary<int, SortedDictionary<int, Cell>>();
 		internal int rectCount;
+		// the last filled rectangle and its colour: the background of the text drawn into it next
+		float fillL, fillT, fillR, fillB;
+		Color fill;
 
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-		internal void Text(float x, float y, float cw, string s)
+		internal void Text(float x, float y, float cw, string s, Color fore, Color? back = null)
 		{
 			if (cw <= 0)
 			{
@@ -318,15 +322,21 @@ namespace Android.Graphics
 			for (int i = 0; i < s.Length; i++)
 			{
 				float cx = x + i * cw;
-				row[(int)Math.Round(cx / cw)] = new Cell { X = cx, Width = cw, Ch = s[i] };
+				bool filled = cx + cw / 2 >= fillL && cx + cw / 2 < fillR && key > fillT && key <= fillB + 0.5f;
+				row[(int)Math.Round(cx / cw)] = new Cell { X = cx, Width = cw, Ch = s[i], Fore = fore, Back = back ?? (filled ? fill : default(Color)) };
 			}
 		}
 
 		// A filled rectangle covers the characters whose baseline and left edge lie inside it.
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-		internal void Fill(float l, float t, float r, float b)
+		internal void Fill(float l, float t, float r, float b, Color color)
 		{
 			rectCount++;
+			fillL = l;
+			fillT = t;
+			fillR = r;
+			fillB = b;
+			fill = color;
 			List<int> emptyRows = new List<int>();
 			foreach (KeyValuePair<int, SortedDictionary<int, Cell>> row in rows)
 			{
@@ -371,7 +381,7 @@ namespace Android.Graphics
 			{
 				foreach (Cell c in row.Value.Values)
 				{
-					Text(tx + sx * c.X, ty + sy * row.Key, sx * c.Width, c.Ch.ToString());
+					Text(tx + sx * c.X, ty + sy * row.Key, sx * c.Width, c.Ch.ToString(), c.Fore, c.Back);
 				}
 			}
 			rectCount += other.rectCount;
@@ -410,6 +420,25 @@ namespace Android.Graphics
 			}
 			x = y = 0;
 			return false;
+		}
+
+		// How the text is drawn: each text size and colour on background, in the order they first stand.
+		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
+		internal List<string> Looks()
+		{
+			List<string> looks = new List<string>();
+			foreach (SortedDictionary<int, Cell> row in rows.Values)
+			{
+				foreach (Cell c in row.Values)
+				{
+					string look = "size " + Math.Round(c.Width / Paint.Pitch) + " " + c.Fore + " on " + c.Back;
+					if (!looks.Contains(look))
+					{
+						looks.Add(look);
+					}
+				}
+			}
+			return looks;
 		}
 
 		// The text as lines, one for each baseline, characters placed by column.
@@ -525,7 +554,7 @@ namespace Android.Graphics
 
 		public void DrawText(string text, float x, float y, Paint paint)
 		{
-			surface.Text(tx + sx * x, ty + sy * y, sx * paint.TextSize * Paint.Pitch, text);
+			surface.Text(tx + sx * x, ty + sy * y, sx * paint.TextSize * Paint.Pitch, text, paint.Color);
 		}
 
 		public void DrawRect(RectF rect, Paint paint)
@@ -535,7 +564,7 @@ namespace Android.Graphics
 
 		public void DrawRect(float left, float top, float right, float bottom, Paint paint)
 		{
-			surface.Fill(tx + sx * left, ty + sy * top, tx + sx * right, ty + sy * bottom);
+			surface.Fill(tx + sx * left, ty + sy * top, tx + sx * right, ty + sy * bottom, paint.Color);
 		}
 
 		public void DrawLine(float startX, float startY, float stopX, float stopY, Paint paint)
@@ -551,6 +580,12 @@ namespace Android.Graphics
 		public List<string> TextLines()
 		{
 			return surface.Lines();
+		}
+
+		// How that text is drawn (text size, colour on background).
+		public List<string> TextLooks()
+		{
+			return surface.Looks();
 		}
 	}
 }

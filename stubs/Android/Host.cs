@@ -1447,6 +1447,11 @@ namespace Android.App
 				{
 					sb.Append(' ', depth * 2).Append("| ").Append(l).Append('\n');
 				}
+				List<string> looks = c.TextLooks();
+				if (looks.Count > 0)
+				{
+					sb.Append(' ', depth * 2).Append("drawn: ").Append(string.Join(" | ", looks)).Append('\n');
+				}
 			}
 			if (v is AbsListView lv && lv.Adapter != null)
 			{
