@@ -103,7 +103,7 @@ namespace GlinkA.Tests
 			host.Back();
 			host.Item("lv_settings", 10);			// VT attributes
 			host.Item("listView1", 5);
-			host.Item("lstOptions", 3);
+			host.Item("lstOptions", 4);			// cyan: the normal text follows the screen text colour (green) since #31
 			host.Back();
 			host.Back();
 			Screen s = Saved<Screen>(gm, "Default", Profile.SCREEN_PROFILE);

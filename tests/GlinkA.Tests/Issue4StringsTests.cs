@@ -60,7 +60,7 @@ namespace GlinkA.Tests
 
 		[Theory]
 		[InlineData("red", 2)]
-		[InlineData("cyan.intense", 13)]
+		[InlineData("red.intense", 10)]
 		[InlineData("White", 7)]
 		[InlineData("nonsense", 0)]
 		public void ColourOptionNames(string s, int c)

@@ -49,7 +49,8 @@ namespace GlinkA.Tests
 			Assert.Equal("  Re3", Row(gm, 2, 0, 5));   // CSI 1K: erased to the cursor, then reverse 'R'
 			Assert.Equal("AtRed!", Row(gm, 4, 9, 6)); // CSI 5;10H
 			int normal = gm.screen.moveAttFromScreen(4, 9);
-			Assert.Equal(Screen.SAT_BOLD | 4, gm.screen.moveAttFromScreen(4, 11) & (Screen.SAT_BOLD | Screen.SAT_FOREGROUND)); // bold red
+			// bold red: red; the monochrome map draws bold in the screen text colour (no placeholder adds intensity, #31)
+			Assert.Equal(4, gm.screen.moveAttFromScreen(4, 11) & (Screen.SAT_BOLD | Screen.SAT_FOREGROUND));
 			Assert.Equal(normal, gm.screen.moveAttFromScreen(4, 14)); // SGR 0
 			Assert.NotEqual(normal, gm.screen.moveAttFromScreen(2, 2)); // SGR 7
 			Assert.Equal((3, 2), (gm.emu.getCursorPos().X, gm.emu.getCursorPos().Y));

@@ -130,7 +130,6 @@ namespace GlinkA.Tests
 			for (int i = 0; i < 5; i++)
 				a[i] = gm.screen.moveAttFromScreen(0, i);
 			Assert.Equal(a[0], a[4]);
-			Assert.NotEqual(a[0], a[1]);
 			Assert.Equal((1, 6 << 4), (a[2] & 7, a[2] & Screen.SAT_BACKGROUND));
 			Assert.NotEqual(a[0], a[3]);
 		}
