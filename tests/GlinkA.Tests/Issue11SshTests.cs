@@ -110,9 +110,9 @@ namespace GlinkA.Tests
 			GlinkMain gm = App.Glink(host);
 			Assert.True(App.WaitFor(host, () => gm.com.isComGoing()), host.Screen());
 			host.Tap("graphics");
-			host.TypeText("echo ssh-$((6*7))");
+			host.TypeText("echo ssh-$((6*7)) $TERM");
 			host.Key("Enter");
-			Shows(host, "ssh-42");
+			Shows(host, "ssh-42 vt220");	// #32: the VT type the emulator answers to
 
 			host.Menu("Server certificate");
 			Assert.IsType<GlinkI.SslCert>(host.Top);
@@ -176,11 +176,10 @@ namespace GlinkA.Tests
 			Assert.Equal("ab\r", got);
 		}
 
-		// doGet: SSH sessions get the SSH socket, SSL ones the TLS socket, the others a plain one.
+		// doGet: SSH sessions get the SSH socket, the others a plain one (SSL ones the TLS socket: Issue23TlsTests).
 		[Theory]
 		[InlineData(false, false, typeof(GSocketPlain))]
 		[InlineData(false, true, typeof(GSocketSSH))]
-		[InlineData(true, false, typeof(GSocketSecure))]
 		public void DoGetChoosesTheSocketClass(bool ssl, bool ssh, Type expected)
 		{
 			Assert.IsType(expected, GSocket.doGet(ssl, ssh));

@@ -71,12 +71,15 @@ namespace GlinkA.Tests
 			Assert.Equal(loadLicenceEntry, host.Screen().Contains("| Load license file"));
 		}
 
-		// Activation: a short key code stays on the device; a refused connection and a server's answer are shown as they come.
+		// Activation: a short key code stays on the device; a refused connection and a server's answer are shown as they come;
+		// "activated" only when the server's licence file was saved (which is not a licence that passes the check).
 		[Theory]
 		[InlineData("ABCD", null, "Activation failed", "Enter the 16-character key code.")]
 		[InlineData("ABCDEFGHIJKLMNOP", null, "Activation failed", "Connection refused")]
 		[InlineData("ABCDEFGHIJKLMNOP", "Unknown key code", "Please respond:", "Unknown key code")]
-		public void ActivationIsRefused(string keycode, string answer, string title, string message)
+		[InlineData("ABCDEFGHIJKLMNOP", "Please enter keycode: not a licence", "Activate license", "Glink is now activated.")]
+		[InlineData("ABCDEFGHIJKLMNOP", "Please enter keycode: not a licence", "Activation failed", "System.UnauthorizedAccessException", true)]
+		public void ActivationIsRefusedOrSaysActivatedOnlyWhenTheFileIsSaved(string keycode, string answer, string title, string message, bool unwritable = false)
 		{
 			AndroidHost host = App.Start();
 			GlinkMain gm = App.Glink(host);
@@ -90,6 +93,8 @@ namespace GlinkA.Tests
 			int port = server.Port;
 			if (answer == null)
 				server.Dispose(); // nobody listens on the port any more
+			if (unwritable)
+				Directory.CreateDirectory(gm.dlgBase.licensesFile); // a folder where the file would go
 			Hashtable ini = (Hashtable)typeof(Loader).GetField("iniParams", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(gm.getApplet());
 			ini["activationserver"] = "http://127.0.0.1:" + port;
 			host.Menu("Activate");
@@ -101,7 +106,7 @@ namespace GlinkA.Tests
 			Assert.Contains("dialog: " + title + "\n  message: " + message, host.Screen());
 			if (answer != null)
 				Assert.Contains("deviceid=" + no.gallavo.glink.misc.DeviceId.getDeviceIdSting(host.AndroidId) + "&keyavailable=ABCDEFGHIJKLMNOP", request);
-			Assert.False(File.Exists(gm.dlgBase.licensesFile));
+			Assert.Equal(message == "Glink is now activated.", File.Exists(gm.dlgBase.licensesFile));
 			Assert.Equal(0, gm.getAllowedEmulations());
 		}
 

@@ -39,10 +39,7 @@ namespace GlinkA.Tests
 				s.Read(new byte[1], 0, 1);
 			});
 			AndroidHost host = App.Start("no.gallavo.GlinkVTlite");
-			host.Menu("Connect");
-			Assert.True(App.WaitFor(host, () => host.OpenDialog != null));
-			host.SetText("port", loop.Port.ToString());
-			host.PressDialog("OK");
+			App.Connect(host, loop.Port);
 			Assert.True(App.WaitFor(host, () => host.TerminalLines().Any(l => l.StartsWith("Item:"))), string.Join("\n", host.TerminalLines()));
 
 			ScanApi.Supply("4006381333931");

@@ -27,18 +27,11 @@ namespace GlinkA.Tests
 				return System.Text.RegularExpressions.Regex.Replace(seen.ToString(), "\u00ff[\u00fb-\u00fe].", "");
 		}
 
-		/// <summary>Menu Connect, the port in the connection dialog, OK; returns what the menu action said.</summary>
-		static string Connect(AndroidHost host, int port)
-		{
-			string said = host.Menu("Connect");
-			Assert.True(App.WaitFor(host, () => host.OpenDialog != null), said);
-			host.SetText("port", port.ToString());
-			host.PressDialog("OK");
-			return said;
-		}
-
-		[Fact]
-		public void RefusedConnectLeavesConnectEnabledAndTheRightPortConnects()
+		// #32: every connection type (TNVIP's own SetComGoing returns early when nothing changes)
+		[Theory]
+		[InlineData("Telnet")]
+		[InlineData("TNVIP")]
+		public void RefusedConnectLeavesConnectEnabledAndTheRightPortConnects(string type)
 		{
 			var free = new TcpListener(IPAddress.Loopback, 0);
 			free.Start();
@@ -47,13 +40,14 @@ namespace GlinkA.Tests
 			var seen = new StringBuilder();
 			using LoopbackHost loop = Collecting(seen);
 			AndroidHost host = App.Start("no.gallavo.GlinkVTlite");
+			File.WriteAllText(Path.Combine(host.DataDir, "personal", "glink", "Sessions"), "[Telnet]\ncom.type=" + type + "\ncom.servername=@127.0.0.1:23\n");
 			GlinkMain gm = App.Glink(host);
 			foreach (int port in new[] { refused, refused })
 			{
-				Connect(host, port);
+				App.Connect(host, port);
 				Assert.True(App.WaitFor(host, () => host.Screen().Contains("Cannot connect")));
 			}
-			Assert.DoesNotContain("error", Connect(host, loop.Port));
+			Assert.DoesNotContain("error", App.Connect(host, loop.Port));
 			Assert.True(App.WaitFor(host, () => gm.com.isComGoing()), host.Screen());
 		}
 
@@ -63,7 +57,7 @@ namespace GlinkA.Tests
 			var seen = new StringBuilder();
 			using LoopbackHost loop = Collecting(seen);
 			AndroidHost host = App.Start("no.gallavo.GlinkVTlite");
-			Connect(host, loop.Port);
+			App.Connect(host, loop.Port);
 			Assert.True(App.WaitFor(host, () => host.TerminalLines().Exists(l => l.StartsWith("up"))));
 			foreach (string k in new[] { "Home", "End", "PageUp", "PageDown", "Insert", "Delete" })
 				host.Key(k);
@@ -80,7 +74,7 @@ namespace GlinkA.Tests
 			using LoopbackHost loop = Collecting(seen);
 			AndroidHost host = App.Start("no.gallavo.GlinkVTlite");
 			File.WriteAllText(Path.Combine(host.DataDir, "personal", "glink", "Emulation"), "[Default]\nemu.type=TTY\n");
-			Connect(host, loop.Port);
+			App.Connect(host, loop.Port);
 			Assert.True(App.WaitFor(host, () => App.Glink(host).com.isComGoing()));
 			host.Key("Tab");
 			Assert.True(App.WaitFor(host, () => Sent(seen) == "\t", 5000), Sent(seen));
@@ -118,7 +112,7 @@ namespace GlinkA.Tests
 			using LoopbackHost loop = Collecting(seen);
 			AndroidHost host = App.Start("no.gallavo.GlinkVTlite");
 			GlinkMain gm = App.Glink(host);
-			Connect(host, loop.Port);
+			App.Connect(host, loop.Port);
 			Assert.True(App.WaitFor(host, () => host.TerminalLines().Exists(l => l.StartsWith("up"))));
 			host.Wait(300);		// the read thread waits in its read again
 			host.Menu("Disconnect");

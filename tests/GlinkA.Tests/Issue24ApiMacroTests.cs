@@ -80,8 +80,8 @@ namespace GlinkA.Tests
 				LoopbackHost.Send(s, Encoding.ASCII.GetBytes("\x1b[2J\x1b[HName: "));
 				LoopbackHost.ReadUntil(s, "never");
 			});
-			typeof(no.gallavo.glink.LocalServer).GetField("debugFilesCpyd", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
-			GlinkPrivileges.context = AndroidHost.Start(typeof(GlinkI.SharedObjects).Assembly, Path.Combine(Path.GetTempPath(), "glink-test-" + Guid.NewGuid().ToString("N"))).CreateApplication();
+			App.NewProcess();	// in a lite edition, which the API's licence check lets run
+			GlinkPrivileges.context = AndroidHost.Start(typeof(GlinkI.SharedObjects).Assembly, Path.Combine(Path.GetTempPath(), "glink-test-" + Guid.NewGuid().ToString("N")), "no.gallavo.GlinkVTlite").CreateApplication();
 			GlinkApi api = GlinkApi.createApi(false);
 			GlinkConfiguration cfg = new GlinkConfiguration("Loopback");
 			foreach (string p in new[] { "com.type=Telnet", "com.serverName=127.0.0.1:" + loop.Port, "emu.type=VT" })

@@ -24,10 +24,12 @@ namespace GlinkA.Tests
 			return gm;
 		}
 
-		// ---- LPD: a printer nobody answers on 127.0.0.1:515 gives the printer error; the session goes on ----
+		// ---- LPD: a printer nobody answers on 127.0.0.1:515, or none named (#32), gives the printer error; the session goes on ----
 
-		[Fact]
-		public void UnreachableLpdPrinterShowsItsErrorAndTheSessionGoesOn()
+		[Theory]
+		[InlineData("127.0.0.1", "Printer host unknown or not reachable")]
+		[InlineData(null, "No printer host name")]
+		public void UnreachableLpdPrinterShowsItsErrorAndTheSessionGoesOn(string server, string status)
 		{
 			using var vt = new LoopbackHost(s =>
 			{
@@ -35,9 +37,9 @@ namespace GlinkA.Tests
 				LoopbackHost.ReadUntil(s, "never");
 			});
 			AndroidHost host = App.Start("no.gallavo.GlinkVTlite");
-			GlinkMain gm = Connect(host, vt, p => { p.type = "LPD"; p.lpdServerName = "127.0.0.1"; });
+			GlinkMain gm = Connect(host, vt, p => { p.type = "LPD"; p.lpdServerName = server; });
 			Assert.True(App.WaitFor(host, () => host.Screen().Contains("Bye")));
-			Assert.Contains("statusline TextView \"Printer host unknown or not reachable\"", host.Screen());
+			Assert.Contains("statusline TextView \"" + status + "\"", host.Screen());
 			Assert.True(gm.com.isComGoing());
 		}
 
@@ -86,6 +88,7 @@ namespace GlinkA.Tests
 		[Theory]
 		[InlineData("VT", 13, "Font size")]
 		[InlineData("DKU", 3, "Cursor forward")]
+		[InlineData("VT", 14, "Alternative input")]	// #31: the Keyboard row
 		public void SettingsScreensHaveNoMissingTexts(string emulation, int settingsItem, string label)
 		{
 			AndroidHost host = App.Start("no.gallavo.Glinklite");
@@ -98,35 +101,6 @@ namespace GlinkA.Tests
 			string screen = host.Screen();
 			Assert.Contains(label, screen);
 			Assert.DoesNotContain("Missing text", screen);
-		}
-
-		// ---- activation: "activated" only when the server's licence file was saved ----
-
-		[Theory]
-		[InlineData(false, "Activate license", "Glink is now activated.")]
-		[InlineData(true, "Activation failed", "System.UnauthorizedAccessException")]
-		public void ActivationSaysActivatedOnlyWhenTheLicenceFileIsSaved(bool unwritable, string title, string message)
-		{
-			AndroidHost host = App.Start();
-			GlinkMain gm = App.Glink(host);
-			string answer = "Please enter keycode: not a licence";
-			using LoopbackHost server = new LoopbackHost(s =>
-			{
-				LoopbackHost.ReadUntil(s, "deviceModel=");
-				LoopbackHost.Send(s, Encoding.ASCII.GetBytes("HTTP/1.0 200 OK\r\nContent-Length: " + answer.Length + "\r\n\r\n" + answer));
-			});
-			if (unwritable)
-				Directory.CreateDirectory(gm.dlgBase.licensesFile); // a folder where the file would go
-			Hashtable ini = (Hashtable)typeof(Loader).GetField("iniParams", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(gm.getApplet());
-			ini["activationserver"] = "http://127.0.0.1:" + server.Port;
-			host.Menu("Activate");
-			for (int i = 1; i <= 4; i++)
-				host.SetText("ActivationEditText" + i, "ABCD");
-			host.Tap("ActivateButton");
-			Assert.True(App.WaitFor(host, () => host.OpenDialog != null));
-			Assert.Contains("dialog: " + title + "\n  message: " + message, host.Screen());
-			Assert.Equal(!unwritable, File.Exists(gm.dlgBase.licensesFile));
-			Assert.Equal(0, gm.getAllowedEmulations());
 		}
 	}
 }

@@ -19,10 +19,7 @@ namespace GlinkA.Tests
 		static AndroidHost Connect(int port)
 		{
 			AndroidHost host = App.Start("no.gallavo.GlinkVTlite");
-			host.Menu("Connect");	// the session list's Connect (SESSION_DIRECT) on the checked session
-			Assert.True(App.WaitFor(host, () => host.OpenDialog != null));
-			host.SetText("port", port.ToString());
-			host.PressDialog("OK");
+			App.Connect(host, port);	// the session list's Connect (SESSION_DIRECT) on the checked session
 			return host;
 		}
 

@@ -102,13 +102,15 @@ namespace GlinkA.Tests
 			return control.glmain;
 		}
 
-		/// <summary>Menu Connect on the checked session, the connection dialog pointed at the loopback port, OK.</summary>
-		public static void Connect(AndroidHost host, int port)
+		/// <summary>Menu Connect on the checked session, the connection dialog pointed at the loopback port, OK; returns what
+		/// the menu action said.</summary>
+		public static string Connect(AndroidHost host, int port)
 		{
-			host.Menu("Connect");
-			Assert.True(WaitFor(host, () => host.OpenDialog != null));
+			string said = host.Menu("Connect");
+			Assert.True(WaitFor(host, () => host.OpenDialog != null), said);
 			host.SetText("port", port.ToString());
 			host.PressDialog("OK");
+			return said;
 		}
 
 		/// <summary>Runs the UI loop until the condition holds (or the time is out).</summary>

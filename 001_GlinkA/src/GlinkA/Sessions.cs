@@ -506,23 +506,21 @@ namespace GlinkI
         }
         private static string deviceIDfromDevice(Context context)
         {
+            // Get device ID
+            string mDevID = Android.Provider.Settings.Secure.GetString (context.ContentResolver, StringTable.GetString2(2662));
+            if (mDevID == null || mDevID.Length < 5)
             {
-                // Get device ID
-                string mDevID = Android.Provider.Settings.Secure.GetString (context.ContentResolver, StringTable.GetString2(2662));
-                if (mDevID == null || mDevID.Length < 5)
-                {
-                    return (string.Empty);
-                }
-
-                // Build device specific string
-                StringBuilder str = new StringBuilder();
-                str.Append (rotatedChar(mDevID[4]));
-                str.Append (mDevID);
-                str.Append (rotatedChar(mDevID[2]));
-                User user = new User();
-                user.setPassword (str.ToString());
-                return (DeviceId.getDeviceIdSting (user.getPassword()));
+                return (string.Empty);
             }
+
+            // Build device specific string
+            StringBuilder str = new StringBuilder();
+            str.Append (rotatedChar(mDevID[4]));
+            str.Append (mDevID);
+            str.Append (rotatedChar(mDevID[2]));
+            User user = new User();
+            user.setPassword (str.ToString());
+            return (DeviceId.getDeviceIdSting (user.getPassword()));
         }
         private void saveNewDeviceFile()
         {
@@ -541,11 +539,9 @@ namespace GlinkI
         }
         private static string deviceIDstring(Context context)
         {
-            {
-                String mDevID = Android.Provider.Settings.Secure.GetString (context.ContentResolver, StringTable.GetString2(2662));
+            String mDevID = Android.Provider.Settings.Secure.GetString (context.ContentResolver, StringTable.GetString2(2662));
 
-                return (DeviceId.getDeviceIdSting (mDevID));
-            }
+            return (DeviceId.getDeviceIdSting (mDevID));
         }
         private bool CheckLicense ()
         {
@@ -620,26 +616,24 @@ namespace GlinkI
         }
         private static int minimumEmulations(int edition)
         {
+            int result = 0;
+            if (edition == 1)
             {
-                int result = 0;
-                if (edition == 1)
-                {
-                    result = 1;
-                }
-                else if (edition == 3)
-                {
-                    result = 128;
-                }
-                else if (edition == 2)
-                {
-                    result = 64;
-                }
-                else if (edition == 99)
-                {
-                    result = 255;
-                }
-                return (result);
+                result = 1;
             }
+            else if (edition == 3)
+            {
+                result = 128;
+            }
+            else if (edition == 2)
+            {
+                result = 64;
+            }
+            else if (edition == 99)
+            {
+                result = 255;
+            }
+            return (result);
         }
         
         #region ILicenseCheckerCallback implementation

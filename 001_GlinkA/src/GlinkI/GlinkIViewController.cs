@@ -82,7 +82,10 @@ namespace GlinkI
 			glinkControl = so.AddControl(this);
 			// A refused logon (GlinkMain.start) has ended the engine: say so instead of listing sessions
 			if (!glinkControl.isGlinkStarted())
-				statusMsg(glinkControl.glmain.server.getLastMessage().Length > 0 ? glinkControl.glmain.server.getLastMessage() : Texts.getText(2028), false);
+			{
+				string refusal = glinkControl.glmain.server.getLastMessage();
+				statusMsg(refusal.Length > 0 ? refusal : Texts.getText(2028), false);
+			}
 			else
 				StartActivityForResult(new Intent(this, typeof(Sessions)), RequestSession);
 		}
@@ -138,7 +141,7 @@ namespace GlinkI
 					popHardKeyboard();
 					break;
 				case MenuRecord:
-					if (recordMacro == null)
+					if (recordMacro == null || !recordMacro.isRecording)	// a new recording starts empty
 						recordMacro = new RecordMacro(this);
 					recordMacro.toggleRecording();
 					break;

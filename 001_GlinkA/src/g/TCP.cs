@@ -346,7 +346,7 @@ namespace no.gallavo.glink.com
 		{
 			onWorkerStart ();
 			if (!isComGoing())
-				SetComGoing(false);	// The line never came up: tell the UI it is no longer connecting
+				base.SetComGoing(false);	// The line never came up: tell the UI (Com's own, which every connection type reaches)
 
 			while (isComGoing()) {
 				OnBeforeComOp();

@@ -154,7 +154,8 @@ namespace no.gallavo.glink
                 return;
             }
             // The API runs where the app's licence check passes; the Google Play check needs an Activity, so it refuses the rest
-            if (glinkApi != null && GlinkI.Sessions.checkLocalLicense(this, no.gallavo.glink.utils.GlinkPrivileges.context, no.gallavo.glinkui.GlinkControl.resolveEdition(no.gallavo.glink.utils.GlinkPrivileges.context.PackageName)) != true)
+            Android.Content.Context context = no.gallavo.glink.utils.GlinkPrivileges.context;
+            if (glinkApi != null && GlinkI.Sessions.checkLocalLicense(this, context, no.gallavo.glinkui.GlinkControl.resolveEdition(context.PackageName)) != true)
             {
                 notifyGlinkApi(GlinkEvent.ERROR_DETECTED, GlinkEvent.VE_NO_API_LICENSE);
                 terminate((string)null, true);

@@ -285,7 +285,7 @@ namespace Glink.Internal
 			{ 33362, "Private key file not found: " },
 			{ 33419, "Invalid private key file or wrong pass phrase for this key file" },
 			{ 33546, "LOCALHOST" },
-			{ 33565, "xterm" },
+			{ 33565, "vt220" },
 			{ 34188, "1.0" },
 			{ 35315, "PIN: 0000" },
 			{ 35334, "Pair code: 0000" },
