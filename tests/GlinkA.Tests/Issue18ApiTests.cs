@@ -17,7 +17,7 @@ namespace GlinkA.Tests
 	public class Issue18ApiTests
 	{
 		/// <summary>The API session "Loopback" (VT over Telnet to 127.0.0.1:port) started; events queued, or to the listener.</summary>
-		static GlinkApi Start(int port, GlinkEventListener listener = null, params string[] profile) => Start("no.gallavo.GlinkVTlite", port, listener, profile);
+		internal static GlinkApi Start(int port, GlinkEventListener listener = null, params string[] profile) => Start("no.gallavo.GlinkVTlite", port, listener, profile);
 
 		static GlinkApi Start(string package, int port, GlinkEventListener listener, string[] profile)
 		{

@@ -1,12 +1,8 @@
-using System;
-using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Text;
 using Android.App;
 using no.gallavo.glink.api;
 using no.gallavo.glink.ext;
-using no.gallavo.glink.utils;
 using Xunit;
 
 namespace GlinkA.Tests
@@ -80,20 +76,9 @@ namespace GlinkA.Tests
 				LoopbackHost.Send(s, Encoding.ASCII.GetBytes("\x1b[2J\x1b[HName: "));
 				LoopbackHost.ReadUntil(s, "never");
 			});
-			App.NewProcess();	// in a lite edition, which the API's licence check lets run
-			GlinkPrivileges.context = AndroidHost.Start(typeof(GlinkI.SharedObjects).Assembly, Path.Combine(Path.GetTempPath(), "glink-test-" + Guid.NewGuid().ToString("N")), "no.gallavo.GlinkVTlite").CreateApplication();
-			GlinkApi api = GlinkApi.createApi(false);
-			GlinkConfiguration cfg = new GlinkConfiguration("Loopback");
-			foreach (string p in new[] { "com.type=Telnet", "com.serverName=127.0.0.1:" + loop.Port, "emu.type=VT" })
-				cfg.setParameter(p);
-			api.addConfiguration(cfg);
-			api.setGlinkDirectory(GlinkPrivileges.DIR_ASSET);
-			foreach (string p in new[] { "user=glink", "password=glink", "glink=Loopback" })
-				api.setParameter(p);
-			api.queueGlinkEvents(true);
+			GlinkApi api = Issue18ApiTests.Start(loop.Port);	// in a lite edition, which the API's licence check lets run
 			api.notifyKey('y');
 			api.notifyCommandKey(GlinkKey.ENTER);
-			api.start();
 			Assert.NotNull(api.getGlinkEvent(GlinkEvent.CONNECTED, 10000));
 			api.sendKeys("xy");
 			api.sendCommandKey(GlinkKey.ENTER);
