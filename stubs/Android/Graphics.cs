@@ -322,12 +322,17 @@ namespace Android.Graphics
 			for (int i = 0; i < s.Length; i++)
 			{
 				float cx = x + i * cw;
-				bool filled = cx + cw / 2 >= fillL && cx + cw / 2 < fillR && key > fillT && key <= fillB + 0.5f;
+				bool filled = Covers(fillL, fillT, fillR, fillB, cx, cw, key);
 				row[(int)Math.Round(cx / cw)] = new Cell { X = cx, Width = cw, Ch = s[i], Fore = fore, Back = back ?? (filled ? fill : default(Color)) };
 			}
 		}
 
-		// A filled rectangle covers the characters whose baseline and left edge lie inside it.
+		// A filled rectangle covers the characters whose baseline and the middle of whose cell lie inside it.
+		static bool Covers(float l, float t, float r, float b, float x, float width, int baseline)
+		{
+			return baseline > t && baseline <= b + 0.5f && x + width / 2 >= l && x + width / 2 < r;
+		}
+
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
 		internal void Fill(float l, float t, float r, float b, Color color)
 		{
@@ -347,7 +352,7 @@ namespace Android.Graphics
 				List<int> gone = new List<int>();
 				foreach (KeyValuePair<int, Cell> c in row.Value)
 				{
-					if (c.Value.X + c.Value.Width / 2 >= l && c.Value.X + c.Value.Width / 2 < r)
+					if (Covers(l, t, r, b, c.Value.X, c.Value.Width, row.Key))
 					{
 						gone.Add(c.Key);
 					}
