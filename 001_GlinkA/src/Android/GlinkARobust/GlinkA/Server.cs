@@ -302,6 +302,7 @@ namespace no.gallavo.glink
 			int a;
 			int len, check;
 			bool success = false;
+			bool encrypted = false;
 
 			// Shift packet 2 bytes to the right; leave room for length
 			byte[] buf = new byte[packet.Length + 2];
@@ -368,7 +369,11 @@ namespace no.gallavo.glink
 					packet[4] = (byte)(SessionId & 0xFF);
 		
 					// Encrypt data
-					EncryptB.XorBuffer(packet, check, packet.Length - check);
+					if (!encrypted)
+					{
+						EncryptB.XorBuffer(packet, check, packet.Length - check);
+						encrypted = true;
+					}
 		
 					// Write to socket
 					sockOut.Write(packet, 0, packet.Length);
@@ -1056,6 +1061,7 @@ namespace no.gallavo.glink
 			}
 			if (packetData[0] == 0)
 			{
+				user = null;
 				close();
 			}
 			else
