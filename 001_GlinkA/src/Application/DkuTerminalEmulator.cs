@@ -866,8 +866,7 @@ public class DkuTerminalEmulator : Emulator
 			do
 			{
 				host.screen.blanksToScreen(cursorTopMargin, cursorLeftMargin, 1);
-				crxinc();
-			} while (cursorLeftMargin != ecol || cursorTopMargin != erow);
+			} while ((cursorLeftMargin != ecol || cursorTopMargin != erow) && crxinc());
 			cursorLeftMargin = ucol;
 			cursorTopMargin = urow;
 		}
@@ -1569,10 +1568,10 @@ public class DkuTerminalEmulator : Emulator
 					if (printEscMatch(StringTable.GetString2(59544))) return;
 					if (printEscMatch(StringTable.GetString2(59551))) return;
 					cursorRow = NORMAL;
-					for (int i = 0; i < printEscape.Length; i++)
+					for (int i = 0; i < printEscape.Length - 1; i++)
 						print(printEscape[i] & 255, 0);
 					printChar(c);
-					break;
+					return;
 			}
 			int s;
 			if (host.config.print.nXlit)
@@ -1636,7 +1635,7 @@ public class DkuTerminalEmulator : Emulator
 					if (cprn >= 32 && cprn <= 47)
 					{
 						cprn = queuedUpState[cprn - 32];
-						if (is7152)
+						if (is7152 && cprn > 127)
 							cprn -= 112;
 					}
 				}
