@@ -160,6 +160,10 @@ namespace no.gallavo.glink.Emulation2
 			if (destPage > 0)
 				destPage--;
 			int curY = sY2 - sY1 + 1;
+			if (dY1 + curY > PageRows)
+				curY = PageRows - dY1;
+			if (dX1 + sX2 - sX1 + 1 > Screen.LOGICALXMAX)
+				sX2 = sX1 + Screen.LOGICALXMAX - dX1 - 1;
 			if (sourcePage == destPage && sY1 < dY1)
 			{
 				for (int i = curY - 1; i >= 0; i--)
