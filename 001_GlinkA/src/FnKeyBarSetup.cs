@@ -503,6 +503,8 @@ namespace GlinkI
             }
             // Name not to be changed
             string name = toolBar.templateName;
+            string scaleX = toolBar.buttonScaleX;
+            string scaleY = toolBar.buttonScaleY;
 
             // Clear
             toolBar.values.Clear();
@@ -541,8 +543,8 @@ namespace GlinkI
                 toolBar.values.Add(FnKey.GetConfigKey(idx) + j, k.ToConfigString());
                 j++;
             }
-            toolBar.setValue(StringTable.GetString2(8995), initialScaleX);
-            toolBar.setValue(StringTable.GetString2(9036), initialScaleY);
+            toolBar.setValue(StringTable.GetString2(8995), scaleX);
+            toolBar.setValue(StringTable.GetString2(9036), scaleY);
             toolBar.Changed(true);
             toolBar.saveProfile(glmain);
             toolBar.setup(glmain);
