@@ -213,7 +213,7 @@ namespace no.gallavo.glink.utils
 				}
 			}
 
-			if (m_unptr) {// hvis minne var utilstrekkelig
+			if (m_unptr || (1024 - m_dindex) > m_oindex) {// hvis minne var utilstrekkelig
 				return -1;
 			}
 
