@@ -112,6 +112,7 @@ namespace GlinkA.Tests
 		[InlineData("\x13\x20\u0025ABC", "     ABC")]
 		[InlineData("XYZ\x0c" + "ABC", "ABC")]
 		[InlineData("\u000cA\x03" + "B", "A")]
+		[InlineData("\x1b[;;;;;;;;;;;;;;;;c" + "ABC", "ABC")]
 		public void DkuHostStream(string screen, string line)
 		{
 			using LoopbackHost bull = Tnvip(screen + "\x13\x30\u0020END", new StringBuilder());

@@ -623,7 +623,7 @@ namespace no.gallavo.glink.Emulation2
                             break;
 
                         case 0x63: // c
-                            if (codeList[codeCount - 1] == 15)
+                            if (codeCount <= codeList.Length && codeList[codeCount - 1] == 15)
                                 deferredReset = true;
                             break;
 
