@@ -113,6 +113,8 @@ namespace GlinkA.Tests
 		[InlineData("\u001b[3;1HA\u001b[2AB\u001b[BC", 1, 0, "  C")]
 		[InlineData("\u001b[25;1HA\r\nB", 23, 0, "A")]
 		[InlineData("\u001b(0qx\u001b(Bq", 0, 0, "\u0089\u008aq")]
+		[InlineData("\u001b(0A\u001b(B", 0, 0, "A")]
+		[InlineData("XXXX\r\nXXXX\u001b[2;3H\u001b[1J", 1, 0, "   X")]
 		public void AnsiEscapeSequences(string bytes, int y, int x, string text)
 		{
 			GlinkMain gm = Session("Telnet", "ANSI", bytes + "\u001b[24;80H", out AndroidHost host, out _);

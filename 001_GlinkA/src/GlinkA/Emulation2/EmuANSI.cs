@@ -486,8 +486,8 @@ namespace no.gallavo.glink.Emulation2
             host.com.comBSend(48 + (cursorTopMargin + 1) / 10);
             host.com.comBSend(48 + (cursorTopMargin + 1) % 10);
             host.com.comBSend(59);
-            host.com.comBSend(48);
-            host.com.comBSend(48 + (cursorLeftMargin + 1) / 10);
+            host.com.comBSend(48 + (cursorLeftMargin + 1) / 100);
+            host.com.comBSend(48 + (cursorLeftMargin + 1) / 10 % 10);
             host.com.comBSend(48 + (cursorLeftMargin + 1) % 10);
             host.com.comBSend(82);
             host.com.comBFlush();
@@ -932,6 +932,8 @@ namespace no.gallavo.glink.Emulation2
                     {
                         host.screen.blanksToScreenX(row, 0, host.screen.logicalXSize);
                     }
+
+                    vtEl();
 
                     break;
                 case 2:
@@ -1572,6 +1574,10 @@ namespace no.gallavo.glink.Emulation2
                     if (c >= 96 && c <= 127)
                     {
                         cTrans[0] = (short) unicodeGChar[c - 96];
+                    }
+                    else
+                    {
+                        n = interpVT(c, cTrans, 0, true);
                     }
                 }
                 else
