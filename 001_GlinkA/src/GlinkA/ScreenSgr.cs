@@ -176,6 +176,8 @@ namespace GlinkI
 					Items.Add(new ScreenListEntry(j++, j1));
 
 			}
+			else
+				j += 4;
 			Items.Add(new ScreenListEntry(getText(4568) + StringTable.GetString2(7339) + getText(4574)));
 			for (int k1 = 0; k1 < 4; k1++)
 				Items.Add(new ScreenListEntry(j++, k1));
@@ -245,7 +247,8 @@ namespace GlinkI
 				int j = Items[e.Position].Index;
 
 				Options[j].paramChecked = !Options[j].paramChecked;
-				initScrMaps();
+				if (!egmEqual())
+					initScrMaps();
 				((BaseAdapter)this.mainListView.Adapter).NotifyDataSetChanged();
 			}
 		}
