@@ -73,7 +73,7 @@ namespace GlinkI
 
             if (CheckLicense() == true)
             {
-                if (allowRedisplay == true && startSessions > 0)
+                if (allowRedisplay == true && startSessions > 0 && allowEmulate == true && sessionNames.Count > 0)
                 {
                     return;
                 }
