@@ -287,7 +287,7 @@ namespace no.gallavo.glinkui
                 for (int i = 0; i < length; i++)
                 {
                     if ((sourceX + i) % 2 == 0)
-                        dest[i] = scrollbackChars[sourceY * Screen.LOGICALXMAX + (sourceX + i) / 2];
+                        dest[i] = scrollbackChars[logicalYScrollbackToInternalScrollbackY(sourceY) * Screen.LOGICALXMAX + (sourceX + i) / 2];
                     else
                         dest[i] = 32;
                 }
