@@ -427,7 +427,7 @@ namespace no.gallavo.glink.com
             if (comState != StateConnected) {
                 return;
             }
-            sendCommand(PacketClose, 1);
+            sendCommand(PacketSysReq, 1);
             turnMode = ModeIdle;
         }
 
