@@ -67,11 +67,11 @@ namespace GlinkA.Tests
 		public void HostPrintGoesToTheProfilesFile()
 		{
 			string file = Path.Combine(Path.GetTempPath(), "glink-print-" + Guid.NewGuid().ToString("N") + ".txt");
-			using var vt = Host("Hi\r\n\u001b[5iInvoice 42\r\nTotal 7.50\r\n\u001b[4iBye\r\n");
+			using var vt = Host("Hi\r\n\u001b[5iInvoice 42\r\nTotal 7.50\r\n\r\t42\r\n\u001b[4iBye\r\n");
 			GlinkMain gm = Session(vt, p => { p.type = "File"; p.fileName = file; });
 			Assert.True(App.WaitFor(AndroidHost.Current, () => gm.emu.printer != null && gm.emu.printer.printStopped));
 			Assert.IsType<no.gallavo.glink.print.PrintFile>(gm.emu.printer);
-			Assert.Equal("Invoice 42\r\nTotal 7.50\r\n", gm.emu.printer.printData());
+			Assert.Equal("Invoice 42\r\nTotal 7.50\r\n        42\r\n", gm.emu.printer.printData()); // a tab after CR: to column 8
 			File.Delete(file);
 		}
 

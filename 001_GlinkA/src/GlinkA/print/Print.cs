@@ -234,10 +234,10 @@ namespace no.gallavo.glink.print
 
 				case 13:
 					this.column = 0;
-					break;
+					return this.realPrint(ch, signal);
 				case 12:
 					this.column = 0;
-					break;
+					return this.realPrint(ch, signal);
 				case 31:
 					if (this.isDku)
 					{
