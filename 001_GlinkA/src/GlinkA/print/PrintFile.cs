@@ -126,6 +126,8 @@ namespace no.gallavo.glink.print
 			}
 			if (writer == null)
 			{
+				position = 0;
+				bufferLength = 0;
 				return;
 			}
 			try
