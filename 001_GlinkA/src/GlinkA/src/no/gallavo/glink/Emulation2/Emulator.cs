@@ -795,8 +795,8 @@ namespace no.gallavo.glink.Emulation2
 		/// <summary>Prints the screen (only the rows and columns in use)</summary>
 		internal void printScreen(bool b)
 		{
-			printer = no.gallavo.glink.print.Print.printStart(host, true);
-			if (printer == null)
+			var screenPrinter = no.gallavo.glink.print.Print.printStart(host, true);
+			if (screenPrinter == null)
 			{
 				return;
 			}
@@ -809,12 +809,12 @@ namespace no.gallavo.glink.Emulation2
 				}
 				for (int x = 0; x <= last; x++)
 				{
-					printer.print(host.screen.moveCharFromScreen(y, x), 0);
+					screenPrinter.print(host.screen.moveCharFromScreen(y, x), 0);
 				}
-				printer.print(13, 0);
-				printer.print(10, 0);
+				screenPrinter.print(13, 0);
+				screenPrinter.print(10, 0);
 			}
-			printer.printStop();
+			screenPrinter.printStop();
 		}
 	}
 }
