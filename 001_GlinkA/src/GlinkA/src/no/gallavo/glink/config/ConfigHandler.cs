@@ -139,7 +139,7 @@ namespace no.gallavo.glink.config
 			byte[] list = null;
 			ArrayList result = null;
 
-			if (!open)
+			if (!open && user != null)
 				openConfigSession(user.getName(), user.getPassword());
 			if (!open)
 				return null;
@@ -266,7 +266,7 @@ namespace no.gallavo.glink.config
 		/// <returns>the raw contents of the requested profile</returns>
 		public byte[] getProfile(int type, String name, bool personal)
 		{
-			if (!open)
+			if (!open && user != null)
 				openConfigSession(user.getName(), user.getPassword());
 			if (!open)
 				return null;
@@ -289,7 +289,7 @@ namespace no.gallavo.glink.config
 		/// <returns>the raw contents of the requested profile file</returns>
 		public byte[] getProfiles(int type, bool personal)
 		{
-			if (!open)
+			if (!open && user != null)
 				openConfigSession(user.getName(), user.getPassword());
 			if (!open)
 				return null;
@@ -314,7 +314,7 @@ namespace no.gallavo.glink.config
 		{
 			bool result = true;
 			
-			if (!open)
+			if (!open && user != null)
 				openConfigSession(user.getName(), user.getPassword());
 			if (!open)
 				return false;
@@ -367,7 +367,7 @@ namespace no.gallavo.glink.config
 		/// <param name="personal">true to write to the user's personal profiles</param>
 		public void  writeProfile(Profile p, String data, bool personal)
 		{
-			if (!open)
+			if (!open && user != null)
 				openConfigSession(user.getName(), user.getPassword());
 			if (!open)
 				return ;
@@ -394,7 +394,7 @@ namespace no.gallavo.glink.config
 		/// <param name="personal">true to delete from the user's personal profiles</param>
 		public void  deleteProfile(Profile p, bool personal)
 		{
-			if (!open)
+			if (!open && user != null)
 				openConfigSession(user.getName(), user.getPassword());
 			if (!open)
 				return ;
@@ -421,7 +421,7 @@ namespace no.gallavo.glink.config
 		/// <param name="personal">true to delete from the user's personal profiles</param>
 		public void  deleteProfile(int type, String name, bool personal)
 		{
-			if (!open)
+			if (!open && user != null)
 				openConfigSession(user.getName(), user.getPassword());
 			if (!open)
 				return ;
