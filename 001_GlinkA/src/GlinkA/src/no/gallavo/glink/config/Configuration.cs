@@ -140,7 +140,7 @@ namespace no.gallavo.glink.config
 			}
 			else if (p is ToolBar)
 			{
-				if (!p.getName().Equals(toolbar.getName()))
+				if (toolbar == null || !p.getName().Equals(toolbar.getName()))
 					setValue("toolbarprofile", p.getName());
 				toolbar = (ToolBar) p;
 			}
@@ -212,7 +212,8 @@ namespace no.gallavo.glink.config
 			HostProfile.setName(name);
 			EmulationProfile.setName(name);
 			screen.setName(name);
-			toolbar.setName(name);
+			if (toolbar != null)
+				toolbar.setName(name);
 			keyboard.setName(name);
 			print.setName(name);
 		}
