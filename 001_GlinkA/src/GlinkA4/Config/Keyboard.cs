@@ -266,13 +266,14 @@ namespace no.gallavo.glink.config {
                 // been assigned for a different function
                 if (key.ToLower().StartsWith("keyboard_")) {
                     try {
-                        int index = key.LastIndexOf('.');
+                        int index = key.LastIndexOf('_');
                         int command;
                         String c = key.Substring(index + 1);
                         command = int.Parse(c);
                         addKeyCode(command, (String) _value);
                     } catch (FormatException) {
                     }
+                    base.setValue(key, _value);
                 } else {
                     base.setValue(key, _value);
                 }
