@@ -53,6 +53,8 @@ namespace no.gallavo.glink
 
         public void makeNewGlmain()
         {
+            if (glmain == null)
+                glmain = new GlinkMain();
             glmain.setStub(this);
             glmain.init(this);
             glmain.start();
