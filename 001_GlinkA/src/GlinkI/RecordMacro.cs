@@ -160,6 +160,8 @@ namespace GlinkI
 		
 		private void recordCancelled (Object dialog, DialogClickEventArgs e)
 		{
+			isRecording = false;
+			this.macro = string.Empty;
 			this.controller.tbInfoText (glink.config.getName (), false);
 			this.controller.dialog = null;
 		}
