@@ -99,6 +99,7 @@ namespace GlinkI
 			andAttTmp = andAttsTmp [ chosenParamIdx ];
 			orAttTmp = orAttsTmp [ chosenParamIdx ];
 			setVariants ();
+			( (BaseAdapter)listView.Adapter ).NotifyDataSetChanged ();
 		}
 
 		internal bool IsHighlighted ()
