@@ -3222,7 +3222,7 @@ namespace no.gallavo.glink.Emulation2
                         case 24:
                             exSeq = string.Empty;
                             exLength = chInt;
-                            if (exLength > 0)
+                            if (exLength > 1)
                             {
                                 printState = 25;
                             }
@@ -3306,7 +3306,7 @@ namespace no.gallavo.glink.Emulation2
                     }
                     do
                     {
-                        for (int i = 0; i < count; i++)
+                        for (int i = 0; i < count && (i == 0 || bufferPos != address); i++)
                         {
                             applyCharAttr();
                             putChar(glyphs[i]);
@@ -3360,9 +3360,9 @@ namespace no.gallavo.glink.Emulation2
                     sfBuffer[1] = orderByte1;
                     sfBuffer[2] = chInt;
                     sfLength = 3;
-                    parseAttributePairs(true, charAttr, extAttr);
+                    parseAttributePairs(true, charAttr, charExtAttr);
                     charAttr = resultAttr;
-                    extAttr = resultExtAttr;
+                    charExtAttr = resultExtAttr;
                     lastWasOrder = true;
                     curState = 2;
                     break;
