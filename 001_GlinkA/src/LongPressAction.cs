@@ -66,7 +66,7 @@ namespace GlinkI
         {
             // correct URL
             int i = sWork.ToLower().IndexOf("http://");
-            if (i < 0)
+            if (i < 0 && sWork.ToLower().IndexOf("https://") < 0)
             {
                 sWork = "http://" + sWork;
             }
@@ -218,7 +218,7 @@ namespace GlinkI
             blankPos = msg.ToLower().IndexOf("http://");
             if (blankPos < 0)
             {
-                blankPos = msg.ToLower().IndexOf("http://");
+                blankPos = msg.ToLower().IndexOf("https://");
             }
             if (blankPos < 0)
             {
