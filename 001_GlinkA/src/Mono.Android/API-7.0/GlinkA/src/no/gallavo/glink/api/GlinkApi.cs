@@ -91,6 +91,10 @@ namespace no.gallavo.glink.api
 
         private GlinkFields variableFields;
 
+        private GlinkFields fieldsEx;
+
+        private GlinkFields variableFieldsEx;
+
         private ArrayList glinkConfigurations;
 
         private ArrayList notifyStringMatcher = new ArrayList();
@@ -1158,17 +1162,17 @@ namespace no.gallavo.glink.api
 
                 return null;
             }
-            if (fields == null)
+            if (fieldsEx == null)
             {
-                fields = new GlinkFields(loader, false, true);
+                fieldsEx = new GlinkFields(loader, false, true);
 
             }
             else
             {
-                fields.refresh();
+                fieldsEx.refresh();
 
             }
-            return fields;
+            return fieldsEx;
 
         }
 
@@ -1590,17 +1594,17 @@ namespace no.gallavo.glink.api
 
                 return null;
             }
-            if (variableFields == null)
+            if (variableFieldsEx == null)
             {
-                variableFields = new GlinkFields(loader, true, true);
+                variableFieldsEx = new GlinkFields(loader, true, true);
 
             }
             else
             {
-                variableFields.refresh();
+                variableFieldsEx.refresh();
 
             }
-            return variableFields;
+            return variableFieldsEx;
 
         }
 
