@@ -542,6 +542,8 @@ namespace no.gallavo.glink
 				
 				shadowChars = new short[LOGICALXMAX*LOGICALYMAX];
 				shadowAtts = new short[LOGICALXMAX*LOGICALYMAX];
+				blankLineC = new short[LOGICALXMAX];
+				blankLineA = new short[LOGICALXMAX];
 			}
 
 			// Future application can really only change its mind later
