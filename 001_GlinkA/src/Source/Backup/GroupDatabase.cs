@@ -129,7 +129,7 @@ namespace no.gallavo.glink.config
 		public void save() 
 		{
 			bool saved = server.configHandler.writeProfiles(this, false);
-			Changed = false;
+			if (saved) Changed = false;
 		}
 
 		internal void LoadProfiles() 
