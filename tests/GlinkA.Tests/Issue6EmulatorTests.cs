@@ -36,7 +36,7 @@ namespace GlinkA.Tests
 			var sent = new ManualResetEventSlim();
 			using var vt = new LoopbackHost(s =>
 			{
-				LoopbackHost.Send(s, Encoding.ASCII.GetBytes("Hello\r\nWorld\r\nLine3\u001b[5;10HAt\u001b[1;31mRed\u001b[0m!\u001b[2;1H\u001b[K\u001b[3;3H\u001b[1K\u001b[7mR"));
+				LoopbackHost.Send(s, Encoding.ASCII.GetBytes("Hello\r\nWorld\r\nLine3\u001b[6;1Hx\u001b[3b\u001b[5;10HAt\u001b[1;31mRed\u001b[0m!\u001b[2;1H\u001b[K\u001b[3;3H\u001b[1K\u001b[7mR"));
 				sent.Set();
 				LoopbackHost.ReadUntil(s, "never");
 			});
@@ -48,6 +48,7 @@ namespace GlinkA.Tests
 			Assert.Equal("     ", Row(gm, 1, 0, 5));   // CSI K: erased to the end of line
 			Assert.Equal("  Re3", Row(gm, 2, 0, 5));   // CSI 1K: erased to the cursor, then reverse 'R'
 			Assert.Equal("AtRed!", Row(gm, 4, 9, 6)); // CSI 5;10H
+			Assert.Equal("xxxx ", Row(gm, 5, 0, 5)); // CSI 3b: the last character three more times
 			int normal = gm.screen.moveAttFromScreen(4, 9);
 			// bold red: red; the monochrome map draws bold in the screen text colour (no placeholder adds intensity, #31)
 			Assert.Equal(4, gm.screen.moveAttFromScreen(4, 11) & (Screen.SAT_BOLD | Screen.SAT_FOREGROUND));

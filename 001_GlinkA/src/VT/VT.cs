@@ -12,11 +12,11 @@ namespace no.gallavo.glink.Emulation2
 				// left margin case
 				if (OffsetX != 0 || rightMargin != host.screen.logicalXLast) {
 					for (int j=0; j<count; j++) {
-						for (int i=bottom; i>top+1; i--) {
-							host.screen.moveCharsFromScreen(i,OffsetX,charBuffer2,rightMargin-OffsetX+1);
-							host.screen.moveAttsFromScreen(i,OffsetX,attrBuffer,rightMargin-OffsetX+1);
-							host.screen.moveCharsToScreen(charBuffer2,OffsetX,i-1,OffsetX,rightMargin-OffsetX+1);
-							host.screen.moveAttsToScreen(attrBuffer,OffsetX,i-1,OffsetX,rightMargin-OffsetX+1);
+						for (int i=bottom; i>top; i--) {
+							host.screen.moveCharsFromScreen(i-1,OffsetX,charBuffer2,rightMargin-OffsetX+1);
+							host.screen.moveAttsFromScreen(i-1,OffsetX,attrBuffer,rightMargin-OffsetX+1);
+							host.screen.moveCharsToScreen(charBuffer2,0,i,OffsetX,rightMargin-OffsetX+1);
+							host.screen.moveAttsToScreen(attrBuffer,0,i,OffsetX,rightMargin-OffsetX+1);
 						}
 						host.screen.blanksToScreenX(top,OffsetX, rightMargin-OffsetX+1);
 					}
@@ -59,7 +59,7 @@ namespace no.gallavo.glink.Emulation2
 			if (csiParams[0] == 0) {
 				csiParams[0] = 1;    
 			}    
-			for (int i = 0; i <= csiParams[0]; i++) 
+			for (int i = 0; i < csiParams[0]; i++) 
 			{
 				ProcessInputByte(attrForeground);    
 			}
