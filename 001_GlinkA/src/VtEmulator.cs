@@ -135,7 +135,7 @@ namespace no.gallavo.glink.Emulation2
 					host.screen.moveToScreen (charBuffer2, attrBuffer, 0, row, 
 						OffsetX, 
 						rightMargin - OffsetX);
-					host.screen.blanksToScreenX (row, OffsetX, 1);
+					host.screen.blanksToScreenX (row, rightMargin, 1);
 				}
 			}
 		}
@@ -243,7 +243,7 @@ namespace no.gallavo.glink.Emulation2
 			int row = attrIndex;
 			while (row <= cursorTopMargin)
 			{
-				host.screen.moveAttsFromScreen (row, column, attrBuffer, 
+				host.screen.moveAttsFromScreen (row, 0, attrBuffer, 
 					host.screen.logicalXSize);
 				int endColumn;
 				if (row == cursorTopMargin)
