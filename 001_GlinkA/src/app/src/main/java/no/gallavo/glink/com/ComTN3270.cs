@@ -417,11 +417,11 @@ namespace no.gallavo.glink.com
 							return;
 						case 239:
 							optionCount = 0;
-							if (receivedHeader[1] != 8)
+							if (receivedHeader[0] != 8)
 							{
 								receiveBuffer[receiveReadIndex] = 3;
 								realEtx = true;
-								int headerType = receivedHeader[1];
+								int headerType = receivedHeader[0];
 								switch (headerType)
 								{
 								case 5:
