@@ -528,6 +528,11 @@ namespace no.gallavo.glink.config
                 inpXLP = new int[256];
                 otpXLP = new int[256];
                 bool ok = loadXlation(main, xlitFile8, inpXLP, otpXLP);
+                if (!ok)
+                {
+                    inpXLP_File = "";
+                    loadXlation(main, "", inpXLP, otpXLP);
+                }
             }
             inpXLp_Lc = allowLcase;
         }
