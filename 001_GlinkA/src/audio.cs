@@ -159,11 +159,11 @@ namespace no.gallavo.glink.Emulation2 {
 
 		private bool HasNonBlankChars() {
 			for (int page = 0;
-				 page <= host.screen.logicalXLast;
+				 page <= host.screen.logicalYLast;
 				 page++) {
-				int start = page * Screen.LOGICALYMAX;
+				int start = page * Screen.LOGICALXMAX;
 				for (int x = start;
-					 x < start + host.screen.logicalXLast;
+					 x <= start + host.screen.logicalXLast;
 					 x++) {
 					if (host.screen.shadowChars[x] != 0 &&
 						host.screen.shadowChars[x] != 32 &&
@@ -285,7 +285,7 @@ namespace no.gallavo.glink.Emulation2 {
 		private int ScrollRowOut(int row, int len) {
 			host.screen.moveCharsFromScreen(row, 0, charBuffer, host.screen.logicalXSize);
 			for (int i = 0; i < len; i++) {
-				int[] codes = MapCharToCodes(charBuffer2[i]);
+				int[] codes = MapCharToCodes(charBuffer[i]);
 				for (int j = 0; j < codes.Length; j++)
 					OutputCode(codes[j]);
 			}
