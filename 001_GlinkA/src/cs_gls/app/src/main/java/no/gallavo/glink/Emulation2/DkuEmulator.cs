@@ -43,6 +43,7 @@ namespace no.gallavo.glink.Emulation2 {
 		private void ApplyFixedAttrs() {
 			if (!host.config.emu.dkuFixAttr) return;
 			if (getVipMode() != 2) return;
+			int savedPos = cursorPosition;
 			int start = -1;
 			for (int pos = 1; pos < cursorLimit; pos++) {
 				if ((markFlags[pos] & 0x8000) != 0) {
@@ -58,7 +59,7 @@ namespace no.gallavo.glink.Emulation2 {
 					start = (cellAttrs[pos + 1] & 0x4000) != 0 ? pos : -1;
 				}
 			}
-			SetPosition(cursorPosition);
+			SetPosition(savedPos);
 		}
 
 		private void RunDeferredActions() {
