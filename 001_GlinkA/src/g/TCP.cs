@@ -120,7 +120,7 @@ namespace no.gallavo.glink.com
 
 				int ix = serverName.LastIndexOf(':');
 				if (ix > 0 && ix != serverName.IndexOf(':')) { // IPv6 [n.n.n:a....n]:port
-					done = true;
+					done = serverName[0] == '[';
 					if (serverName[0] != '[')
 						ix = -1;
 					else {
