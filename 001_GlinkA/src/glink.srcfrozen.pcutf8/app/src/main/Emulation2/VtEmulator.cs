@@ -414,7 +414,7 @@ namespace no.gallavo.glink.Emulation2 {
 
 		private void SetCursorRow() {
 			if (csiParams[0] > 0) {
-				if (csiParams[0] <= host.screen.logicalXLast) {
+				if (csiParams[0] <= host.screen.logicalYLast) {
 					cursorTopMargin = csiParams[0] - 1;
 				}
 			}
