@@ -139,6 +139,10 @@ namespace no.gallavo.glink.debug
 				if (buffer_count >= BUFFER_SIZE)
 					debugFlush();
 
+				// discard the buffer if it could not be written out
+				if (buffer_count >= BUFFER_SIZE)
+					buffer_count = 0;
+
 				debug_buf[buffer_count++] = c;
 			}
 		}
