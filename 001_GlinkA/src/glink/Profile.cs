@@ -984,6 +984,11 @@ namespace no.gallavo.glink.config
 			return getName();
 		}
 
+		public override string ToString()
+		{
+			return toString();
+		}
+
 		/**
 		* Return a string representing the entire profile.  Suitable for
 		* writing to a config file.
