@@ -59,7 +59,7 @@ namespace no.gallavo.glink.utils
 				System.Diagnostics.Process.GetCurrentProcess();
 				System.Diagnostics.Process.Start(path, String.Empty);
 			}
-			catch (IOException)
+			catch (Exception)
 			{
 				lastErrorCode = 73;
 				return lastErrorCode;
@@ -491,7 +491,7 @@ namespace no.gallavo.glink.utils
 					}
 					if (allow)
 					{
-						String filename = list[i];
+						String filename = Path.GetFileName(list[i]);
 						if (filename == null)continue;
 						if (alist == null)
 						{
