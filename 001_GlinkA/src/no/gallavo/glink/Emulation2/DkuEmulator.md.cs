@@ -514,9 +514,9 @@ namespace no.gallavo.glink.Emulation2
 			{
 				for (int e = 0; e < Screen.LOGICALXMAX; e++)
 				{
-					if ((screenAttrs[d * host.screen.logicalYSize + e] & 1023) != (screenAttrs[d * host.screen.logicalYSize + e + 1] & 1023))
+					if ((screenAttrs[d * Screen.LOGICALXMAX + e] & 1023) != (screenAttrs[d * Screen.LOGICALXMAX + e + 1] & 1023))
 					{
-						fieldFlags[d * host.screen.logicalYSize + e] |= 32768;
+						fieldFlags[d * Screen.LOGICALXMAX + e] |= 32768;
 					}
 				}
 			}
