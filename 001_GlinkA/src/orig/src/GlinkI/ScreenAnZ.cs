@@ -36,6 +36,7 @@ namespace Glink.Internal
 		private int pendingRepaintDelay;
 		private byte[] hotspotMap;
 		private object paintLock = new object();
+		private bool repaintRequested;
 		private EmulatorFamily emulatorFamily;
 		private bool hotspotsEnabled = true;
 		
@@ -108,7 +109,10 @@ namespace Glink.Internal
 		private bool running = true;
 		internal void StopPaintThread() {
 			running = false;
-			repaint(0);
+			lock (paintLock) {
+				repaintRequested = true;
+				System.Threading.Monitor.PulseAll(paintLock);
+			}
 		}
 		private void PaintLoop() {
 			WaitForRepaint(0);
@@ -129,15 +133,18 @@ namespace Glink.Internal
 				return;
 			}
 			lock (paintLock) {
+				bool requested = repaintRequested && pendingRepaintDelay == 0;
+				repaintRequested = false;
 				pendingRepaintDelay = 0;
 				try {
-					if (timeout == 0) {
+					if (timeout == 0 && !requested) {
 						System.Threading.Monitor.Wait(paintLock);
-					} else {
+					} else if (!requested) {
 						System.Threading.Monitor.Wait(paintLock, timeout);
 					}
 				} catch (ThreadInterruptedException) {
 				}
+				repaintRequested = false;
 			}
 		}
 		
@@ -147,6 +154,7 @@ namespace Glink.Internal
 			}
 			lock (paintLock) {
 				pendingRepaintDelay = timer;
+				repaintRequested = true;
 				fullRepaint = true;
 				System.Threading.Monitor.PulseAll(paintLock);
 			}
@@ -160,6 +168,7 @@ namespace Glink.Internal
 				} else {
 					hotspotsEnabled = glmain.config.screen.hotspotFn || glmain.config.screen.hotspotNn != 0 || glmain.config.screen.hotspotN2 != 0 || glmain.config.screen.hotspotUrl != 0;
 				}
+				blinkDelay = cursorBlink ? BlinkInterval : 0;
 				repaint(100);
 			} else {
 				blinkDelay = 0;
@@ -610,7 +619,7 @@ namespace Glink.Internal
 						ch = shadowChars[rowStart + col - back] & 65535;
 						if (ch >= 48 && ch <= 57) {
 							digits++;
-							if (col - back - 1 == 0 || (shadowChars[rowStart + col - back - 1] & 65535) == 32) {
+							if (col - back == 0 || (shadowChars[rowStart + col - back - 1] & 65535) == 32) {
 								found = true;
 								break;
 							}
@@ -679,7 +688,7 @@ namespace Glink.Internal
 				}
 				if (glmain.config.screen.hotspotFn && ch == 70 && (shadowChars[rowStart + col + 1] & 65535) >= 48 && (shadowChars[rowStart + col + 1] & 65535) <= 57) {
 					int length = 2;
-					int neighbour = shadowChars[rowStart + col - 1] & 65535;
+					int neighbour = rowStart + col > 0 ? shadowChars[rowStart + col - 1] & 65535 : 32;
 					bool shifted = (emulatorFamily == EmulatorFamily.Vip || emulatorFamily == EmulatorFamily.Dku) && neighbour == 47;
 					if ((shadowChars[rowStart + col + 2] & 65535) >= 48 && (shadowChars[rowStart + col + 2] & 65535) <= 57) {
 						length++;
