@@ -153,6 +153,8 @@ namespace no.gallavo.glink.print
             {
                 int size = 1;
 
+                if (!isConnected)
+                    throw new IOException("Connection closed on transfer");
                 if (client.Available > size)
                     size = client.Available;
                 if (size > 1024)
