@@ -399,7 +399,7 @@ namespace no.gallavo.glink.Emulation2 {
 
 		private void ArmPendingSwitch() {
 
-			if (codeList[codeCount - 1] == 0x61) {
+			if (codeCount <= codeList.Length && codeList[codeCount - 1] == 0x61) {
 				needsReset = true;
 			} else {
 				deferredDirty = true;
@@ -472,7 +472,7 @@ namespace no.gallavo.glink.Emulation2 {
 		}
 
 		private void UpdateCursorSuppress() {
-			host.screen.setCursorSuppress(codeList[codeCount - 1] == 1);
+			host.screen.setCursorSuppress(codeCount <= codeList.Length && codeList[codeCount - 1] == 1);
 		}
 
 		private void SaveScreenState() {
@@ -509,7 +509,7 @@ namespace no.gallavo.glink.Emulation2 {
 		}
 
 		private void ToggleScreenState() {
-			if (codeList[codeCount - 1] == 0) {
+			if (codeCount <= codeList.Length && codeList[codeCount - 1] == 0) {
 				SaveScreenState();
 			} else {
 				RestoreScreenState();
