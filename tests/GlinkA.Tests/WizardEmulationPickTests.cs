@@ -3,8 +3,8 @@ using Xunit;
 
 namespace GlinkA.Tests
 {
-	// Issue #29: picking an emulation in the New session wizard selects the communication that goes with it.
-	public class Issue29WizardTests
+	// picking an emulation in the New session wizard selects the communication that goes with it.
+	public class WizardEmulationPickTests
 	{
 		[Fact]
 		public void PickingAnEmulationSelectsItsCommunication()

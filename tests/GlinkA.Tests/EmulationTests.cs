@@ -8,7 +8,7 @@ using Xunit;
 
 namespace GlinkA.Tests
 {
-	public class Issue8EmulationTests
+	public class EmulationTests
 	{
 		private static byte[] L(string s) => Encoding.Latin1.GetBytes(s);
 

@@ -9,7 +9,7 @@ using Xunit;
 
 namespace GlinkA.Tests
 {
-	public class Issue9BullTests
+	public class BullTests
 	{
 		private static string B(params int[] bytes) => new string(bytes.Select(b => (char)b).ToArray());
 

@@ -4,8 +4,8 @@ using Xunit;
 
 namespace GlinkA.Tests
 {
-	// Issue #31: the session's Settings: the "Screen and font" panel, the colour table's rows and the screen colours.
-	public class Issue31SettingsTests
+	// the session's Settings: the "Screen and font" panel, the colour table's rows and the screen colours.
+	public class ScreenSettingsTests
 	{
 		/// <summary>Connects the session to a VT host that sends plain text and SGR 31 text; returns the screen.</summary>
 		private static string ConnectAndShow(AndroidHost host)

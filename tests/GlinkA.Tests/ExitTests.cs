@@ -3,8 +3,8 @@ using Xunit;
 
 namespace GlinkA.Tests
 {
-	// Issue #30: Exit ends the app also before any session has started.
-	public class Issue30ExitTests
+	// Exit ends the app also before any session has started.
+	public class ExitTests
 	{
 		[Fact]
 		public void ExitBeforeAnySessionEndsTheApp()

@@ -4,9 +4,9 @@ using Xunit;
 
 namespace GlinkA.Tests
 {
-	// Issue #21: the New session wizard makes a session of the edition's own type from the shipped templates and lists;
-	// #29: the model chosen there is kept.
-	public class Issue21WizardTests
+	// the New session wizard makes a session of the edition's own type from the shipped templates and lists;
+	// the model chosen there is kept.
+	public class Tn5250WizardTests
 	{
 		[Fact]
 		public void Tn5250WizardSavesASessionThatSendsItsModelAsTerminalType()
@@ -28,7 +28,7 @@ namespace GlinkA.Tests
 			host.Key("Enter");
 			Assert.Contains("Host language 3179-2", host.Screen());	// the 5250 model list (.XMPP)
 			host.Item("optionTable", 4);
-			host.PressDialog("0");		// code page 037, single-byte: a model of its own kind stays (#29)
+			host.PressDialog("0");		// code page 037, single-byte: a model of its own kind stays
 			host.Item("optionTable", 5);
 			host.PressDialog("3");		// 3477-FC
 			host.Menu("Save");			// the code page list too: setTouch finds its entry

@@ -9,7 +9,7 @@ using Screen = no.gallavo.glink.config.Screen;
 
 namespace GlinkA.Tests
 {
-	public class Issue12ScreensTests
+	public class WizardAndSettingsScreensTests
 	{
 		static T Saved<T>(GlinkMain gm, string name, int type) where T : Profile
 		{
@@ -103,7 +103,7 @@ namespace GlinkA.Tests
 			host.Back();
 			host.Item("lv_settings", 10);			// VT attributes
 			host.Item("listView1", 5);
-			host.Item("lstOptions", 4);			// cyan: the normal text follows the screen text colour (green) since #31
+			host.Item("lstOptions", 4);			// cyan: the normal text follows the screen text colour (green)
 			host.Back();
 			host.Back();
 			Screen s = Saved<Screen>(gm, "Default", Profile.SCREEN_PROFILE);

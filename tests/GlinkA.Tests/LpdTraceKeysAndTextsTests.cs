@@ -10,7 +10,7 @@ using Xunit;
 
 namespace GlinkA.Tests
 {
-	public class Issue24SlipsTests
+	public class LpdTraceKeysAndTextsTests
 	{
 		/// <summary>The lite edition's VT session, its printer profile set up, connected to the host.</summary>
 		private static GlinkMain Connect(AndroidHost host, LoopbackHost vt, System.Action<Print> printer = null)
@@ -24,7 +24,7 @@ namespace GlinkA.Tests
 			return gm;
 		}
 
-		// ---- LPD: a printer nobody answers on 127.0.0.1:515, or none named (#32), gives the printer error; the session goes on ----
+		// ---- LPD: a printer nobody answers on 127.0.0.1:515, or none named, gives the printer error; the session goes on ----
 
 		[Theory]
 		[InlineData("127.0.0.1", "Printer host unknown or not reachable")]
@@ -88,7 +88,7 @@ namespace GlinkA.Tests
 		[Theory]
 		[InlineData("VT", 13, "Font size")]
 		[InlineData("DKU", 3, "Cursor forward")]
-		[InlineData("VT", 14, "Alternative input")]	// #31: the Keyboard row
+		[InlineData("VT", 14, "Alternative input")]	// the Keyboard row
 		public void SettingsScreensHaveNoMissingTexts(string emulation, int settingsItem, string label)
 		{
 			AndroidHost host = App.Start("no.gallavo.Glinklite");

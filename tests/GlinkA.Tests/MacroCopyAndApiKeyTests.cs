@@ -7,8 +7,8 @@ using Xunit;
 
 namespace GlinkA.Tests
 {
-	// Issue #24: a recorded macro key kept over a restart, the screen's Marker and menu Copy, the API's key events.
-	public class Issue24ApiMacroTests
+	// a recorded macro key kept over a restart, the screen's Marker and menu Copy, the API's key events.
+	public class MacroCopyAndApiKeyTests
 	{
 		static AndroidHost Connect(AndroidHost host, int port, string text)
 		{
@@ -76,7 +76,7 @@ namespace GlinkA.Tests
 				LoopbackHost.Send(s, Encoding.ASCII.GetBytes("\x1b[2J\x1b[HName: "));
 				LoopbackHost.ReadUntil(s, "never");
 			});
-			GlinkApi api = Issue18ApiTests.Start(loop.Port);	// in a lite edition, which the API's licence check lets run
+			GlinkApi api = ApiTests.Start(loop.Port);	// in a lite edition, which the API's licence check lets run
 			api.notifyKey('y');
 			api.notifyCommandKey(GlinkKey.ENTER);
 			Assert.NotNull(api.getGlinkEvent(GlinkEvent.CONNECTED, 10000));

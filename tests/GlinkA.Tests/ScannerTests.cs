@@ -6,10 +6,10 @@ using Xunit;
 
 namespace GlinkA.Tests
 {
-	// Issue #17: the scanner. The pairing screen offers its codes and Bluetooth pairing (no adapter here);
+	// the scanner. The pairing screen offers its codes and Bluetooth pairing (no adapter here);
 	// a barcode decoded by ScanAPI (the stand-in's ScanApi.Supply, as a scanner in application mode gives it) is typed
 	// into the running session's terminal by the app's ScanAPI consumer (Ui/DlgBase).
-	public class Issue17ScannerTests
+	public class ScannerTests
 	{
 		[Fact]
 		public void PairingScreenShowsCodesAndFindsNoBluetooth()

@@ -11,7 +11,7 @@ using Xunit;
 namespace GlinkA.Tests
 {
 	// The full edition (default package) has no licence here: every check refuses and nothing is allowed.
-	public class Issue16LicenceTests
+	public class LicenceTests
 	{
 		static string DeviceIdFile => (string)typeof(Sessions).GetProperty("DeviceIdFilePath", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
 

@@ -9,9 +9,9 @@ using Xunit;
 
 namespace GlinkA.Tests
 {
-	// Issue #23: "Use SSL/TLS" on a Telnet session speaks TLS (GSocketSecure) to a loopback host with a self-signed
+	// "Use SSL/TLS" on a Telnet session speaks TLS (GSocketSecure) to a loopback host with a self-signed
 	// certificate: refused while "Validate server certificate" is on, accepted (and shown as the server certificate) with it off.
-	public class Issue23TlsTests
+	public class TlsTests
 	{
 		static AndroidHost Connect(int port, bool validate)
 		{

@@ -6,8 +6,8 @@ using Xunit;
 
 namespace GlinkA.Tests
 {
-	// Issue #22: a long press on the terminal (LongPressAction) and the session list's drag (DraggableListView).
-	public class Issue22StartTests
+	// a long press on the terminal (LongPressAction) and the session list's drag (DraggableListView).
+	public class LongPressAndDragTests
 	{
 		[Fact]
 		public void LongPressOnAUrlOpensItAndOnAWordCopiesIt()

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace GlinkA.Tests
 {
-	public class Issue4StringsTests
+	public class ProfileValuesAndTextsTests
 	{
 		[Fact]
 		public void SessionProfileWrittenByProfileReadsBackWithHostAndPort()

@@ -12,9 +12,9 @@ using Xunit;
 
 namespace GlinkA.Tests
 {
-	// Issue #18: the public GlinkApi as an embedding program calls it (example/GlinkApiCaller does the same).
+	// the public GlinkApi as an embedding program calls it (example/GlinkApiCaller does the same).
 	// No licence check stands on this path: the local server's user "glink" (Assets/config/Logons) logs on.
-	public class Issue18ApiTests
+	public class ApiTests
 	{
 		/// <summary>The API session "Loopback" (VT over Telnet to 127.0.0.1:port) started; events queued, or to the listener.</summary>
 		internal static GlinkApi Start(int port, GlinkEventListener listener = null, params string[] profile) => Start("no.gallavo.GlinkVTlite", port, listener, profile);

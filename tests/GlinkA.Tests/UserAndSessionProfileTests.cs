@@ -6,7 +6,7 @@ using Xunit;
 
 namespace GlinkA.Tests
 {
-	public class Issue5ConfigTests
+	public class UserAndSessionProfileTests
 	{
 		[Fact]
 		public void StoredPasswordIsAcceptedAtLogonAndAWrongOneRefused()

@@ -11,7 +11,7 @@ using Xunit;
 
 namespace GlinkA.Tests
 {
-	public class Issue14PrintTests
+	public class PrintTests
 	{
 		/// <summary>The lite edition's VT session, its printer profile set up, connected to a host that sends the given bytes.</summary>
 		private static GlinkMain Session(LoopbackHost vt, Action<no.gallavo.glink.config.Print> printer)

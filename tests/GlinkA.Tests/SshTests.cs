@@ -69,14 +69,14 @@ namespace GlinkA.Tests
 		public SshdTheoryAttribute() => Skip = File.Exists(Sshd.Binary) ? null : Sshd.Missing;
 	}
 
-	// Issue #11: GSocketSSH (SSH.NET) as the terminal of an SSH session and as the tunnel of a Telnet session,
+	// GSocketSSH (SSH.NET) as the terminal of an SSH session and as the tunnel of a Telnet session,
 	// the SshLoginDialog, the connection-info screen (SslCert) and ComRaw.
-	public class Issue11SshTests : IClassFixture<Sshd>
+	public class SshTests : IClassFixture<Sshd>
 	{
 		private readonly Sshd sshd;
 		private readonly string user = Environment.UserName;
 
-		public Issue11SshTests(Sshd sshd) => this.sshd = sshd;
+		public SshTests(Sshd sshd) => this.sshd = sshd;
 
 		/// <summary>The lite edition's session made of the given settings (its key file beside the profiles), connected.</summary>
 		private AndroidHost Connect(string settings, string key = null)
@@ -112,7 +112,7 @@ namespace GlinkA.Tests
 			host.Tap("graphics");
 			host.TypeText("echo ssh-$((6*7)) $TERM");
 			host.Key("Enter");
-			Shows(host, "ssh-42 vt220");	// #32: the VT type the emulator answers to
+			Shows(host, "ssh-42 vt220");	// the VT type the emulator answers to
 
 			host.Menu("Server certificate");
 			Assert.IsType<GlinkI.SslCert>(host.Top);
@@ -176,7 +176,7 @@ namespace GlinkA.Tests
 			Assert.Equal("ab\r", got);
 		}
 
-		// doGet: SSH sessions get the SSH socket, the others a plain one (SSL ones the TLS socket: Issue23TlsTests).
+		// doGet: SSH sessions get the SSH socket, the others a plain one (SSL ones the TLS socket: TlsTests).
 		[Theory]
 		[InlineData(false, false, typeof(GSocketPlain))]
 		[InlineData(false, true, typeof(GSocketSSH))]

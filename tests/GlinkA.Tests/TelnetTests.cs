@@ -9,10 +9,10 @@ using Xunit;
 
 namespace GlinkA.Tests
 {
-	// Issue #7: the start and a Telnet session with VT emulation. The lite edition's package name passes the
+	// the start and a Telnet session with VT emulation. The lite edition's package name passes the
 	// session list's licence check (as the code has it); its default session "Telnet" (Assets config/dbg)
 	// asks host and port ("@127.0.0.1:23"), which the dialog points at a loopback telnet host.
-	public class Issue7TelnetTests
+	public class TelnetTests
 	{
 		const byte IAC = 255, DONT = 254, DO = 253, WONT = 252, WILL = 251, SB = 250, SE = 240;
 

@@ -8,8 +8,8 @@ using Xunit;
 
 namespace GlinkA.Tests
 {
-	// Issue #23: connect again after a failed connect, the launcher's editing keys, Tab in TTY, key click, the user's own disconnect.
-	public class Issue23ConnectKeysTests
+	// connect again after a failed connect, the launcher's editing keys, Tab in TTY, key click, the user's own disconnect.
+	public class ConnectAndKeysTests
 	{
 		/// <summary>A loopback host that greets and collects what the terminal sends (less the telnet negotiation).</summary>
 		static LoopbackHost Collecting(StringBuilder seen) => new LoopbackHost(s =>
@@ -27,7 +27,7 @@ namespace GlinkA.Tests
 				return System.Text.RegularExpressions.Regex.Replace(seen.ToString(), "\u00ff[\u00fb-\u00fe].", "");
 		}
 
-		// #32: every connection type (TNVIP's own SetComGoing returns early when nothing changes)
+		// every connection type (TNVIP's own SetComGoing returns early when nothing changes)
 		[Theory]
 		[InlineData("Telnet")]
 		[InlineData("TNVIP")]

@@ -8,9 +8,9 @@ using Xunit;
 
 namespace GlinkA.Tests
 {
-	// Issue #24: in Pro-server mode a wrong password in glink.ini ends in the logon refusal, not in the session list;
-	// #30: so does a Pro server that is not running, with the connection's error.
-	public class Issue24ProLogonTests
+	// in Pro-server mode a wrong password in glink.ini ends in the logon refusal, not in the session list;
+	// so does a Pro server that is not running, with the connection's error.
+	public class ProLogonTests
 	{
 		[Theory]
 		[InlineData(true, "Missing or wrong user name or password")]

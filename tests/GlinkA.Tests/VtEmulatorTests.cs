@@ -6,7 +6,7 @@ using Xunit;
 
 namespace GlinkA.Tests
 {
-	public class Issue6EmulatorTests
+	public class VtEmulatorTests
 	{
 		/// <summary>The lite edition's Telnet session (VT emulation), connected to the loopback host.</summary>
 		private static GlinkMain Connect(LoopbackHost vt, out AndroidHost host)
@@ -50,7 +50,7 @@ namespace GlinkA.Tests
 			Assert.Equal("AtRed!", Row(gm, 4, 9, 6)); // CSI 5;10H
 			Assert.Equal("xxxx ", Row(gm, 5, 0, 5)); // CSI 3b: the last character three more times
 			int normal = gm.screen.moveAttFromScreen(4, 9);
-			// bold red: red; the monochrome map draws bold in the screen text colour (no placeholder adds intensity, #31)
+			// bold red: red; the monochrome map draws bold in the screen text colour (no placeholder adds intensity)
 			Assert.Equal(4, gm.screen.moveAttFromScreen(4, 11) & (Screen.SAT_BOLD | Screen.SAT_FOREGROUND));
 			Assert.Equal(normal, gm.screen.moveAttFromScreen(4, 14)); // SGR 0
 			Assert.NotEqual(normal, gm.screen.moveAttFromScreen(2, 2)); // SGR 7

@@ -10,7 +10,7 @@ using Xunit;
 
 namespace GlinkA.Tests
 {
-	public class Issue13ConfigTests
+	public class ConfigStorageTests
 	{
 		static string ConfigDir(AndroidHost host) => Path.Combine(host.DataDir, "personal", "glink");
 

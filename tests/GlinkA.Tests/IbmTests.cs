@@ -9,9 +9,9 @@ using Xunit;
 
 namespace GlinkA.Tests
 {
-	public class Issue10IbmTests
+	public class IbmTests
 	{
-		static Issue10IbmTests()
+		static IbmTests()
 		{
 			Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
 		}
