@@ -232,7 +232,7 @@ namespace no.gallavo.glink.Emulation2
 			for (int curX = 0; curX < Screen.LOGICALXMAX; curX++)
 			{
 				charBuffer2[curX] = (short) csiParams[0];
-				attrBuffer[curX] = (short) xAPV;
+				attrBuffer[curX] = (short) currentAttribute;
 			}
 			for (int cury = 0; cury <= csiParams[3] - csiParams[1]; cury++)
 			{

@@ -631,7 +631,7 @@ namespace no.gallavo.glink.Emulation2
 					{
 						bool printed = this.print (12, 0);
 					}
-					if (isPrinting)
+					if (printer != null)
 					{
 						printStop ();
 					}

@@ -414,7 +414,7 @@ namespace no.gallavo.glink.Emulation2 {
 			originMode = false;
 			WrapEnabled = false;
 			fullRedrawNeeded = true;
-			attrForeground = 0;
+			lastCharacter = 0;
 			attrIndex = -1;
 			attrDirty = false;
 		}

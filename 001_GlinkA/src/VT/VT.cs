@@ -50,9 +50,9 @@ namespace no.gallavo.glink.Emulation2
 		
 		// COMMAND STRING DECODING
 
-		void ProcessParams()
+		void RepeatLastCharacter()
 		{
-			if (attrForeground == 0) {
+			if (lastCharacter == 0) {
 				return;    
 			}
 			parseState = 0;
@@ -61,15 +61,15 @@ namespace no.gallavo.glink.Emulation2
 			}    
 			for (int i = 0; i < csiParams[0]; i++) 
 			{
-				ProcessInputByte(attrForeground);    
+				ProcessInputByte(lastCharacter);    
 			}
 		}
 
-		void PopStack()
+		void CursorBackwardTab()
 		{
-			while (stackDepth > 0) {
-				stackDepth--;
-				if (stackFlags[stackDepth]) {
+			while (cursorLeftMargin > 0) {
+				cursorLeftMargin--;
+				if (tabStops[cursorLeftMargin]) {
 					return;
 				}    
 			}    
@@ -77,8 +77,8 @@ namespace no.gallavo.glink.Emulation2
 
 		void ResetState()
 		{
-			stackDepth = 0;
-			nestLevel = 0;
+			cursorLeftMargin = 0;
+			cursorTopMargin = 0;
 			SetColumnMode(80, true);
 
 			SetKeyLabelMode(false);

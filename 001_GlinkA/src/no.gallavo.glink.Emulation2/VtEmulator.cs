@@ -75,7 +75,7 @@ namespace no.gallavo.glink.Emulation2 {
         private bool pendingBlink;
         private bool pendingOverline;
         private bool pendingScrollRegion;
-        private int attrForeground;
+        private int lastCharacter;
         private int attrBackground;
         private int attrIndex;
         private bool attrDirty;
@@ -197,7 +197,7 @@ namespace no.gallavo.glink.Emulation2 {
             RefreshStatus();
         }
         void EchoCharacter(int character) {
-            if (echoToScreen == true) {
+            if (printLogging == true) {
                 this.print(character, 0);
             }
         }
@@ -220,8 +220,8 @@ namespace no.gallavo.glink.Emulation2 {
         /// adjusts current column to be within bounds
         /// </summary>
         void ClampCursorColumn() {
-            if (stackDepth > rightMargin) {
-                stackDepth = rightMargin;
+            if (cursorLeftMargin > rightMargin) {
+                cursorLeftMargin = rightMargin;
             }
         }
         void SetColumnMode(int columns, bool clear) {
@@ -235,8 +235,8 @@ namespace no.gallavo.glink.Emulation2 {
             EmulatorHost.recalcPanel();
             if (clear) {
                 EmulatorHost.screen.clearScreen(false);
-                stackDepth = 0;
-                nestLevel = 0;
+                cursorLeftMargin = 0;
+                cursorTopMargin = 0;
                 OffsetX = 0;
                 rightMargin = EmulatorHost.screen.logicalXLast;
             }
@@ -312,8 +312,8 @@ namespace no.gallavo.glink.Emulation2 {
             isReverse = boldOn = isBold = dimOn = underlineOn = false;
         }
         void RestoreCursorState() {
-            stackDepth = savedCursorX;
-            nestLevel = savedCursorY;
+            cursorLeftMargin = savedCursorX;
+            cursorTopMargin = savedCursorY;
             isRollModeRequested = savedWrapPending;
             boldIntensity = savedAutoWrapFlag;
             graphicsCharsetMode = savedCharsetFlag;
@@ -332,8 +332,8 @@ namespace no.gallavo.glink.Emulation2 {
             ApplyGraphicRendition();
         }
         void SaveCursorState() {
-            savedCursorX = stackDepth;
-            savedCursorY = nestLevel;
+            savedCursorX = cursorLeftMargin;
+            savedCursorY = cursorTopMargin;
             savedWrapPending = isRollModeRequested;
             savedAutoWrapFlag = boldIntensity;
             savedCharsetFlag = graphicsCharsetMode;

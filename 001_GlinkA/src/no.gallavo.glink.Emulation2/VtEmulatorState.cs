@@ -1,6 +1,6 @@
 namespace no.gallavo.glink.Emulation2 {
 	/// <summary>
-	/// VtEmulator: parser state, the names the other pieces use for the shared cursor/tab state,
+	/// VtEmulator: parser state, the names the other pieces use for shared methods,
 	/// mode and status line handlers, character mapping and replies to the host.
 	/// </summary>
 	public partial class VtEmulator : Emulator {
@@ -26,52 +26,6 @@ namespace no.gallavo.glink.Emulation2 {
 		private int lastKey;
 		private int statCounter;
 		private int statPos;
-
-		/// <summary>Cursor column</summary>
-		private int stackDepth {
-			get { return cursorLeftMargin; }
-			set { cursorLeftMargin = value; }
-		}
-
-		/// <summary>Cursor row</summary>
-		private int nestLevel {
-			get { return cursorTopMargin; }
-			set { cursorTopMargin = value; }
-		}
-
-		private bool[] stackFlags {
-			get { return tabStops; }
-		}
-
-		/// <summary>Printer controller mode: host data goes to the printer</summary>
-		private bool escapeCharMode {
-			get { return printFromHost; }
-		}
-
-		/// <summary>Auto print: displayed lines go to the printer too</summary>
-		private bool echoToScreen {
-			get { return printLogging; }
-		}
-
-		private bool isPrinting {
-			get { return printer != null; }
-		}
-
-		private bool onPort {
-			get { return printer != null; }
-		}
-
-		private int thisAttributes {
-			get { return currentAttribute; }
-		}
-
-		private int xAPV {
-			get { return currentAttribute; }
-		}
-
-		private int defaultAttribute {
-			get { return host.config.screen.scrColor; }
-		}
 
 		/// <summary>CSI l</summary>
 		private void DisableMode() {

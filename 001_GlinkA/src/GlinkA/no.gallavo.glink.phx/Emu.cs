@@ -11,7 +11,7 @@ namespace no.gallavo.glink.Emulation2
     {
         internal override void ProcessInputByte(int c)
         {
-            if (escapeCharMode)
+            if (printFromHost)
             {
                 ProcessEscapeChar(c);
                 return;
@@ -257,17 +257,17 @@ namespace no.gallavo.glink.Emulation2
                                 MoveCursorLeft();
                             break;
                         case 'E':
-                            if (nestLevel + csiParams[0] <= host.screen.logicalYLast)
+                            if (cursorTopMargin + csiParams[0] <= host.screen.logicalYLast)
                             {
-                                nestLevel += csiParams[0];
-                                stackDepth = 0;
+                                cursorTopMargin += csiParams[0];
+                                cursorLeftMargin = 0;
                             }
                             break;
                         case 'F':
-                            if (nestLevel - csiParams[0] >= 0)
+                            if (cursorTopMargin - csiParams[0] >= 0)
                             {
-                                nestLevel -= csiParams[0];
-                                stackDepth = 0;
+                                cursorTopMargin -= csiParams[0];
+                                cursorLeftMargin = 0;
                             }
                             break;
                         case 'G':
@@ -319,7 +319,7 @@ namespace no.gallavo.glink.Emulation2
                         case 'Z':
                             ResetPendingAttributes();
                             for (int i = 0; i < csiParams[0]; i++)
-                                PopStack();
+                                CursorBackwardTab();
                             break;
                         case '`':
                             SetCursorColumn();
@@ -330,7 +330,7 @@ namespace no.gallavo.glink.Emulation2
                                 MoveCursorRight();
                             break;
                         case 'b':
-                            ProcessParams();
+                            RepeatLastCharacter();
                             break;
                         case 'c':
                             SendDeviceAttributes();
@@ -448,7 +448,7 @@ namespace no.gallavo.glink.Emulation2
                     host.screen.updateAllLines();
                     if (parseState != 22)
                         parseState = 0;
-                    attrForeground = 0;
+                    lastCharacter = 0;
                     break;
 
                 case 9:
@@ -457,7 +457,7 @@ namespace no.gallavo.glink.Emulation2
                         for (int i = 0; i <= host.screen.logicalXLast; i++)
                             charBuffer2[i] = 69;
                         for (int i = 0; i <= host.screen.logicalXLast; i++)
-                            attrBuffer[i] = (short)defaultAttribute;
+                            attrBuffer[i] = (short)host.config.screen.scrColor;
                         for (int i = 0; i <= host.screen.logicalYLast; i++)
                         {
                             host.screen.moveCharsToScreen(charBuffer2, 0, i, 0, host.screen.logicalXSize);
@@ -482,10 +482,10 @@ namespace no.gallavo.glink.Emulation2
                                 lineAttr = 16896;
                                 break;
                         }
-                        host.screen.moveAttsFromScreen(nestLevel, 0, attrBuffer, host.screen.logicalXSize);
+                        host.screen.moveAttsFromScreen(cursorTopMargin, 0, attrBuffer, host.screen.logicalXSize);
                         for (int i = 0; i <= host.screen.logicalXLast; i++)
                             attrBuffer[i] = (short)(attrBuffer[i] & AttrKeepMask | lineAttr);
-                        host.screen.moveAttsToScreen(attrBuffer, 0, nestLevel, 0, host.screen.logicalXSize);
+                        host.screen.moveAttsToScreen(attrBuffer, 0, cursorTopMargin, 0, host.screen.logicalXSize);
                     }
                     parseState = 0;
                     break;
@@ -574,8 +574,8 @@ namespace no.gallavo.glink.Emulation2
                     int column = (c & 127) - 32;
                     if (cursorColumn >= 0 && cursorColumn < host.screen.logicalYSize && column >= 0 && column < host.screen.logicalXSize)
                     {
-                        stackDepth = column;
-                        nestLevel = cursorColumn;
+                        cursorLeftMargin = column;
+                        cursorTopMargin = cursorColumn;
                     }
                     parseState = 0;
                     break;

@@ -173,17 +173,17 @@ namespace no.gallavo.glink.Emulation2
 		}
 		private void RunAtLineStart()
 		{
-			int printMerged = stackDepth;
-			stackDepth = 0;
+			int printMerged = cursorLeftMargin;
+			cursorLeftMargin = 0;
 			ScrollLinesDown();
-			stackDepth = printMerged;
+			cursorLeftMargin = printMerged;
 		}
 		private void RunAtLineStartWrapped()
 		{
-			int printMerged = stackDepth;
-			stackDepth = 0;
+			int printMerged = cursorLeftMargin;
+			cursorLeftMargin = 0;
 			ScrollLinesUp();
-			stackDepth = printMerged;
+			cursorLeftMargin = printMerged;
 		}
 		private bool MatchEscapeSequence(string sequence, bool keepPrinting)
 		{
@@ -272,7 +272,7 @@ namespace no.gallavo.glink.Emulation2
 		}
 		private void PrintCharacter(int c)
 		{
-			if (stackDepth > rightMargin)
+			if (cursorLeftMargin > rightMargin)
 			{
 				if (autoWrap && !isVirtualSetupMode())
 				{
@@ -285,29 +285,29 @@ namespace no.gallavo.glink.Emulation2
 				}
 				else
 				{
-					stackDepth = rightMargin;
+					cursorLeftMargin = rightMargin;
 				}
 			}
 
-			int att = EmulatorHost.screen.moveAttFromScreen(nestLevel, stackDepth);
+			int att = EmulatorHost.screen.moveAttFromScreen(cursorTopMargin, cursorLeftMargin);
 
-			if ((att & 0x200) != 0 && stackDepth == EmulatorHost.screen.logicalXSize / 2)
+			if ((att & 0x200) != 0 && cursorLeftMargin == EmulatorHost.screen.logicalXSize / 2)
 			{
-				stackDepth = stackDepth - 1;
-				att = EmulatorHost.screen.moveAttFromScreen(nestLevel, stackDepth);
+				cursorLeftMargin = cursorLeftMargin - 1;
+				att = EmulatorHost.screen.moveAttFromScreen(cursorTopMargin, cursorLeftMargin);
 			}
 
-			if (isInsertMode() && stackDepth < rightMargin)
+			if (isInsertMode() && cursorLeftMargin < rightMargin)
 			{
 				/* Move Height One rectangle (one part of a line) */
 
-				int charCount = rightMargin - stackDepth;
-				EmulatorHost.screen.moveCharsFromScreen(nestLevel, stackDepth, charBuffer2, charCount + 1);
-				EmulatorHost.screen.moveAttsFromScreen(nestLevel, stackDepth, attrBuffer, charCount + 1);
-				EmulatorHost.screen.moveCharsToScreen(charBuffer2, 0, nestLevel, stackDepth + 1, charCount);
-				EmulatorHost.screen.moveAttsToScreen(attrBuffer, 0, nestLevel, stackDepth + 1, charCount);
+				int charCount = rightMargin - cursorLeftMargin;
+				EmulatorHost.screen.moveCharsFromScreen(cursorTopMargin, cursorLeftMargin, charBuffer2, charCount + 1);
+				EmulatorHost.screen.moveAttsFromScreen(cursorTopMargin, cursorLeftMargin, attrBuffer, charCount + 1);
+				EmulatorHost.screen.moveCharsToScreen(charBuffer2, 0, cursorTopMargin, cursorLeftMargin + 1, charCount);
+				EmulatorHost.screen.moveAttsToScreen(attrBuffer, 0, cursorTopMargin, cursorLeftMargin + 1, charCount);
 			}
-			att = (att & 0xCB00) | thisAttributes;
+			att = (att & 0xCB00) | currentAttribute;
 
 			if (boldIntensity)
 			{
@@ -322,16 +322,16 @@ namespace no.gallavo.glink.Emulation2
 				}
 			}
 
-			EmulatorHost.screen.moveAttToScreen(att, nestLevel, stackDepth);
-			EmulatorHost.screen.moveCharToScreen((short)c, nestLevel, stackDepth);
+			EmulatorHost.screen.moveAttToScreen(att, cursorTopMargin, cursorLeftMargin);
+			EmulatorHost.screen.moveCharToScreen((short)c, cursorTopMargin, cursorLeftMargin);
 
-			attrForeground = c;
-			stackDepth = stackDepth + 1;
+			lastCharacter = c;
+			cursorLeftMargin = cursorLeftMargin + 1;
 
 			EchoCharacterUnlessEchoPlex(c);
 
 			if (autoWrap
-					&& stackDepth > rightMargin && EmulatorHost.config.emu.vtNo81 && !isVirtualSetupMode())
+					&& cursorLeftMargin > rightMargin && EmulatorHost.config.emu.vtNo81 && !isVirtualSetupMode())
 			{
 				SoftReset(false);
 			}
@@ -451,10 +451,10 @@ namespace no.gallavo.glink.Emulation2
 						}
 					case 0x08:
 						{
-							if (stackDepth > 0)
+							if (cursorLeftMargin > 0)
 							{
 								ClampCursorColumn();
-								stackDepth--;
+								cursorLeftMargin--;
 
 								if (destructiveBackspace && EmulatorHost.config.emu.destructBS)
 								{
@@ -871,7 +871,7 @@ namespace no.gallavo.glink.Emulation2
 					{
 						if (isVt52Mode)
 						{
-							if (onPort)
+							if (printer != null)
 							{
 								printStop();
 							}
