@@ -32,7 +32,7 @@ namespace GlinkI
 		internal int[] Mappings = new int [24];
 		internal OptionCell[] Options = new OptionCell[3];
 		internal System.Collections.ArrayList ChoiceLabels = new System.Collections.ArrayList();
-		private bool ssonlyTimedOut;
+		private bool dkuEmulation;
 
 		public ScreenSgr()
 		{
@@ -71,7 +71,7 @@ namespace GlinkI
 
 			mainListView.ItemClick += onListItemClick;
 
-			ssonlyTimedOut = Intent.GetBooleanExtra(StringTable.GetString2(1407), false);
+			dkuEmulation = Intent.GetBooleanExtra(StringTable.GetString2(1407), false);
 
 			initSGRParams();
 			initScrMaps();
@@ -94,7 +94,7 @@ namespace GlinkI
 				int j = intent.GetIntExtra(StringTable.GetString2(10164), -1);
 				if (i == -1 || j == -1) return;
 				Mappings[i] = j;
-				if(egmEqual())
+				if(mappingsChanged())
 				{
 					if (ChoiceLabels.Count <= 4)
 					{
@@ -114,7 +114,7 @@ namespace GlinkI
 			int i = Options[0].paramSelected;
 
 			String str;
-			if (ssonlyTimedOut)
+			if (dkuEmulation)
 				str = StringTable.GetString2(7294);
 			else
 				str = StringTable.GetString2(5857);
@@ -141,7 +141,7 @@ namespace GlinkI
 				Mappings[i] = scrprf.sgrMappings[i];
 		}
 
-		private bool egmEqual()
+		private bool mappingsChanged()
 		{
 			for (int j = 0; j < 24; j++)
 			{
@@ -169,7 +169,7 @@ namespace GlinkI
 			Items.Add(new ScreenListEntry(getText(4572)));
 			for (int i1 = 0; i1 < 4; i1++)
 				Items.Add(new ScreenListEntry(j++, i1));
-			if (!ssonlyTimedOut)
+			if (!dkuEmulation)
 			{
 				Items.Add(new ScreenListEntry(getText(4573)));
 				for (int j1 = 0; j1 < 4; j1++)
@@ -186,7 +186,7 @@ namespace GlinkI
 			for (int l1 = 0; l1 < 4; l1++)
 				Items.Add(new ScreenListEntry(j++, l1));
 
-			if (!ssonlyTimedOut)
+			if (!dkuEmulation)
 			{
 				Items.Add(new ScreenListEntry(getText(4573) + StringTable.GetString2(7339) + getText(4574)));
 				for (int i2 = 0; i2 < 4; i2++)
@@ -247,7 +247,7 @@ namespace GlinkI
 				int j = Items[e.Position].Index;
 
 				Options[j].paramChecked = !Options[j].paramChecked;
-				if (!egmEqual())
+				if (!mappingsChanged())
 					initScrMaps();
 				((BaseAdapter)this.mainListView.Adapter).NotifyDataSetChanged();
 			}
@@ -362,7 +362,7 @@ namespace GlinkI
 		{
 			string s;
 			int i = Options[0].paramSelected;
-			if (egmEqual())
+			if (mappingsChanged())
 			{
 				s = StringTable.GetString2(10294);
 				scrprf.removeValue(s);

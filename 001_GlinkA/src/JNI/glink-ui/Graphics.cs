@@ -627,8 +627,8 @@ namespace no.gallavo.glinkui {
             return 16;
         }
 
-        internal void SetTextScale(int percent) {
-            this.screenPaint.TextSize = this.BaseTextSize * percent;
+        internal void SetTextScale(int scale) {
+            this.screenPaint.TextSize = this.BaseTextSize * scale;
         }
 
         internal void RefreshFor(TerminalScreen sl, bool followCursor) {
