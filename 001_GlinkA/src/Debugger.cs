@@ -176,7 +176,7 @@ namespace GlinkI
 			Intent share = new Intent (StringTable.GetString2 (8573));
 		        Java.IO.File file = new Java.IO.File(tmpFile);
 			Android.Net.Uri uri = Android.Net.Uri.FromFile (file);
-			bool result = file.SetReadable (true, true);
+			file.SetReadable (true, true);
 
 			share.PutExtra (StringTable.GetString2 (8679), subject);
 			share.PutExtra (StringTable.GetString2 (9795), uri);

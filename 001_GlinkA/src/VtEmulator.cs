@@ -629,7 +629,7 @@ namespace no.gallavo.glink.Emulation2
 				{
 					if (autoPrintEnabled)
 					{
-						bool printed = this.print (12, 0);
+						this.print (12, 0);
 					}
 					if (printer != null)
 					{

@@ -250,7 +250,7 @@ namespace GlinkI
 			builder.SetNeutralButton (Texts.getText(5075), null);
 			builder.SetPositiveButton (Texts.getText (5064), record);
 			
-			Android.App.Dialog mydialog = builder.Show ();
+			builder.Show ();
 		}
 		
 		private void showConfirmDialog ()
@@ -270,7 +270,7 @@ namespace GlinkI
 			builder.SetNegativeButton (Texts.getText (5062), recordCancelled);
 			builder.SetPositiveButton (Texts.getText (5030), yes);
 			
-			Android.App.Dialog alert = builder.Show ();
+			builder.Show ();
 		}
 		
 		internal void toggleRecording ()

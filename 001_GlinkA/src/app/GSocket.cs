@@ -207,13 +207,13 @@ namespace no.gallavo.glink.com
 		/// <param name="glink"></param>
 		internal void waitForLogonDialog(GlinkMain glink)
 		{
-			var dialogShown = glink.glinkControl.internalCommand (111, null);
+			glink.glinkControl.internalCommand (111, null);
 
 			System.Collections.Hashtable sharingParams = glink.dlgBase.sharingParams;
 			lock (sharingParams) 
 			{
 				try {
-					bool done = System.Threading.Monitor.Wait (sharingParams);
+					System.Threading.Monitor.Wait (sharingParams);
 				} catch (System.Threading.ThreadInterruptedException) {
 				}
 			}

@@ -78,7 +78,7 @@ namespace no.gallavo.glink.config
 				{
 					if (this.name.Equals(main.config.toolbar.name))
 					{
-						bool ok = main.glinkControl.internalCommand(105, null);
+						main.glinkControl.internalCommand(105, null);
 					}
 				}
 			}

@@ -235,7 +235,7 @@ namespace no.gallavo.glink.config
 				deleteGroup(oldGroup);
 			}
 			g.addPropertyChangeListener(this);
-			int pos = groupList.Add(g);
+			groupList.Add(g);
 			propSupport.firePropertyChange(GetString2(58474), null, g);
 		}
 	

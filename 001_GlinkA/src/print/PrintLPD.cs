@@ -284,13 +284,13 @@ namespace no.gallavo.glink.print
                 case 3:
                     {
                         bool e = print(13, 0);
-                        bool b1 = realPrint(0xc, 0);
+                        realPrint(0xc, 0);
                     }
                     break;
                 case 4:
                     {
                         bool e = print(13, 0);
-                        bool c1 = realPrint(0xb, 0);
+                        realPrint(0xb, 0);
                     }
                     break;
             }

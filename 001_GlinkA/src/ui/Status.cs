@@ -65,7 +65,7 @@ namespace no.gallavo.glink.ui
                 errorCode = 0;
                 if (glinkMain.glinkControl != null)
                 {
-                    bool b1 = glinkMain.glinkControl.internalCommand(101, "");
+                    glinkMain.glinkControl.internalCommand(101, "");
                 }
             }
         }
@@ -91,7 +91,7 @@ namespace no.gallavo.glink.ui
             }
             if (glinkMain.glinkControl != null)
             {
-                bool b2 = glinkMain.glinkControl.internalCommand(101, hostStatusText);
+                glinkMain.glinkControl.internalCommand(101, hostStatusText);
             }
         }
 
@@ -114,7 +114,7 @@ namespace no.gallavo.glink.ui
                 errorText = null;
                 if (glinkMain.glinkControl != null)
                 {
-                    bool b2 = glinkMain.glinkControl.internalCommand(102, "");
+                    glinkMain.glinkControl.internalCommand(102, "");
                 }
             }
         }
@@ -176,7 +176,7 @@ namespace no.gallavo.glink.ui
             errorText = (n > 0) ? Texts.getText(n) : s;
             if (glinkMain.glinkControl != null)
             {
-                bool b2 = glinkMain.glinkControl.internalCommand(102, errorText);
+                glinkMain.glinkControl.internalCommand(102, errorText);
             }
             if (imp) glinkMain.notifyGlinkApi(99, 8, errorText);
         }

@@ -123,7 +123,7 @@ namespace no.gallavo.glink.Emulation2
         {
             if (printingActive)
             {
-                bool ok = print(c, 0);
+                print(c, 0);
             }
         }
 

@@ -56,7 +56,7 @@ namespace no.gallavo.glink.Emulation2
 				{
 					if (host.config.emu.dkuExtensions)
 					{
-						bool found = NextField();
+						NextField();
 						lastPosition = cursorPosition;
 						if (cursorPosition <= cursorLimit)
 						{
@@ -73,7 +73,7 @@ namespace no.gallavo.glink.Emulation2
 					if (isInsertMode())
 					{
 						InsertCharacterAt(character);
-						bool shifted = AdvanceCursor();
+						AdvanceCursor();
 					}
 					else
 					{
@@ -81,7 +81,7 @@ namespace no.gallavo.glink.Emulation2
 					}
 					if (getVipMode() == 2 && (fieldFlags[cursorPosition]& 128) != 0)
 					{
-						bool movedBack = MoveCursorBack();
+						MoveCursorBack();
 						if (host.config.emu.autoTabL)
 						{
 							TabForward(false);
@@ -142,7 +142,7 @@ namespace no.gallavo.glink.Emulation2
 					if ((pendingRead && !keyboardInput)|| (aliasMode && keyboardInput))
 					{
 						character = charMapTable[(character - ' ') % 16];
-						bool handled = ProcessCharacter(character);
+						ProcessCharacter(character);
 						return true;
 					}
 					if (isGrMode() && host.config.emu.dkuExtensions && character != ' ')
@@ -152,21 +152,21 @@ namespace no.gallavo.glink.Emulation2
 							return false;
 						}
 						character = (character & 15) + 128;
-						bool handled = ProcessCharacter(character);
+						ProcessCharacter(character);
 						return true;
 					}
 				}
 				if (host.config.emu.defaultCharset)
 				{
 					character = TranslateCharacter(character);
-					bool handled = ProcessCharacter(character);
+					ProcessCharacter(character);
 				}
 				else
 				{
 					short[] translated = new short[4];
 					for (int count = interpVT(character, translated, 0, true), index = 0; index < count; index++)
 					{
-						bool handled = ProcessCharacter(translated[index]);
+						ProcessCharacter(translated[index]);
 					}
 				}
 				return true;
@@ -262,7 +262,7 @@ namespace no.gallavo.glink.Emulation2
 						}
 						if (columnPosition > leftOffset || wrapPending)
 						{
-							bool movedBack = MoveCursorBack();
+							MoveCursorBack();
 							wrapPending = false;
 						}
 					}

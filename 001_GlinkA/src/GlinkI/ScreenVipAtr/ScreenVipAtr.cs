@@ -79,7 +79,7 @@ namespace GlinkI
 
 
 			for ( int i = 0 ; i < 3 ; i++ ) {
-				int ii = choiceLabels.Add ( Texts.getText ( (int)( 1243 + i ) ) );
+				choiceLabels.Add ( Texts.getText ( (int)( 1243 + i ) ) );
 			}
 
 			for ( int i = 0 ; i < variantsOrder.Length ; i++ ) {

@@ -317,7 +317,7 @@ namespace no.gallavo.glink.Emulation2
 					while (cursorPosition <= endPosition)
 					{
 						SetCellAttribute(expectedAttribute, cursorLine, columnPosition);
-						bool l = AdvanceCursor();
+						AdvanceCursor();
 					}
 					SetCursorPosition(c);
 				}
@@ -527,11 +527,11 @@ namespace no.gallavo.glink.Emulation2
 				SetCursorPosition(-1);
 				if (formatted)
 				{
-					bool g = AdvanceToField();
+					AdvanceToField();
 				}
 				else
 				{
-					bool h = AdvanceToInputField();
+					AdvanceToInputField();
 				}
 				if (cursorPosition > cursorLimit)
 				{

@@ -387,7 +387,7 @@ namespace no.gallavo.glink
 						rl = sockIn.Read(h, rl2, (3 - rl2));
 						if (rl <= 0)
 						{
-							bool zoo = ioErr(615);
+							ioErr(615);
 							break;
 						}
 						rl2 += rl;
@@ -412,7 +412,7 @@ namespace no.gallavo.glink
 							rl = sockIn.Read(h2, rl2, (4 - rl2));
 							if (rl <= 0)
 							{
-								bool zoo = ioErr(615);
+								ioErr(615);
 								break;
 							}
 							rl2 += rl;
@@ -443,7 +443,7 @@ namespace no.gallavo.glink
 						rl = sockIn.Read(packetData, idx, l - idx);
 						if (rl <= 0)
 						{
-							bool zoo = ioErr(615);
+							ioErr(615);
 							break;
 						}
 						idx = idx + rl;
@@ -461,7 +461,7 @@ namespace no.gallavo.glink
 				}
 				catch (Exception)
 				{
-					bool zoo = ioErr(967);
+					ioErr(967);
 					continue;
 				}
 		
@@ -861,7 +861,7 @@ namespace no.gallavo.glink
 			close();
 			if (packetType == GLJ_PT_MESSAGE)
 			{
-				bool zoo = processMessagePacket();
+				processMessagePacket();
 				return null;
 			}
 
@@ -967,7 +967,7 @@ namespace no.gallavo.glink
 			close();
 			if (packetType == GLJ_PT_MESSAGE)
 			{
-				bool zoo = processMessagePacket();
+				processMessagePacket();
 				return null;
 			}
 			return packetData;
@@ -1005,7 +1005,7 @@ namespace no.gallavo.glink
 
 			if (packetType == GLJ_PT_MESSAGE)
 			{
-				bool zoo = processMessagePacket();
+				processMessagePacket();
 				return null;
 			}
 			return GByteStringConv.byteArrayToString(packetData, 0, packetData.Length);
@@ -1021,7 +1021,7 @@ namespace no.gallavo.glink
 
 			if (packetType == GLJ_PT_MESSAGE)
 			{
-				bool zoo = processMessagePacket();
+				processMessagePacket();
 				return -1;
 			}
 
@@ -1130,7 +1130,7 @@ namespace no.gallavo.glink
 			}
 			if (packetType == GLJ_PT_MESSAGE)
 			{
-				bool zoo = processMessagePacket();
+				processMessagePacket();
 				return null;
 			}
 			return packetData;
@@ -1176,7 +1176,7 @@ namespace no.gallavo.glink
 			}
 			if (packetType == GLJ_PT_MESSAGE)
 			{
-				bool zoo = processMessagePacket();
+				processMessagePacket();
 				return null;
 			}
 			return packetData;
@@ -1215,7 +1215,7 @@ namespace no.gallavo.glink
 			}
 			if (packetType == GLJ_PT_MESSAGE)
 			{
-				bool zoo = processMessagePacket();
+				processMessagePacket();
 				return null;
 			}
 			return packetData;
@@ -1264,7 +1264,7 @@ namespace no.gallavo.glink
 			}
 			if (packetType == GLJ_PT_MESSAGE)
 			{
-				bool zoo = processMessagePacket();
+				processMessagePacket();
 				return;
 			}
 			return;
@@ -1309,7 +1309,7 @@ namespace no.gallavo.glink
 			}
 			if (packetType == GLJ_PT_MESSAGE)
 			{
-				bool zoo = processMessagePacket();
+				processMessagePacket();
 				return;
 			}
 			return;
@@ -1353,7 +1353,7 @@ namespace no.gallavo.glink
 			}
 			if (packetType == GLJ_PT_MESSAGE)
 			{
-				bool zoo = processMessagePacket();
+				processMessagePacket();
 				return;
 			}
 			return;
@@ -1368,7 +1368,7 @@ namespace no.gallavo.glink
 				return;
 			}
 
-			bool zoo = transaction(GLJ_PT_CLOSESESSION, b1, true);
+			transaction(GLJ_PT_CLOSESESSION, b1, true);
 			if (packetType == GLJ_PT_MESSAGE)
 			{
 				processMessagePacket();
@@ -1383,7 +1383,7 @@ namespace no.gallavo.glink
 		{
 			byte[] b1 = new byte[5];
 
-			bool zoo = transaction(GLJ_PT_RELOADPROFILES, b1, false);
+			transaction(GLJ_PT_RELOADPROFILES, b1, false);
 			if (packetType == GLJ_PT_MESSAGE)
 			{
 				processMessagePacket();

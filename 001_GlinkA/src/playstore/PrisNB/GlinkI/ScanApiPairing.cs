@@ -141,7 +141,7 @@ namespace GlinkI
 				default:
 					// Open the barcode activity
 					Intent barView	= new Intent(this, typeof(GlinkI.BarcodeView));
-					var barIntent	= barView.PutExtra("BarcodeType", (int) cellType);
+					barView.PutExtra("BarcodeType", (int) cellType);
 					this.StartActivity(barView);
 					break;
 			}
@@ -151,8 +151,8 @@ namespace GlinkI
 			Android.App.AlertDialog.Builder pairingAlertBuilder = new AlertDialog.Builder (this);
 			var title	= pairingAlertBuilder.SetTitle("Device already paired");
 			var message	= pairingAlertBuilder.SetMessage("Remove this printer from settings for Bluetooth and try pairing again.");
-			var okButton	= pairingAlertBuilder.SetPositiveButton ("OK", this.bluetoothSelectPrinter);
-			var altButton	= pairingAlertBuilder.SetNegativeButton("Cancel", (EventHandler<DialogClickEventArgs>)null);
+			pairingAlertBuilder.SetPositiveButton ("OK", this.bluetoothSelectPrinter);
+			pairingAlertBuilder.SetNegativeButton("Cancel", (EventHandler<DialogClickEventArgs>)null);
 			var dialog	= pairingAlertBuilder.Show ();
 		}
 
@@ -213,8 +213,8 @@ namespace GlinkI
 				case ID_HELP:
 					// Start the Help view controller
 					Intent helpView = new Intent(this, typeof(WebHelp));
-					var pageIntent = helpView.PutExtra("LocalURL", "/xamarin/printerPairing");
-					var stringtent = helpView.PutExtra("Website", Intent.GetStringExtra("Website"));
+					helpView.PutExtra("LocalURL", "/xamarin/printerPairing");
+					helpView.PutExtra("Website", Intent.GetStringExtra("Website"));
 					StartActivity(helpView);
 				break;
 			}
@@ -254,7 +254,7 @@ namespace GlinkI
 
 		private void showResultBarcode() {
 			Intent nameView	= new Intent(this, typeof(GlinkI.BarcodeView));
-			var nameIntent	= nameView.PutExtra("BarcodeType", 5);
+			nameView.PutExtra("BarcodeType", 5);
 			this.StartActivity(nameView);
 		}
 

@@ -59,7 +59,7 @@ namespace no.gallavo.glink.Emulation2
 				{
 					int fl = NextPosition(cursorPosition);
 					SetPosition(-1);
-					bool bool2 = NextField();
+					NextField();
 					while (cursorPosition <= cursorLimit)
 					{
 						x = cursorPosition;
@@ -77,7 +77,7 @@ namespace no.gallavo.glink.Emulation2
 						}
 						lastValidPosition = NextPosition(next);
 						SetPosition(x);
-						bool bool1 = NextField();
+						NextField();
 						if (cursorPosition <= cursorLimit)
 						{
 							SendChar(9);
@@ -166,7 +166,7 @@ namespace no.gallavo.glink.Emulation2
 			if (getVipMode() == 2)
 			{
 				SetPosition(-1);
-				bool bool3 = NextField();
+				NextField();
 				if (cursorPosition <= cursorLimit)
 				{
 					lastValidPosition = cursorPosition;
@@ -417,7 +417,7 @@ namespace no.gallavo.glink.Emulation2
 					host.screen.moveAttsToScreen(attrBuffer, 0, cursorLine, columnPosition, 1);
 					screenAttrs[cursorPosition] &= 2047;
 					fieldFlags[cursorPosition] &= 36864;
-					bool bool4 = AdvanceCursor();
+					AdvanceCursor();
 				}
 				host.screen.atrMapChange();
 				SetPosition(savX);
@@ -452,7 +452,7 @@ namespace no.gallavo.glink.Emulation2
 						attrCell[0] = (short) (attrCell[0] ^ 8192);
 					}
 					WriteAttrsToScreen(attrCell, cursorLine, columnPosition, 1);
-					bool bool4 = AdvanceCursor();
+					AdvanceCursor();
 					int atr = screenAttrs[cursorPosition];
 					atr = atr & 2047 | charAttr;
 					int flags = fieldFlags[cursorPosition];
@@ -485,7 +485,7 @@ namespace no.gallavo.glink.Emulation2
 		{
 			int x = cursorPosition;
 			SetPosition(-1);
-			bool bool3 = NextField();
+			NextField();
 			do {
 			charAttr = screenAttrs[cursorPosition] & -32769;
 			lineAttr = fieldFlags[cursorPosition] & -385;
@@ -501,7 +501,7 @@ namespace no.gallavo.glink.Emulation2
 			}
 			else
 			{
-				bool bool4 = NextField();
+				NextField();
 			}
 			} while (cursorPosition <= cursorLimit);
 			SetPosition(x);

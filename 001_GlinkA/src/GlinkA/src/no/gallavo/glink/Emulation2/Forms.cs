@@ -173,7 +173,7 @@ namespace no.gallavo.glink.Emulation2
             } else {
                 tk = tk + StringTable.GetString2(61104);
             }
-            bool ok = GlinkPrivileges.deleteFile((host.server), s + sep + tk, StringTable.GetString2(61109));
+            GlinkPrivileges.deleteFile((host.server), s + sep + tk, StringTable.GetString2(61109));
         }
 
         private bool copyPgofFile(bool copyToPC) {
@@ -316,7 +316,7 @@ namespace no.gallavo.glink.Emulation2
                 if (!GlinkPrivileges.writeFile((host.server), (stringGetFile(host.config.emu.formsDir)), downloadBuffer, downloadIndex, 1, StringTable.GetString2(61109)) && host.config.emu.formsDir2 != null) {
                     bool res = GlinkPrivileges.writeFile((host.server), (stringGetFile(host.config.emu.formsDir2)), downloadBuffer, downloadIndex, 1, StringTable.GetString2(61109));
                 } else if (host.config.emu.formsDir2 != null) {
-                    bool dummy = copyPgofFile(false);
+                    copyPgofFile(false);
                 }
             }
             cursorRow = 0;
@@ -548,7 +548,7 @@ namespace no.gallavo.glink.Emulation2
         }
 
         private void sendFile800Save() {
-            bool ok = GlinkPrivileges.writeFile((host.server), (getFile(host.config.emu.formsDir, StringTable.GetString2(61201), null, stripSpaces())), downloadBuffer, downloadIndex, 1, StringTable.GetString2(61109));
+            GlinkPrivileges.writeFile((host.server), (getFile(host.config.emu.formsDir, StringTable.GetString2(61201), null, stripSpaces())), downloadBuffer, downloadIndex, 1, StringTable.GetString2(61109));
             cursorRow = 0;
             for (int i = 0; i < downloadIndex; i++) {
                 WriteByte(downloadBuffer[i] & 0xff);

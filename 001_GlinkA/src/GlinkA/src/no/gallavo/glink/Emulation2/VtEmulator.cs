@@ -257,7 +257,7 @@ namespace no.gallavo.glink.Emulation2
 				parseState = 0;
 				for (int i = 0; i < escapeBuffer.Length; i++)
 				{
-					bool printBit = this.print(escapeBuffer[i] & dummyChar, 0);
+					this.print(escapeBuffer[i] & dummyChar, 0);
 				}
 				return;
 			}
@@ -266,7 +266,7 @@ namespace no.gallavo.glink.Emulation2
 			int cLen = decodeUTF8(c, cBuf, 0, true);
 			for (int i2 = 0; i2 < cLen; i2++)
 			{
-				bool printBit2 = this.print(cBuf[i2], 0);
+				this.print(cBuf[i2], 0);
 			}
 			parseState = 0;
 		}

@@ -248,7 +248,7 @@ namespace no.gallavo.glink.config
 				if (type >= 0)
 				{
 					main.config.resetChangedFlag(type);
-					bool ok = GlinkPrivileges.deleteFile(server, server.getConfigPath(Profile.getFileName(type), user));
+					GlinkPrivileges.deleteFile(server, server.getConfigPath(Profile.getFileName(type), user));
 					reload = configByFile() || !server.isLocalPath();
 				}
 			}

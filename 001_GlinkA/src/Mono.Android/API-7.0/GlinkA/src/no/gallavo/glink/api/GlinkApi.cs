@@ -347,7 +347,7 @@ namespace no.gallavo.glink.api
             {
                 return;
             }
-            bool wasLocal = loader.glmain.emu.doSetLocalMode(false);
+            loader.glmain.emu.doSetLocalMode(false);
             loader.glmain.com.comStop();
             if (currentSessionName == null || currentSessionName.Equals(loader.glmain.config.getName()))
             {
@@ -2429,7 +2429,7 @@ namespace no.gallavo.glink.api
             else
             {
 
-                bool b = removeNotifyScreenArea(identity);
+                removeNotifyScreenArea(identity);
             }
             screenareas.Add(_str, screenArea);
 
@@ -2442,7 +2442,7 @@ namespace no.gallavo.glink.api
         /// <param name="removeAfterwards">true if the notification is removed after a match.</param>
         public void notifyString(String _string, bool caseSensitive, int identity, bool removeAfterwards)
         {
-            bool b = removeNotifyString(identity);
+            removeNotifyString(identity);
 
             int i = notifyStringMatcher.Add(new TextCursor(_string, caseSensitive, identity, removeAfterwards));
             findStringCount = notifyStringMatcher.Count;
@@ -2918,7 +2918,7 @@ namespace no.gallavo.glink.api
                 {
                     try
                     {
-                        bool mw = System.Threading.Monitor.Wait(interactiveParams);
+                        System.Threading.Monitor.Wait(interactiveParams);
                     }
                     catch (ThreadInterruptedException)
                     {
@@ -3478,7 +3478,7 @@ namespace no.gallavo.glink.api
 
                 return;
             }
-            int idx = glinkEvents.Add(new GlinkEvent(eventid, this, value, valueText));
+            glinkEvents.Add(new GlinkEvent(eventid, this, value, valueText));
             firePretendEvent(eventid);
 
 

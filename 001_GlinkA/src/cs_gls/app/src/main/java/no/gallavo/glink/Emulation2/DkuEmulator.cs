@@ -118,7 +118,7 @@ namespace no.gallavo.glink.Emulation2 {
 			}
 			host.screen.moveCharToScreen(currentChar, cursorLine, columnPosition);
 			cellAttrs[cursorPosition] &= ~0x0400;
-			bool ret = AdvanceCursor();
+			AdvanceCursor();
 			host.screen.atrMapChange();
 		}
 
@@ -129,7 +129,7 @@ namespace no.gallavo.glink.Emulation2 {
 			host.screen.moveCharToScreen(currentChar, cursorLine, columnPosition);
 			cellAttrs[cursorPosition] |= 0x0400;
 			host.screen.atrMapChange();
-			bool ret = AdvanceCursor();
+			AdvanceCursor();
 			if (!transparentMode && columnPosition == 0) {
 				wrapPending = true;
 			}
