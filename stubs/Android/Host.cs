@@ -400,7 +400,7 @@ namespace Android.App
 				{
 					MethodBase m = frames[i].GetMethod();
 					string file = frames[i].GetFileName();
-					int cut = file == null ? -1 : Math.Max(file.LastIndexOf("001_GlinkA"), Math.Max(file.LastIndexOf("002_tests"), file.LastIndexOf("stubs")));
+					int cut = file == null ? -1 : Math.Max(file.LastIndexOf("001_GlinkA"), file.LastIndexOf("stubs"));
 					sb.Append("\n    at ").Append(m?.DeclaringType?.FullName).Append('.').Append(m?.Name);
 					if (file != null)
 					{

@@ -1,4 +1,4 @@
-// Stands in for the Socket-Mobile-style ScanAPI library: the Java side its bindings (002_tests/src) reach through JNIEnv, and the interfaces they name but lack. No scanner is attached: only a test's own call (ScanApi.Supply) gives a decoded barcode.
+// Stands in for the Socket-Mobile-style ScanAPI library: the Java side its bindings (001_GlinkA/src/ElriZo/ScanAPI) reach through JNIEnv, and the interfaces they name but lack. No scanner is attached: only a test's own call (ScanApi.Supply) gives a decoded barcode.
 using System.Collections.Concurrent;
 using Android.Runtime;
 
