@@ -72,18 +72,18 @@ namespace GlinkI
 			}
 
 			for ( int i = 0 ; i < bitsOrder.Length ; i++ ) {
-				vars26.Add ( Texts.getText ( (int)bitsOrder [ i ] + 1203 ) );
+				vars26.Add ( Texts.getText ( bitsOrder [ i ] + 1203 ) );
 			}
 
 			attributeCell = new OptionCell ( "", Texts.getText ( 1201 ), vars26, 0 );
 
 
 			for ( int i = 0 ; i < 3 ; i++ ) {
-				choiceLabels.Add ( Texts.getText ( (int)( 1243 + i ) ) );
+				choiceLabels.Add ( Texts.getText ( 1243 + i ) );
 			}
 
 			for ( int i = 0 ; i < variantsOrder.Length ; i++ ) {
-				attributeCells.Add ( new OptionCell ( "", Texts.getText ( (int)( 1235 + i ) ), choiceLabels, 0 ) );
+				attributeCells.Add ( new OptionCell ( "", Texts.getText ( 1235 + i ), choiceLabels, 0 ) );
 			}
 
 		}

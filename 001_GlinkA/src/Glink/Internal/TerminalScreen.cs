@@ -64,7 +64,7 @@ namespace Glink.Internal
 			blinkDelay = cursorBlink ? BlinkInterval : 0;
 			blinkTick = 0;
 			showShiftOutIn = glmain.config.emu.ibmShowSoSi;
-			barCursorWidth = (float) graphics.CharWidth / 8f;
+			barCursorWidth = graphics.CharWidth / 8f;
 			updateAllLines();
 		}
 		public override void setEmuType(Emu emu) {
