@@ -134,7 +134,6 @@ namespace Glink.Internal
 			}
 			lock (paintLock) {
 				bool requested = repaintRequested && pendingRepaintDelay == 0;
-				repaintRequested = false;
 				pendingRepaintDelay = 0;
 				try {
 					if (timeout == 0 && !requested) {
