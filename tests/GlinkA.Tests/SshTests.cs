@@ -18,7 +18,7 @@ namespace GlinkA.Tests
 		public const string Binary = "/usr/sbin/sshd", Missing = "needs /usr/sbin/sshd (apt-get install -y openssh-server)";
 		public readonly string Dir = Path.Combine(Path.GetTempPath(), "glink-sshd-" + Guid.NewGuid().ToString("N"));
 		public readonly int Port;
-		private readonly Process process;
+		private Process process;
 
 		public Sshd()
 		{
@@ -35,6 +35,12 @@ namespace GlinkA.Tests
 			File.WriteAllText(Path.Combine(Dir, "config"), $"ListenAddress 127.0.0.1\nPort {Port}\nHostKey {Dir}/host\nPidFile {Dir}/pid\nAuthorizedKeysFile {Dir}/keys\n"
 				+ "PermitRootLogin yes\nUsePAM no\nStrictModes no\nPrintMotd no\nPrintLastLog no\n");
 			Directory.CreateDirectory("/run/sshd");	// its privilege separation folder
+			Run();
+		}
+
+		/// <summary>The server (again) on its port, ready.</summary>
+		private void Run()
+		{
 			process = Process.Start(Binary, new[] { "-D", "-e", "-f", Path.Combine(Dir, "config") });
 			for (int i = 0; i < 100; i++)
 			{
@@ -48,6 +54,16 @@ namespace GlinkA.Tests
 					System.Threading.Thread.Sleep(50);
 				}
 			}
+		}
+
+		/// <summary>Another server on the same port: a new host key.</summary>
+		public void NewHostKey()
+		{
+			process.Kill();
+			process.WaitForExit();
+			File.Delete(Path.Combine(Dir, "host"));
+			Process.Start(new ProcessStartInfo("ssh-keygen") { ArgumentList = { "-q", "-t", "ed25519", "-N", "", "-f", Path.Combine(Dir, "host") } }).WaitForExit();
+			Run();
 		}
 
 		public void Dispose()
@@ -141,6 +157,23 @@ namespace GlinkA.Tests
 			Shows(host, "reply to hi");
 			Assert.Null(host.OpenDialog);
 			Assert.Null(telnetHost.Failure);
+		}
+
+		// The host key first seen for the host and port is kept; another key there is refused (no logon, no data).
+		[SshdFact]
+		public void AnotherHostKeyOnTheSameHostAndPortIsRefused()
+		{
+			AndroidHost host = Connect("com.type=SSH\ncom.usessh=true\ncom.servername=127.0.0.1:" + sshd.Port
+				+ "\ncom.sshpassword=" + no.gallavo.glink.utils.EncryptB.XorString("*") + "\n", "id");
+			GlinkMain gm = App.Glink(host);
+			Assert.True(App.WaitFor(host, () => gm.com.isComGoing()), host.Screen());
+			host.Menu("Disconnect");
+			Assert.True(App.WaitFor(host, () => !gm.com.isComGoing()));
+			sshd.NewHostKey();
+			host.Menu("Connect");
+			string expected = "statusline TextView \"" + Texts.getText(895);
+			Assert.True(App.WaitFor(host, () => host.Screen().Contains(expected)), host.Screen());
+			Assert.False(gm.com.isComGoing());
 		}
 
 		// A refused logon and an undecodable key file: the app's "cannot connect" error (text 895) with the reason.

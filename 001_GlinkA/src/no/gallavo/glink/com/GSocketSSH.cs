@@ -64,6 +64,9 @@ namespace no.gallavo.glink.com
 					client = new Renci.SshNet.SshClient(this.host, sshPort, user, password);
 				}
 
+				// the host's key is checked against the one first seen for this host and port
+				client.HostKeyReceived += (sender, e) => e.CanTrust = isKnownHostKey(e.FingerPrintSHA256);
+
 				// connect host
 				client.Connect();
 
@@ -175,6 +178,20 @@ namespace no.gallavo.glink.com
 				+ client.ConnectionInfo.ServerVersion;
 
 			return serverInformation;
+		}
+
+		// true when the key is the one stored for host and port in the app's KnownHosts file; a host's first key is stored there
+		private bool isKnownHostKey(String fingerPrint)
+		{
+			String file = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "KnownHosts");
+			String entry = host + ":" + sshPort + " ";
+			String known = File.Exists(file) ? File.ReadLines(file).FirstOrDefault(l => l.StartsWith(entry)) : null;
+			if (known == null)
+			{
+				File.AppendAllText(file, entry + fingerPrint + "\n");
+				return true;
+			}
+			return known.Equals(entry + fingerPrint);
 		}
 
 		// fetch SSH host, user, password and key settings from the configuration
