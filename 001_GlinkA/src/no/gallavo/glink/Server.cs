@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.IO;
+using System.Runtime.CompilerServices;
 using System.Threading;
 using Glink.Internal;
 using no.gallavo.glink.com;
@@ -558,6 +559,9 @@ namespace no.gallavo.glink
 			return @out;
 		}
 
+		// Synchronized, as each method here that runs a transaction and reads its reply: the keep-alive thread logs on
+		// again through here, on the same socket, stream and packet fields
+		[MethodImpl(MethodImplOptions.Synchronized)]
 		private bool private_logon(string str, bool allow_relocate)
 		{
 			int idx, l;
@@ -820,6 +824,7 @@ namespace no.gallavo.glink
 			return true;
 		}
 
+		[MethodImpl(MethodImplOptions.Synchronized)]
 		virtual public void logoff()
 		{
 			byte[] byteBuffer;
@@ -848,6 +853,7 @@ namespace no.gallavo.glink
 			close();
 		}
 
+		[MethodImpl(MethodImplOptions.Synchronized)]
 		virtual public byte[] fileRead(string path)
 		{
 			glmain.statusMessage(Texts.getText(2010) + StringTable.GetString2(2013) + path + StringTable.GetString2(39359) + Texts.getText(2012));
@@ -868,6 +874,7 @@ namespace no.gallavo.glink
 			return packetData;
 		}
 
+		[MethodImpl(MethodImplOptions.Synchronized)]
 		virtual public bool fileWrite(string path, byte[] buffer, int len, int type)
 		{
 			bool useLargeSize = len + path.Length + 13 >= 65534;
@@ -920,6 +927,7 @@ namespace no.gallavo.glink
 			return errno == ERRNO_NONE;
 		}
 
+		[MethodImpl(MethodImplOptions.Synchronized)]
 		virtual public bool fileCopy(string fromPath, string toPath)
 		{
 			string str = fromPath + "\u0000" + toPath;
@@ -937,6 +945,7 @@ namespace no.gallavo.glink
 			return errno == ERRNO_NONE;
 		}
 
+		[MethodImpl(MethodImplOptions.Synchronized)]
 		virtual public bool fileDelete(string path)
 		{
 			byte[] b1 = new byte[OUT_HEADER_SIZE + path.Length];
@@ -954,6 +963,7 @@ namespace no.gallavo.glink
 			return errno == ERRNO_NONE;
 		}
 
+		[MethodImpl(MethodImplOptions.Synchronized)]
 		virtual public byte[] fileCatalog(string path, int type)
 		{
 			byte[] b1 = new byte[6 + path.Length];
@@ -973,6 +983,7 @@ namespace no.gallavo.glink
 			return packetData;
 		}
 
+		[MethodImpl(MethodImplOptions.Synchronized)]
 		virtual public GSocket proxyConnect(string host, int port, bool localPrivPort)
 		{
 			byte[] b1 = new byte[8 + host.Length];
@@ -995,6 +1006,7 @@ namespace no.gallavo.glink
 			return sock;
 		}
 
+		[MethodImpl(MethodImplOptions.Synchronized)]
 		virtual public string fileDebugPath()
 		{
 			byte[] b = new byte[5];
@@ -1011,6 +1023,7 @@ namespace no.gallavo.glink
 			return GByteStringConv.byteArrayToString(packetData, 0, packetData.Length);
 		}
 
+		[MethodImpl(MethodImplOptions.Synchronized)]
 		virtual public int jobnoLPD()
 		{
 			byte[] b = new byte[5];
@@ -1028,6 +1041,7 @@ namespace no.gallavo.glink
 			return ((int)(packetData[0] & 0xFF) << 8) + (packetData[1] & 0xFF);
 		}
 
+		[MethodImpl(MethodImplOptions.Synchronized)]
 		virtual public User openConfigSession(string userName, string password)
 		{
 			string[] strs = new string[3];
@@ -1104,6 +1118,7 @@ namespace no.gallavo.glink
 			return user;
 		}
 
+		[MethodImpl(MethodImplOptions.Synchronized)]
 		virtual public byte[] profileList(int type, bool personal)
 		{
 			byte[] b1 = new byte[7];
@@ -1136,6 +1151,7 @@ namespace no.gallavo.glink
 			return packetData;
 		}
 
+		[MethodImpl(MethodImplOptions.Synchronized)]
 		virtual public byte[] profile(int type, string name, bool personalize)
 		{
 			if (type == -1 || name == null)
@@ -1182,6 +1198,7 @@ namespace no.gallavo.glink
 			return packetData;
 		}
 
+		[MethodImpl(MethodImplOptions.Synchronized)]
 		virtual public byte[] profiles(int type, bool personalize)
 		{
 			if (type == -1)
@@ -1221,6 +1238,7 @@ namespace no.gallavo.glink
 			return packetData;
 		}
 
+		[MethodImpl(MethodImplOptions.Synchronized)]
 		virtual public void writeProfile(int type, string name, string data, bool personalize)
 		{
 			if (type == -1 || name == null)
@@ -1270,6 +1288,7 @@ namespace no.gallavo.glink
 			return;
 		}
 
+		[MethodImpl(MethodImplOptions.Synchronized)]
 		virtual public void deleteProfile(int type, string name, bool personalize)
 		{
 			if (type == -1 || name == null)
@@ -1315,6 +1334,7 @@ namespace no.gallavo.glink
 			return;
 		}
 
+		[MethodImpl(MethodImplOptions.Synchronized)]
 		virtual public void writeProfiles(int type, byte[] data, bool personalize)
 		{
 			if (type == -1)
@@ -1359,6 +1379,7 @@ namespace no.gallavo.glink
 			return;
 		}
 
+		[MethodImpl(MethodImplOptions.Synchronized)]
 		virtual public void closeConfigSession()
 		{
 			byte[] b1 = new byte[5];
@@ -1379,6 +1400,7 @@ namespace no.gallavo.glink
 			return;
 		}
 
+		[MethodImpl(MethodImplOptions.Synchronized)]
 		virtual public void reloadDatabases()
 		{
 			byte[] b1 = new byte[5];
