@@ -839,7 +839,8 @@ namespace no.gallavo.glink.com
 				{
 					try
 					{
-					    System.Threading.Monitor.Wait(this);
+						if (lineIsLocked)	// not unlocked (and pulsed) since the loop's check
+						    System.Threading.Monitor.Wait(this);
 					}
 					catch (System.Threading.ThreadInterruptedException)
 					{
