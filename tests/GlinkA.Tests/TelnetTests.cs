@@ -80,6 +80,7 @@ namespace GlinkA.Tests
 					(Bytes(IAC, DO, 5), Bytes(IAC, WONT, 5)),
 					(Bytes(IAC, WILL, 0), Bytes(IAC, DO, 0)),
 					(Bytes(IAC, DO, 0), Bytes(IAC, WILL, 0)),
+					(Bytes(IAC, DO, 60), Bytes(IAC, WONT, 60)),	// no security token: nothing was offered, so the host's request is refused
 				};
 				foreach (var row in rows)
 				{

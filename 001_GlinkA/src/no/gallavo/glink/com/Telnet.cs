@@ -113,8 +113,8 @@ namespace no.gallavo.glink.com
                 text += (char)InterpretAsCommandCode + string.Empty
                       + (char)WillCode + string.Empty
                       + (char)ExpectedModeFlag;
+                securityNegotiated = true;
             }
-            securityNegotiated = true;
             return text;
         }
         internal void HandleSecurityNegotiation()
