@@ -199,7 +199,7 @@ namespace GlinkA.Tests
 			Sends(host, got, sent);
 		}
 
-		/// <summary>Minitel (Videotex): addressing, attributes, repeat, semi-graphics, CSI cursor moves and erase, the status row.</summary>
+		/// <summary>Minitel (Videotex): addressing, attributes, repeat, semi-graphics, CSI cursor moves and erase, the status row, SGR colours in the 80-column mode.</summary>
 		[Theory]
 		[InlineData("\u001fCEAt", 3, 4, "At", 0, 0, 0)]
 		[InlineData("\u001bAR\u001bD\u001b]I", 1, 0, "RI", 0, 7, 4)]
@@ -209,6 +209,7 @@ namespace GlinkA.Tests
 		[InlineData("\u001b[5;7HX", 5, 6, "X", 0, 0, 0)]
 		[InlineData("ABCD\u001b[1;2H\u001b[K", 1, 0, "A   ", 0, 0, 0)]
 		[InlineData("\u001f@AStatus\nB", 0, 0, "Status", 0, 0, 0)]
+		[InlineData("\u001b:1}\u001b[31mR", 1, 0, "R", 0, 7, 4)]
 		public void MinitelScreenCodes(string bytes, int y, int x, string text, int attrX, int mask, int attr)
 		{
 			GlinkMain gm = Session("Minitel", "Minitel", "\f" + bytes, out AndroidHost host, out _);

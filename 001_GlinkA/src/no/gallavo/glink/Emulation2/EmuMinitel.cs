@@ -56,6 +56,8 @@ namespace no.gallavo.glink.Emulation2 {
     private int serMenuDim = 7;
     private int[] paramValues = new int[MENUZ_END];
     private int[] minitelReceiveCSI = new int[16];
+    // the screen profile's colours (blue = 1, red = 4) in the Minitel order (red = 1, blue = 4) that dispatchPrzStyle reads
+    private static readonly int[] pcToMinitelColor = { 0, 4, 2, 6, 1, 5, 3, 7 };
 
     private bool fHeard = true;
 
@@ -604,55 +606,55 @@ namespace no.gallavo.glink.Emulation2 {
             serMenuDim = 0;
             break;
           case 31:
-            serMenuDim = 4;
+            serMenuDim = 1;
             break;
           case 32:
             serMenuDim = 2;
             break;
           case 33:
-            serMenuDim = 6;
+            serMenuDim = 3;
             break;
           case 34:
-            serMenuDim = 1;
+            serMenuDim = 4;
             break;
           case 35:
             serMenuDim = 5;
             break;
           case 36:
-            serMenuDim = 3;
+            serMenuDim = 6;
             break;
           case 37:
             serMenuDim = 7;
             break;
           case 39:
-            serMenuDim = (host.config.screen.scrColor & 7);
+            serMenuDim = pcToMinitelColor[host.config.screen.scrColor & 7];
             break;
           case 40:
             minitelNumberPadOffset = 0;
             break;
           case 41:
-            minitelNumberPadOffset = 4;
+            minitelNumberPadOffset = 1;
             break;
           case 42:
             minitelNumberPadOffset = 2;
             break;
           case 43:
-            minitelNumberPadOffset = 6;
+            minitelNumberPadOffset = 3;
             break;
           case 44:
-            minitelNumberPadOffset = 1;
+            minitelNumberPadOffset = 4;
             break;
           case 45:
             minitelNumberPadOffset = 5;
             break;
           case 46:
-            minitelNumberPadOffset = 3;
+            minitelNumberPadOffset = 6;
             break;
           case 47:
             minitelNumberPadOffset = 7;
             break;
           case 49:
-            minitelNumberPadOffset = (host.config.screen.scrColor >> 4) & 7;
+            minitelNumberPadOffset = pcToMinitelColor[(host.config.screen.scrColor >> 4) & 7];
             break;
         }
       }
