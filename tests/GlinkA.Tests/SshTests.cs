@@ -26,7 +26,7 @@ namespace GlinkA.Tests
 				return;
 			Directory.CreateDirectory(Dir);
 			foreach (var (file, pass) in new[] { ("host", ""), ("id", ""), ("id_pw", "pass11") })
-				Process.Start(new ProcessStartInfo("ssh-keygen") { ArgumentList = { "-q", "-t", "ed25519", "-N", pass, "-f", Path.Combine(Dir, file) } }).WaitForExit();
+				KeyGen(file, pass);
 			File.WriteAllText(Path.Combine(Dir, "keys"), File.ReadAllText(Path.Combine(Dir, "id.pub")) + File.ReadAllText(Path.Combine(Dir, "id_pw.pub")));
 			var free = new TcpListener(IPAddress.Loopback, 0);
 			free.Start();
@@ -62,9 +62,12 @@ namespace GlinkA.Tests
 			process.Kill();
 			process.WaitForExit();
 			File.Delete(Path.Combine(Dir, "host"));
-			Process.Start(new ProcessStartInfo("ssh-keygen") { ArgumentList = { "-q", "-t", "ed25519", "-N", "", "-f", Path.Combine(Dir, "host") } }).WaitForExit();
+			KeyGen("host", "");
 			Run();
 		}
+
+		private void KeyGen(string file, string pass) =>
+			Process.Start(new ProcessStartInfo("ssh-keygen") { ArgumentList = { "-q", "-t", "ed25519", "-N", pass, "-f", Path.Combine(Dir, file) } }).WaitForExit();
 
 		public void Dispose()
 		{
